@@ -1,0 +1,35 @@
+/// <summary>
+/// Declaration order sets each member's value; inserting a name shifts every later value.
+/// </summary>
+public enum CardEffectFieldNames
+{
+	ParamInt,
+	AdditionalParamInt,
+	AdditionalParamInt1,
+	ParamMinInt,
+	ParamMaxInt,
+	ParamMultiplier,
+	ParamStr,
+	ParamBool,
+	ParamBool2,
+	ParamSubtype,
+	ParamTrigger,
+	ParamCharacterData,
+	ParamAdditionalCharacterData,
+	ParamCharacterDataPool,
+	ParamRoomData,
+	ParamCardPool,
+	ParamCardFilter,
+	ParamCardFilterSecondary,
+	ParamStatusEffects,
+	ParamCardUpgradeData,
+	ParamTimingDelays,
+	ParamCardData,
+	UseIntRange,
+	DisallowStatusEffectStackModifiers,
+	UseStatusEffectStackMultiplier,
+	UseHealthMissingStackMultiplier,
+	UseMagicPowerMultiplier,
+	FilterBasedOnMainSubClass,
+	CopyModifiersFromSource,
+}

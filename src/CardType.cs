@@ -1,0 +1,13 @@
+public enum CardType:int
+{
+	/// <summary>
+	/// Invalid is 4, not zero; an unset field reads as Spell.
+	/// </summary>
+	Invalid = 4,
+	Spell = 0,
+	Monster,
+	Blight = 5,
+	Junk,
+	Equipment,
+	TrainRoomAttachment = 8
+}

@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public struct DefaultChatterData
+{
+	public Team.Type team;
+
+	public CharacterChatterData chatterData;
+}

@@ -1,0 +1,7 @@
+public enum Emote {
+	Angry,
+	Haha,
+	Hmm,
+	Sad,
+	Gloating
+}

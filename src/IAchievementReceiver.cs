@@ -1,0 +1,7 @@
+public interface IAchievementReceiver
+{
+	/// <summary>
+	/// Takes the platform key type nested in AchievementManager, not a name.
+	/// </summary>
+	void FireAchievement(AchievementManager.AchievementPlatformKey key);
+}

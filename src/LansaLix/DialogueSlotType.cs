@@ -1,0 +1,9 @@
+namespace LansaLix {
+	public enum DialogueSlotType {
+		None,
+		AChanceEncounter,
+		TheThirdRail,
+		TheDistantCliffs,
+		GatheringAtThePyre,
+	};
+}

@@ -1,0 +1,7 @@
+namespace LansaLix {
+    public enum DialogueSpeed {
+        Normal,
+        Fast,
+        Instant,
+    };
+}

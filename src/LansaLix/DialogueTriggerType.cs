@@ -1,0 +1,6 @@
+namespace LansaLix {
+    public enum DialogueTriggerType {
+        EnteringOutpost,
+        OptionalOutpostAppearance,
+    };
+}

@@ -1,0 +1,42 @@
+/// <summary>
+/// Values are persisted to record which messages have been seen; the gaps are retired IDs, so never
+/// reuse one.
+/// </summary>
+public enum OneTimeMessage
+{
+    NONE = -1,
+    EndTurnWithoutPlayingChampion = 0,
+    PyreIntro = 1,
+    EnemyMovementIntro = 2,
+    BigBossIntro = 3,
+    FirstMonsterPlayed = 4,
+    RelentlessIntro = 5,
+    ExhaustIntro = 6,
+    SpeedUpCombat = 8,
+    TriggerUnit = 10,
+    BattlePreviewIntro = 12,
+    Welcome = 13,
+    TrialIntro = 14,
+    FullRoomSituation = 16,
+    Capacity = 17,
+    Credits = 18,
+    SeenIntroFmv = 21,
+    RunSetupIntro = 22,
+    StartEndless = 23,
+    UnlockedFirstCosmetic = 24,
+    UnlockedPortalRuns = 25,
+    UnlockedFirstPyreHeart = 26,
+    DragonsHoard = 27,
+    MoonPhase = 28,
+    UnitAbilities = 29,
+    EquipmentCard = 30,
+    TrainRoomCard = 31,
+    StorySpoiler = 32,
+    StoryProgressCriteria = 33,
+    DragonHoardRewards = 34,
+    DeploymentPhase = 35,
+    Undo = 36,
+    DemoStoryProgressCriteria  = 37,
+    FirstTimeSettings = 38,
+    CardDown = 39,
+}

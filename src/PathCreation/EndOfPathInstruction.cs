@@ -1,0 +1,9 @@
+namespace PathCreation {
+
+    public enum EndOfPathInstruction {
+        Loop,
+        Reverse,
+        Stop
+    }
+
+}

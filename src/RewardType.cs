@@ -1,0 +1,12 @@
+public enum RewardType {
+	Gold,
+	Health,
+	Card,
+	Relic,
+	Generic,
+	Enhancer,
+	EnemyRelic,
+	Mutator,
+	DragonsHoard,
+    TfbUnlock,
+}

@@ -1,0 +1,5 @@
+public enum ScenarioDifficulty {
+    Normal,
+    Hard,
+    Boss
+}

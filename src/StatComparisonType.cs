@@ -1,0 +1,6 @@
+public enum StatComparisonType
+{
+    None,
+    Local,
+    Friend
+}

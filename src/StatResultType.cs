@@ -1,0 +1,7 @@
+public enum StatResultType
+{
+    None,
+    Same,
+    Better,
+    Worse
+}

@@ -1,0 +1,8 @@
+public enum StoryProgressionRewardType
+{
+    None,
+    UnlockChallengeRuns,
+    UnlockCrew,
+    UnlockTrueFinalBoss,
+    UnlockCosmetic
+}

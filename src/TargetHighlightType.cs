@@ -1,0 +1,9 @@
+public enum TargetHighlightType
+{
+    MonsterSpawnArea,
+    Character,
+    Room,
+    Unselected,
+    ViewCharacters,
+    TeleportArea
+}

@@ -1,0 +1,7 @@
+public enum TimeScaleType
+{
+    ContinueUndo,
+    Replay,
+    Cheat,
+    KillCam
+}

@@ -1,0 +1,6 @@
+public enum TitanAffinity {
+    None,
+    Entropy,
+    Savagery,
+    Dominion
+}

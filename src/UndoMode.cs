@@ -1,0 +1,6 @@
+public enum UndoMode
+{
+    None,
+    Undo,
+    ContinueRun
+}

@@ -1,0 +1,5 @@
+public enum UnitUpgradeLifetime {
+    TemporaryUntilEndOfBattle,
+    TemporaryUntilUnitDeath,
+    Permanent
+}
