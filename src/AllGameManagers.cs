@@ -70,6 +70,10 @@ public sealed class AllGameManagers : MonoBehaviour, global::IProvider, global::
         return relicManager;
     }
 
+    public PlayerManager GetPlayerManager() {
+        return playerManager;
+    }
+
     public StatusEffectManager GetStatusEffectManager() {
         return statusEffectManager;
     }

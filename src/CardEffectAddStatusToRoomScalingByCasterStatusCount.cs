@@ -74,7 +74,7 @@ public sealed class CardEffectAddStatusToRoomScalingByCasterStatusCount : CardEf
 				if (!(target == null) && !target.IsDeadAndUnrevivable && !target.IsDestroyed)
 				{
 					target.AddStatusEffect(actEffect.statusId, effectCount * mult, addEffectParams, 
-						cardEffectParams.selfTarget, isSelfTriggered: true, cardEffectParams.isFromHiddenTrigger);
+						cardEffectParams.selfTarget, true, cardEffectParams.isFromHiddenTrigger);
 				}
 			}
 		}

@@ -40,7 +40,7 @@ public sealed class CardEffectAddTempCardUpgradeToSpellsInDeck : CardEffectBase
 			{
 				// Non-spell cards are skipped before trying the upgrade, so unit cards are never
 				// changed.
-				if (cardInDeck.GetCardType() == CardData.CardType.Spell &&
+				if (cardInDeck.GetCardType() == CardType.Spell &&
 					CardUpgradeHelper.TryApplyUpgradeToCard(cardInDeck, cardUpgradeData, true, cardEffectParams.isFromHiddenTrigger, coreGameManagers, out CardUpgradeState _))
 				{
 					cardInDeck.UpdateCardBodyText();

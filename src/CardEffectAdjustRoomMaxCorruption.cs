@@ -1,13 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using InkUtilities;
 using LansaLix;
-using TitanClient.Scripts.Data.Code.Cards;
-using TitanClient.Scripts.Data.Code.Characters;
-using TitanClient.Scripts.Data.Code.Containers;
-using TitanClient.Scripts.Data.Code.Rooms;
-using TitanClient.Scripts.Data.Code.Ui.Rooms;
-using TitanClient.Scripts.Data.Code.Upgrades;
 using UnityEngine;
 
 [SearchWindowPath("Corruption")]

@@ -1,5 +1,4 @@
 using System.Collections;
-using TitanClient.Scripts.Data.Code.Cards;
 
 [SearchWindowPath("Moon Phase")]
 public class CardEffectAdvanceMoonPhase : CardEffectBase, ICardEffectStatuslessTooltip, IMoonPhaseCardEffect, ICardEffect

@@ -1,10 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using TitanClient.Scripts.Data.Code.Cards;
-using TitanClient.Scripts.Data.Code.Characters;
-using TitanClient.Scripts.Data.Code.Containers;
-using TitanClient.Scripts.Data.Code.Unity;
-using TitanClient.Scripts.Data.Code.Upgrades;
 
 [SearchWindowPath("Equipment")]
 public class CardEffectAttachEquipment : CardEffectBase

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using LansaLix;
-using TitanClient.Scripts.Data.Code.Battle;
-using TitanClient.Scripts.Data.Code.Cards;
 
 /// <summary>
 /// Makes each target take a unit turn. When Require Equipment is set, units without equipment are

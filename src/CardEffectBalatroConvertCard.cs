@@ -2,16 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using LansaLix;
 using LansaLix.Loading;
-using TitanClient.Scripts.Data.Code.Cards;
-using TitanClient.Scripts.Data.Code.Characters;
-using TitanClient.Scripts.Data.Code.Containers;
-using TitanClient.Scripts.Data.Code.Rooms;
 using TitanClient.Scripts.Data.Code.Tooltips;
-using TitanClient.Scripts.Data.Code.Ui.Combat;
-using TitanClient.Scripts.Data.Code.Ui.Rooms;
-using TitanClient.Scripts.Data.Code.Ui.Traits;
-using TitanClient.Scripts.Data.Code.Unity;
-using TitanClient.Scripts.Data.Code.Upgrades;
 using UnityEngine;
 
 [SearchWindowPath("Cards")]

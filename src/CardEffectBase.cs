@@ -1,13 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using TitanClient.Scripts.Data.Code.Battle;
-using TitanClient.Scripts.Data.Code.Cards;
-using TitanClient.Scripts.Data.Code.Characters;
-using TitanClient.Scripts.Data.Code.Containers;
-using TitanClient.Scripts.Data.Code.Settings;
-using TitanClient.Scripts.Data.Code.Ui.Combat;
-using TitanClient.Scripts.Data.Code.Unity;
-using TitanClient.Scripts.External.Code.Localization;
 using UnityEngine;
 
 /// <summary>

@@ -1,10 +1,5 @@
 using System.Collections;
 using LansaLix;
-using TitanClient.Scripts.Data.Code.Cards;
-using TitanClient.Scripts.Data.Code.Characters;
-using TitanClient.Scripts.Data.Code.Containers;
-using TitanClient.Scripts.Data.Code.Localization;
-using TitanClient.Scripts.Data.Code.Rooms;
 
 [SearchWindowPath("Buff")]
 public sealed class CardEffectBuffDamage : CardEffectBase

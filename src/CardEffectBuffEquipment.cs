@@ -1,7 +1,4 @@
 using System.Collections;
-using TitanClient.Scripts.Data.Code.Cards;
-using TitanClient.Scripts.Data.Code.Characters;
-using TitanClient.Scripts.Data.Code.Upgrades;
 
 [SearchWindowPath("Equipment")]
 public class CardEffectBuffEquipment : CardEffectBase

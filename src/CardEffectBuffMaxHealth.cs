@@ -1,8 +1,4 @@
 using System.Collections;
-using TitanClient.Scripts.Data.Code.Cards;
-using TitanClient.Scripts.Data.Code.Characters;
-using TitanClient.Scripts.Data.Code.Containers;
-using TitanClient.Scripts.Data.Code.Upgrades;
 
 [SearchWindowPath("Buff")]
 public sealed class CardEffectBuffMaxHealth : CardEffectBase

@@ -59,7 +59,7 @@ public sealed class CardEffectBump : CardEffectBase, ICardEffectChangesUnitPosit
 		}
 		else if (bumpError != BumpError.None)
 		{
-			Logging.Log.Warning(Logging.LogGroups.UI, $"Missing localization for bump error: {bumpError}");
+			LansaLix.Logging.Log.Warning(LansaLix.Logging.LogGroups.UI, $"Missing localization for bump error: {bumpError}");
 		}
 
 		return message;
@@ -187,8 +187,8 @@ public sealed class CardEffectBump : CardEffectBase, ICardEffectChangesUnitPosit
 							{
 								// Preview mode must only touch preview copies of spawn points,
 								// otherwise the real board would change.
-								Logging.Log.Assert(oldSpawnPoint.IsPreview, Logging.LogGroups.Gameplay, "Attempting to alter non-preview SpawnPoint data during Preview Mode.");
-								Logging.Log.Assert(newSpawnPoint.IsPreview, Logging.LogGroups.Gameplay, "Attempting to alter non-preview SpawnPoint data during Preview Mode.");
+								LansaLix.Logging.Log.Assert(oldSpawnPoint.IsPreview, LansaLix.Logging.LogGroups.Gameplay, "Attempting to alter non-preview SpawnPoint data during Preview Mode.");
+								LansaLix.Logging.Log.Assert(newSpawnPoint.IsPreview, LansaLix.Logging.LogGroups.Gameplay, "Attempting to alter non-preview SpawnPoint data during Preview Mode.");
 							
 								oldSpawnPoint.SetCharacterState(null);
 								newSpawnPoint.SetCharacterState(character);

@@ -248,7 +248,7 @@ public sealed class CardEffectSpawnMonster : CardEffectBase, ICardEffectMonsterS
                 CardUpgradeState upgradeState = new CardUpgradeState();
                 upgradeState.Setup(cardUpgradeData, false, cardEffectParams.isFromHiddenTrigger);
 
-                yield return newMonster.ApplyCardUpgrade(upgradeState, isFromIncreaseRarity: false, "");
+                yield return newMonster.ApplyCardUpgrade(upgradeState, false, "");
 
                 // The upgrade is also shown on the spawner card only outside preview, as a
                 // temporary modifier.

@@ -46,7 +46,7 @@ public sealed class CardEffectSpawnMonsterOrAddStatusEffect : CardEffectBase, IC
 	/// </summary>
 	public bool CanSpawnMonster(CardEffectParams cardEffectParams, ICoreGameManagers coreGameManagers)
 	{
-		using var _ = GenericPools.GetList(out var targets);
+		using var _ = GenericPools.GetList<CharacterState>(out var targets);
 		if (GetStatusEffectTargets(cardEffectParams, coreGameManagers, ref targets))
 		{
 			return false;
@@ -88,7 +88,7 @@ public sealed class CardEffectSpawnMonsterOrAddStatusEffect : CardEffectBase, IC
 		{
 			return false;
 		}
-		using var _ = GenericPools.GetList(out var targets);
+		using var _ = GenericPools.GetList<CharacterState>(out var targets);
 		if (GetStatusEffectTargets(cardEffectParams, coreGameManagers, ref targets))
 		{
 			return true;
@@ -131,9 +131,9 @@ public sealed class CardEffectSpawnMonsterOrAddStatusEffect : CardEffectBase, IC
 			stackCount = stackCount * unitSpawnCountModifiedByRelics;
 		}
 		CharacterState spawnedCharacter = null;
-		using var addStatusEffectParamsReturnWrapper = GenericPools.Get(out var addStatusEffectParams);
+		using var addStatusEffectParamsReturnWrapper = GenericPools.Get<CharacterState.AddStatusEffectParams>(out var addStatusEffectParams);
 		addStatusEffectParams.ApplyEffectParams<CardEffectSpawnMonsterOrAddStatusEffect>(cardEffectState, cardEffectParams);
-		using var _ = GenericPools.GetList(out var targets);
+		using var _ = GenericPools.GetList<CharacterState>(out var targets);
 		if (GetStatusEffectTargets(cardEffectParams, coreGameManagers, ref targets))
 		{
 			// Only the first remaining target gets the status, even when several qualify.

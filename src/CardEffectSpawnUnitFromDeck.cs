@@ -80,7 +80,7 @@ public sealed class CardEffectSpawnUnitFromDeck : CardEffectBase
 				characterSummoned = createdUnit
 			});
 			// The card is made drawable again after it is discarded.
-			cardManager.SetCardIsDrawable(spawnableUnitCard, canDraw: true);
+			cardManager.SetCardIsDrawable(spawnableUnitCard, true);
 		}
 	}
 }

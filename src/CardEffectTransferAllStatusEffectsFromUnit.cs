@@ -242,7 +242,7 @@ public sealed class CardEffectTransferAllStatusEffectsFromUnit : CardEffectBase
 		}
 		using (GenericPools.GetList<CharacterState.StatusEffectStack>(out var result))
 		{
-			character.GetStatusEffects(ref result, ignorePendingStatusEffects: false);
+			character.GetStatusEffects(ref result, false);
 			foreach (CharacterState.StatusEffectStack item2 in result)
 			{
 				// "horde", effects with no data and hidden effects are never gathered. Only the

@@ -107,7 +107,7 @@ public sealed class CardEffectUnboxJackInTheBoxUnitCard : CardEffectBase
 			}
 			if (getResult.Count > 0)
 			{
-				yield return combatManager.ApplyEffects(getResult, roomIndex, null, playedFromDraw: false, null, characterState, spawnPoint);
+				yield return combatManager.ApplyEffects(getResult, roomIndex, null, false, null, characterState, spawnPoint);
 			}
 			yield return CoreUtil.WaitForSecondsOrBreak(combatManager.ActiveTiming.RelicEffectSpawnUnitStartOfCombatSuccessiveUnitsDelay);
 		}

@@ -2335,7 +2335,7 @@ public sealed class CardManager : MonoBehaviour, ICharacterNotifications, IRoomS
         return CardPile.KeepInStandBy;
     }
 
-    public void MoveToStandByPile(CardState cardState, bool wasPlayed, bool wasExhausted, RemoveFromStandByCondition condition = null, CardManager.DiscardCardParams discardParams = null, HandUI.DiscardEffect overrideDiscardEffect = HandUI.DiscardEffect.None, bool wasRestoredExhaustedOrEaten = false)
+    public void MoveToStandByPile(CardState cardState, bool wasPlayed, bool wasExhausted = false, RemoveFromStandByCondition condition = null, CardManager.DiscardCardParams discardParams = null, HandUI.DiscardEffect overrideDiscardEffect = HandUI.DiscardEffect.None, bool wasRestoredExhaustedOrEaten = false)
     {
         // The card is removed from every pile it might be in. A card found in none of them only
         // logs a warning and is still placed in standby.

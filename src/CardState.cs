@@ -846,7 +846,7 @@ public sealed class CardState : ILocalizationEffectPower, IFromFileLoadable, ICa
     /// trait adds 1 to make 3, an upgrade subtracts 1 to make 2, and a room subtracts 3, which
     /// clamps to 0 before the hand step.
     /// </summary>
-    public int GetCost(CardStatistics cardStats, MonsterManager monsterManager, RelicManager relicManager, RoomState roomState = null)
+    public int GetCost(CardStatistics cardStats, MonsterManager monsterManager = null, RelicManager relicManager = null, RoomState roomState = null)
     {
         int modifiedCost = cost;
 
@@ -1101,7 +1101,7 @@ public sealed class CardState : ILocalizationEffectPower, IFromFileLoadable, ICa
     /// The first trait in order that decides the discard effect wins. The suppressed type is
     /// skipped.
     /// </summary>
-    public HandUI.DiscardEffect GetDiscardEffectWhenPlayed(RelicManager relicManager, Type suppressTraitOnDiscard)
+    public HandUI.DiscardEffect GetDiscardEffectWhenPlayed(RelicManager relicManager, Type suppressTraitOnDiscard = null)
     {
         foreach (CardTraitState cardTraitState in GetTraitStates())
         {

@@ -6,6 +6,7 @@ public enum CardType:int
 	Invalid = 4,
 	Spell = 0,
 	Monster,
+	MonsterSpell,
 	Blight = 5,
 	Junk,
 	Equipment,

@@ -358,12 +358,12 @@ public sealed class ChampionUpgradeScreen : UIScreen, IProvider
 		// base toggles the screen.
 		if (active)
 		{
-			sceneRoot.SetActive(active: true);
+			sceneRoot.SetActive(true);
 		}
 		base.SetScreenActive(active);
 		if (!active)
 		{
-			sceneRoot.SetActive(active: false);
+			sceneRoot.SetActive(false);
 		}
 	}
 

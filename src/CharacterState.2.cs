@@ -768,7 +768,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
             PrimaryStateInformation.equipment.Add(equipmentCard);
         });
         // The card is linked back to this unit only after it is in the equipment list.
-        equipmentCard.SetEquippedCharacterState(this);
+        equipmentCard.SetEquippedCharacter(this);
         // cleanup
         previousStatusEffects.Clear();
 

@@ -177,7 +177,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 		return result;
 	}
 
-	public void ShowNotification(string message, PopupNotificationUI.Source source, RelicState sourceRelicState = null)
+	public void ShowNotification(string message, PopupNotificationUI.Source source = PopupNotificationUI.Source.General, RelicState sourceRelicState = null)
 	{
 		this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
 		// Preview units and units with no notification manager show nothing.

@@ -143,7 +143,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 
     public void AddStatusEffect(
         string statusId, 
-        int numStacks, 
+        int numStacks = 1, 
         CharacterState triggeredByCharacter = null, 
         bool allowModification = true, 
         bool isFromHiddenTrigger = false
@@ -339,7 +339,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
         }
     }
 
-    public void RemoveStatusEffect(string statusId, int numStacks, bool allowModification=true) {
+    public void RemoveStatusEffect(string statusId, int numStacks = -1, bool allowModification=true) {
         RemoveStatusEffect(statusId, numStacks, defaultRemoveStatusEffectParams, allowModification);
     }
 

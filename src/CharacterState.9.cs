@@ -207,27 +207,4 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
       }
     }
   }
-
-  public IEnumerator RemoveCharacter(bool death, bool vanishUnit, List<CharacterState> activeList, List<CharacterState> removeList, RoomUI roomUI, bool isLastDeathInSet, bool ignoreTriggers, bool doNotFullyRemove, bool fireRemovedSignal)
-  {
-    AssertNotDestroyed(DestroyedState.InRemoveList);
-    using (UsingGenericPoolObject<List<CharacterState>> unitTriggerSortListObj = GenericPools.GetList<CharacterState>(out List<CharacterState> unitTriggerSortList))
-    {
-      foreach (CharacterState current in activeList)
-      {
-        if (current.IsTrueFinalBoss())
-        {
-          unitTriggerSortList.Add(current);
-        }
-      }
-      // Ascending equip slot priority sets the removal order.
-      unitTriggerSortList.Sort((CharacterState unitA, CharacterState unitB) => unitA.GetEquipSlotPriority() - unitB.GetEquipSlotPriority());
-      foreach (CharacterState x in unitTriggerSortList)
-      {
-        // Only the last unit in sorted order gets isLastDeathInSet.
-        bool isLast = isLastDeathInSet && x == unitTriggerSortList[unitTriggerSortList.Count - 1];
-        yield return x.RemoveCharacterInner(death, vanishUnit, activeList, removeList, roomUI, isLast, ignoreTriggers, doNotFullyRemove, fireRemovedSignal);
-      }
-    }
-  }
 }

@@ -988,7 +988,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 
                 if (equipmentCount > 0)
                 {
-                    AddStatusEffect(statusStackData.statusId, equipmentCount, addParams, ignoreTriggeringCharacter ? null : this, onlyIncreaseOnly: true);
+                    AddStatusEffect(statusStackData.statusId, equipmentCount, addParams, ignoreTriggeringCharacter ? null : this, true);
                 }
                 else if (statusStackData.count < 0)
                 {

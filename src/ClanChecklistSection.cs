@@ -147,7 +147,7 @@ public class ClanChecklistSection : MonoBehaviour, IDataView<ClassData, SaveMana
             }
         }
         levelIndicator.SetLevel(saveManager.GetClassLevelInMetagame(iD));
-        levelIndicators = GameObjectUtil.PopulateViewList(levelIndicatorLayout, list, isStatic: true);
+        levelIndicators = GameObjectUtil.PopulateViewList<float, LevelIndicator>(levelIndicatorLayout, list, isStatic: true);
     }
 
     private void SetUpSubclanVictories(SaveManager saveManager, ClassData mainClassData)
@@ -170,7 +170,7 @@ public class ClanChecklistSection : MonoBehaviour, IDataView<ClassData, SaveMana
                 list.Add(new SubclanVictoryItem.Data(mainClassData, classData, metagameSave));
             }
         }
-        victoryItems = GameObjectUtil.PopulateViewList(subclanVictoryLayout, list, isStatic: true);
+        victoryItems = GameObjectUtil.PopulateViewList<SubclanVictoryItem.Data, SubclanVictoryItem>(subclanVictoryLayout, list, isStatic: true);
     }
 
     private void RefreshClassMastery()

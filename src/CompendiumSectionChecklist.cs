@@ -161,19 +161,18 @@ public sealed class CompendiumSectionChecklist : CompendiumSection
 		}
 		using (GenericPools.GetList<WinStreak>(out var pooled))
 		{
-			int[] wINSTREAK_BUCKET_START_LEVELS = MetagameSaveData.WINSTREAK_BUCKET_START_LEVELS;
+			List<int> wINSTREAK_BUCKET_START_LEVELS = MetagameSaveData.WINSTREAK_BUCKET_START_LEVELS;
 			foreach (int startLevel in wINSTREAK_BUCKET_START_LEVELS)
 			{
 				WinStreak bestWinStreakForLevel = metagameSave.GetBestWinStreakForLevel(startLevel);
 				pooled.Add(bestWinStreakForLevel);
 			}
-			// Streaks show only once the player has any ascension level above zero, counted
-			// without requiring all classes.
-			bool flag = metagameSave.GetMaxAscensionLevel(requireAllClasses: false) > 0;
+			// Streaks show only once the player has any ascension level above zero.
+			bool flag = metagameSave.GetMaxAscensionLevel() > 0;
 			winStreakSection.SetActive(flag);
 			if (flag)
 			{
-				winstreakUIs = GameObjectUtil.PopulateViewList(winStreakLayout, pooled, isStatic: true);
+				winstreakUIs = GameObjectUtil.PopulateViewList<WinStreak, ChecklistWinStreakUI>(winStreakLayout, pooled, isStatic: true);
 			}
 		}
 	}

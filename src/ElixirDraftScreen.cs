@@ -4,7 +4,6 @@ using System.Linq;
 using LansaLix;
 using LansaLix.Analytics;
 using LansaLix.Audio;
-using LansaLix.Internal;
 using LansaLix.Logging;
 using TMPro;
 using UnityEngine;
@@ -219,7 +218,7 @@ public sealed class ElixirDraftScreen : DraftScreenBase
             // speedup pick to upgrade time if its the base upgrade
             float localTimeScale = elixirInProgress == null ? timing.mixNewInfusionGenerationTimeScale : timing.mixInfusionUpgradeTimeScale;
             // add new upgraded card
-            cardManager.AddCard(upgradedCardData, CardPile.HandPile, 1, 1, audioEnabled: false, noticeEnabled: false, newCardUpgradeInfo, notifyHandUI: true, timeScale: localTimeScale);
+            cardManager.AddCard(upgradedCardData, CardPile.HandPile, 1, 1, false, false, newCardUpgradeInfo, true, localTimeScale);
 
             soundManager.PlaySfx(upgradedCardData.GetRarity() == CollectableRarity.Rare ? "Collect_CardRare" : "Collect_Card", AudioSfxPriority.Normal);
 

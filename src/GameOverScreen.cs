@@ -10,7 +10,6 @@ using LansaLix.Loading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Coffee.UIParticle;
 using static MetagameSaveData;
 using static OneTimeMessageUtil;
 using static SaveData;
@@ -329,7 +328,7 @@ public sealed class GameOverScreen : UIScreen
 
         int ascensionLevel = saveManager.GetAscensionLevel();
         WinStreak currentWinStreak = saveManager.GetMetagameSave().GetCurrentWinStreakForLevel(ascensionLevel);
-        bool winStreakIncrease = AllowWinStreak(currentRunType) && victoryType > SaveManager.VictoryType.None && currentWinStreak != null && !isEndlessRun;
+        bool winStreakIncrease = RunTypeUtil.AllowWinStreak(currentRunType) && victoryType > SaveManager.VictoryType.None && currentWinStreak != null && !isEndlessRun;
         winStreakUI.Clear();
 
         foreach (GameOverAccoladeUI statHighlight in statHighlightUIs)
@@ -375,7 +374,7 @@ public sealed class GameOverScreen : UIScreen
 
         List<IStatComparisonResult> statHighlights = new List<IStatComparisonResult>();
 
-        if (AllowPlayerStats(currentRunType))
+        if (RunTypeUtil.AllowPlayerStats(currentRunType))
         {
             statHighlights = saveManager.GetStatsForComparison();
         }
@@ -390,7 +389,7 @@ public sealed class GameOverScreen : UIScreen
         // finish callback has already fired by the time any results are shown.
         FinishRun();
 
-        if (AllowPlayerStats(currentRunType))
+        if (RunTypeUtil.AllowPlayerStats(currentRunType))
         {
             using (GenericPools.GetList(out List<IStatComparisonResult> addedStats))
             {

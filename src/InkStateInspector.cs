@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using Ink.Runtime;
 using System.Linq;
-using SaveData;
+using static SaveData;
 using System.Text.RegularExpressions;
 using System;
 using LansaLix.Logging;

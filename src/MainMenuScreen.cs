@@ -5,18 +5,15 @@ using System.Collections.Generic;
 using I2.Loc;
 using UnityEngine.UI;
 using LansaLix;
-using LansaLix.SyncActions;
 using System.Diagnostics;
 using LansaLix.Logging;
 using Debug = UnityEngine.Debug;
-using LansaLix.AnalyticsTD;
 using LansaLix.AppManager;
 using LansaLix.Loading;
 using LansaLix.Networking;
 using IEVO.uGUIDirectedNavigation;
 using System;
 using Object = UnityEngine.Object;
-using LansaLix.DLC;
 
 /// <summary>
 /// Main menu screen that plays the outpost music, runs the story, feedback and tutorial sequence

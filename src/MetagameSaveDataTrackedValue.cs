@@ -18,7 +18,7 @@ public static class MetagameSaveDataTrackedValue
     }
 
     /// <summary>
-    /// Draft and pack milestones are left uncapped during the first-time tutorial; new values are
+    /// Every tracked value but None is capped during the first-time tutorial; new values are
     /// capped unless listed here.
     /// </summary>
     public static bool ShouldFtueCapProgress(this MetagameSaveData.TrackedValue trackedValue)
@@ -26,9 +26,6 @@ public static class MetagameSaveDataTrackedValue
         switch (trackedValue)
         {
             case MetagameSaveData.TrackedValue.None:
-            case MetagameSaveData.TrackedValue.DraftCompleted:
-            case MetagameSaveData.TrackedValue.DraftFirstWon:
-            case MetagameSaveData.TrackedValue.PackPulled:
                 return false;
         }
         return true;

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using LansaLix;
 using LansaLix.Logging;
 using LansaLix.Loading;
@@ -38,7 +39,7 @@ public sealed class RelicEffectAddCardsStartOfBattle : RelicEffectAddCardBase, I
     }
 
     public IEnumerator ApplyEffectStartOfBattle(RelicEffectParams relicEffectParams, ICoreGameManagers coreGameManagers) {
-        var pile = addToHand ? CardPile.HandPile : CardPile.BattlePile;
+        var pile = addToHand ? CardPile.HandPile : CardPile.DeckPile;
         var cardManager = coreGameManagers.GetCardManager();
         // With no card manager the effect ends without adding anything.
         if (cardManager == null) {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using LansaLix.SyncClient;
 
 /// <summary>
 /// Replaces the pyre heart with the first configured character.

@@ -44,8 +44,8 @@ public sealed partial class RelicManager : MonoBehaviour, ICharacterNotification
     public void GetMoonPhaseRelicEnergyBonus(ref int baseEnergy)
     {
         // Only Full is kept as its own phase; every other moon phase is passed to the relic
-        // effects as Empty, so an effect cannot tell the non-full phases apart.
-        PlayerManager.MoonPhase moonPhaseType = this.playerManager.CurrentMoonPhase == PlayerManager.MoonPhase.Full ? PlayerManager.MoonPhase.Full : PlayerManager.MoonPhase.Empty;
+        // effects as New, so an effect cannot tell the non-full phases apart.
+        PlayerManager.MoonPhase moonPhaseType = this.playerManager.CurrentMoonPhase == PlayerManager.MoonPhase.Full ? PlayerManager.MoonPhase.Full : PlayerManager.MoonPhase.New;
 
         using (GenericPools.GetList<RelicState>(out List<RelicState> currentRelics))
         {
@@ -324,13 +324,13 @@ public sealed partial class RelicManager : MonoBehaviour, ICharacterNotification
                     // DisallowedInPlacementPhase, so these effects also run during placement.
                     ITurnPhaseEndOfCombatRelicEffect relicEffect = effect as ITurnPhaseEndOfCombatRelicEffect;
 
-                    if (relicEffect != null && (relicEffect.CanApplyInPreviewMode || !saveManager.PreviewMode) && (relicEffect.AreConditionsTrue(cardStatistics) && relicEffect.TestEffectOnEndCombat(effectParams1, allGameManagers.GetCoreManagers())))
+                    if (relicEffect != null && (relicEffect.CanApplyInPreviewMode || !saveManager.PreviewMode) && (relicEffect.AreConditionsTrue(cardStatistics) && relicEffect.TestEffectEndOfCombat(effectParams1, allGameManagers.GetCoreManagers())))
                     {
                         // Notify about end of turn
                         yield return CoreUtil.WaitForSecondsOrBreak(ActiveTiming.RelicEffectPreFire);
 
                         // Apply end of turn effect
-                        yield return relicEffect.ApplyTurnPhaseEndOfCombatEffect(effectParams1, allGameManagers.GetCoreManagers());
+                        yield return relicEffect.ApplyEffectEndOfCombat(effectParams1, allGameManagers.GetCoreManagers());
 
                         // Notify after end of turn
                         yield return CoreUtil.WaitForSecondsOrBreak(ActiveTiming.RelicEffectPostFire);

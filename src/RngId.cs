@@ -17,5 +17,9 @@ public enum RngId {
     BossGeneration,
     BattleTest,
     AutoselectTrainPath,
-    HellforgedShardEnemy
+    HellforgedShardEnemy,
+    Preview,
+    MonsterCardPlayOrder,
+    SkipDraw,
+    CardEffects
 }

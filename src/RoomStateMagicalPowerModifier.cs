@@ -184,7 +184,7 @@ public sealed class RoomStateMagicalPowerModifier : RoomStateModifierBase, IRoom
 			if (!_cardsWeHaveModified.HaveWeAddedMagicPowerToThisCardAlready(item))
 			{
 				ApplyMagicPower(item, cardManager, relicManager);
-				cardManager.RefreshCardInHand(item, updateWildness: true);
+				cardManager.RefreshCardInHand(item);
 			}
 		}
 	}

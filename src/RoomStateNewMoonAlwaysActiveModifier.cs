@@ -25,7 +25,7 @@ public class RoomStateNewMoonAlwaysActiveModifier : RoomStateModifierBase, IRoom
 		if ((bool)supportCardData)
 		{
 			supportCardState = new CardState();
-			supportCardState.Setup(supportCardData, coreGameManagers.GetSaveManager(), isSupport: true);
+			supportCardState.Setup(supportCardData, coreGameManagers.GetSaveManager());
 		}
 	}
 

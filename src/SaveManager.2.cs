@@ -3,19 +3,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LansaLix.Analytics;
-using LansaLix.DTO;
 using LansaLix.Logging;
 using LansaLix.Loading;
-using LansaLix.Ftue;
 using LansaLix;
 using LansaLix.Platform;
-using LansaLix.Threading;
 using UnityEngine;
 using AsyncAwaitUtil;
 using Log = LansaLix.Logging.Log;
-using LansaLix.Utility;
 using System.Threading.Tasks;
-using CommandSystem;
 
 public sealed partial class SaveManager : MonoBehaviour, IProvider, IClient
 {

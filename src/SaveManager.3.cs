@@ -61,7 +61,7 @@ public sealed partial class SaveManager : MonoBehaviour, IProvider, IClient
         List<RelicState> relics = mutators.Cast<RelicState>().ToList();
         foreach (RelicState item in mutators)
         {
-            RelicManager.RelicAdded.Dispatch(relics, item, Team.Type.Monsters);
+            RelicManager.RelicAdded.Dispatch(relics, item, Team.Type.Monsters, false);
         }
     }
 
@@ -226,7 +226,7 @@ public sealed partial class SaveManager : MonoBehaviour, IProvider, IClient
         }
         // The file is reread and only its run time is changed, so unsaved state held in memory is
         // never written here.
-        SaveData saveData = await LoadSaveFileAsync(saveFilePath, allowErrors: false);
+        SaveData saveData = await LoadSaveFileAsync(saveFilePath, allowUpgrading: false);
         if (saveData != null)
         {
             Log.Info(LogGroups.Save, "Saving run time only");

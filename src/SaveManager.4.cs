@@ -339,21 +339,21 @@ public sealed partial class SaveManager : MonoBehaviour, IProvider, IClient
         {
             metagameSaveData.SetTrackedWonWithValue(GetRunType(), MetagameSaveData.TrackedWonWithType.WhichSeraphsDefeated, scenarioData.GetID(), GetAscensionLevel());
             int defeatedSeraphCount = metagameSaveData.GetTrackedValue(MetagameSaveData.TrackedValue.DefeatedAllSeraphVariants);
-            // The no-duplicates count is compared with the stored tracked value and only the
+            // The count of seraphs won is compared with the stored tracked value and only the
             // difference is added, so the tracked value is raised to match the distinct seraphs
             // won and never counted twice. If the stored value is ever higher, the negative
             // difference is passed through as a decrement.
-            int numTrackedSeraphTypes = metagameSaveData.GetNumTrackedWonWith(MetagameSaveData.TrackedWonWithType.WhichSeraphsDefeated, allowDuplicates: false);
+            int numTrackedSeraphTypes = metagameSaveData.GetNumTrackedWonWith(MetagameSaveData.TrackedWonWithType.WhichSeraphsDefeated, mustHaveWonAtMaxCovenant: false);
             if (numTrackedSeraphTypes != defeatedSeraphCount)
             {
                 IncrementTrackedValueForUnlocks(MetagameSaveData.TrackedValue.DefeatedAllSeraphVariants, numTrackedSeraphTypes - defeatedSeraphCount);
             }
 
             defeatedSeraphCount = metagameSaveData.GetTrackedValue(MetagameSaveData.TrackedValue.DefeatedAllSeraphVariantsAtMaxCovenant);
-            // Same catch-up step for the max covenant value, but counting with duplicates allowed.
+            // Same catch-up step for the max covenant value, counting only seraphs won at max covenant.
             // The gap between the two counts is kept by the save data; this method only copies it
             // into the tracked values.
-            numTrackedSeraphTypes = metagameSaveData.GetNumTrackedWonWith(MetagameSaveData.TrackedWonWithType.WhichSeraphsDefeated, allowDuplicates: true);
+            numTrackedSeraphTypes = metagameSaveData.GetNumTrackedWonWith(MetagameSaveData.TrackedWonWithType.WhichSeraphsDefeated, mustHaveWonAtMaxCovenant: true);
             if (numTrackedSeraphTypes != defeatedSeraphCount)
             {
                 IncrementTrackedValueForUnlocks(MetagameSaveData.TrackedValue.DefeatedAllSeraphVariantsAtMaxCovenant, numTrackedSeraphTypes - defeatedSeraphCount);

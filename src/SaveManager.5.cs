@@ -348,7 +348,7 @@ public sealed partial class SaveManager : MonoBehaviour, IProvider, IClient
 
 
 	#region Metagame
-	public void IncrementRunStat(RunStat.StatType statType, int value, string subType = null)
+	public void IncrementRunStat(RunStat.StatType statType, int value = 1, string subType = null)
 	{
 		ActiveSaveData.IncrementRunStat(statType, value, subType);
 	}
@@ -654,7 +654,7 @@ public sealed partial class SaveManager : MonoBehaviour, IProvider, IClient
 
         // IsInRestartBattleMode stays true until combat leaves Init, so systems set up during the
         // reload see restart mode.
-        while (this.combatManager == null || this.combatManager.GetCombatPhase() == CombatManager.CombatPhase.Init)
+        while (this.combatManager == null || this.combatManager.GetCombatPhase() == CombatManager.Phase.Start)
         {
             yield return null;
         }
@@ -699,7 +699,7 @@ public sealed partial class SaveManager : MonoBehaviour, IProvider, IClient
             {
                 yield return new WaitUntil(() => allGameManagers.GetEnemyManager().GetAllEnemies().Count > 0);
                 yield return new WaitUntil(() => allGameManagers.GetCameraController() != null);
-                yield return new WaitUntil(() => this.combatManager.GetCombatPhase() != CombatManager.CombatPhase.Init);
+                yield return new WaitUntil(() => this.combatManager.GetCombatPhase() != CombatManager.Phase.Start);
                 yield return new WaitUntil(() => allGameManagers.GetCameraController().CheckFocusListEmpty());
 
 
@@ -783,7 +783,7 @@ public sealed partial class SaveManager : MonoBehaviour, IProvider, IClient
             this.ActiveSaveData.GetReplayData().SetSkipToActionIndex(0);
         }
 
-        while (this.combatManager == null || this.combatManager.GetCombatPhase() == CombatManager.CombatPhase.Init)
+        while (this.combatManager == null || this.combatManager.GetCombatPhase() == CombatManager.Phase.Start)
         {
             yield return null;
         }

@@ -1,12 +1,9 @@
 using System;
 using System.Linq;
-using Cinematics;
 using I2.Loc;
-using InProgressRun;
 using LansaLix;
 using LansaLix.Loading;
 using LansaLix.Logging;
-using LansaLix.ManagedTransactions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -812,7 +812,7 @@ public static class TargetHelper
             {
                 foreach( CardTriggerEffectData triggerEffectData in upgrade.GetCardTriggerUpgrades() )
                 {
-                    if( triggerEffectData.GetTrigger() == CardTriggerEffectData.Trigger.OnPlay )
+                    if( triggerEffectData.GetTrigger() == CardTriggerType.OnCast )
                     {
                         for( int ndx = 0; ndx < triggerEffectData.GetNumEffects(); ndx++ )
                         {
@@ -832,7 +832,7 @@ public static class TargetHelper
 
             // A unit card counts as a spell played for units already in the room that react to it,
             // so their multi-room reactions widen the preview.
-            if( card.GetCardType() == CardType.UnitCreature )
+            if( card.GetCardType() == CardType.Monster )
             {
                 using UsingGenericPoolObject<List<CharacterState>> handle2 = GenericPools.GetList( out List<CharacterState> heroesInRoom );
                 room.AddCharactersToList( heroesInRoom, teamType, inCombatOnly: false, readyOnly: true );

@@ -1,0 +1,5 @@
+public enum BattleRuleType
+{
+	None = 0,
+	Heist
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The actions a boss takes during its attack phases.
+/// </summary>
+public sealed class BossActionData : GameData
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The card's damage goes through armor.
+/// </summary>
+public sealed class CardTraitIgnoreArmor : CardTraitState
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The lines a unit may say during battle.
+/// </summary>
+public sealed class CharacterChatterData : GameData
+{
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class CharacterDeathVFX : MonoBehaviour
+{
+	public enum Type
+	{
+		Default,
+		None,
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CheatScreen : UIScreen
+{
+	public override ScreenName GetScreenName()
+	{
+		return ScreenName.Cheat;
+	}
+}

@@ -1,0 +1,7 @@
+public interface ICardAddedToHandRelicEffect : IRelicEffect
+{
+	/// <summary>
+	/// True when the effect did something.
+	/// </summary>
+	bool ApplyEffectOnCardAddedToHand(CardAddedToHandRelicEffectParams relicEffectParams, ICoreGameManagers coreGameManagers);
+}

@@ -1,0 +1,6 @@
+using System.Collections;
+
+public interface ICorruptionRelicEffect : IRelicEffect
+{
+	IEnumerator ApplyCorruptionAddedEffect(CorruptionRelicEffectParams relicEffectParams, ICoreGameManagers coreGameManagers);
+}

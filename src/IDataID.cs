@@ -1,0 +1,4 @@
+public interface IDataID
+{
+	string GetID();
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// A view that can be emptied, so a pooled view can be reused for other data.
+/// </summary>
+public interface IDataViewBase
+{
+	void Clear();
+}

@@ -1,0 +1,4 @@
+public interface IHasRarity
+{
+	CollectableRarity GetRarity();
+}

@@ -1,0 +1,6 @@
+public interface IHasUnlockCriteria
+{
+	string GetID();
+
+	UnlockCriteria GetUnlockCriteria();
+}

@@ -1,0 +1,4 @@
+public interface ILocalizationParamInt
+{
+	int GetParamInt();
+}

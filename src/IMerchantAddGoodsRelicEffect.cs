@@ -1,0 +1,4 @@
+public interface IMerchantAddGoodsRelicEffect : IRelicEffect
+{
+	bool TryGetAdditionalRewardForMerchant(MerchantData merchantData, out MerchantRewardData additionalReward);
+}

@@ -1,0 +1,4 @@
+public interface IMerchantReplacementRelicEffect : IRelicEffect
+{
+	bool TryGetReplacement(GrantableRewardData rewardData, out GrantableRewardData replacement);
+}

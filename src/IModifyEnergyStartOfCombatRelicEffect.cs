@@ -1,0 +1,4 @@
+public interface IModifyEnergyStartOfCombatRelicEffect : IRelicEffect
+{
+	int GetEnergyModification(RelicEffectParams relicEffectParams);
+}

@@ -1,0 +1,4 @@
+public interface IModifyTrialRelicEffect : IRelicEffect
+{
+	bool ForceTrialActive { get; }
+}

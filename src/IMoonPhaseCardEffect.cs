@@ -1,0 +1,4 @@
+public interface IMoonPhaseCardEffect
+{
+	bool GetIsAffectedByMoonPhase(CardEffectState effectState);
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Runs when the moon phase changes.
+/// </summary>
+public interface IMoonPhaseChangedRelicEffect : ITurnPhaseTimingRelicEffect
+{
+}

@@ -1,0 +1,4 @@
+public interface IMultiplyMagicPowerRelicEffect : IRelicEffect
+{
+	int GetMagicPowerMultiplier();
+}

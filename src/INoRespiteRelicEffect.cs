@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks a relic under which enemy waves come without a respite turn between them.
+/// </summary>
+public interface INoRespiteRelicEffect : IRelicEffect
+{
+}

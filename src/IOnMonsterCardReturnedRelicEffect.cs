@@ -1,0 +1,6 @@
+using System.Collections;
+
+public interface IOnMonsterCardReturnedRelicEffect : IRelicEffect
+{
+	IEnumerator OnMonsterCardReturned(OnMonsterCardReturnedRelicEffectParams relicEffectParams, ICoreGameManagers coreGameManagers);
+}

@@ -1,0 +1,4 @@
+public interface IOverrideDraftRarityRelicEffect : IRelicEffect
+{
+	CollectableRarity GetRarityOverride();
+}

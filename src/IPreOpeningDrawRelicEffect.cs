@@ -1,0 +1,8 @@
+using System.Collections;
+
+public interface IPreOpeningDrawRelicEffect : IRelicEffect
+{
+	bool TestEffectOnPreOpeningDraw(RelicEffectParams relicEffectParams, ICoreGameManagers coreGameManagers);
+
+	IEnumerator ApplyEffectOnPreOpeningDraw(RelicEffectParams relicEffectParams, ICoreGameManagers coreGameManagers);
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks an object that DepInjector hands to every client.
+/// </summary>
+public interface IProvider
+{
+}

@@ -1,0 +1,6 @@
+public interface IRelicAcquireRelicEffect : IRelicEffect
+{
+	void OnRelicAcquired(RelicEffectParams relicEffectParams);
+
+	void OnRelicRemoved(RelicEffectParams relicEffectParams);
+}

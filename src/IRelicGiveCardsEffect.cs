@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public interface IRelicGiveCardsEffect : IRelicEffect
+{
+	List<CardData> GetAllPossibleCardsGivenByRelic(SaveManager saveManager);
+}

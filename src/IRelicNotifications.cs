@@ -1,0 +1,4 @@
+public interface IRelicNotifications
+{
+	void RelicTriggeredNotification(RelicState relicState, IRelicEffect relicEffect);
+}

@@ -1,0 +1,4 @@
+public interface IRoomSelectionNotifications
+{
+	void RoomSelectionChanged(int prevSelection, int newSelection, RoomState.SelectionMode mode);
+}

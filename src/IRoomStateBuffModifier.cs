@@ -1,0 +1,4 @@
+public interface IRoomStateBuffModifier : IRoomStateModifier
+{
+	int GetModifiedBuff();
+}

@@ -1,0 +1,4 @@
+public interface IRoomStateEnergyModifier : IRoomStateModifier
+{
+	int GetModifiedEnergy();
+}

@@ -1,0 +1,4 @@
+public interface IRoomStateHandSizeModifier : IRoomStateModifier
+{
+	int GetModifiedHandSize();
+}

@@ -1,0 +1,4 @@
+public interface IRoomStateOnStatusEffectAppliedModifier : IRoomStateModifier
+{
+	void OnStatusEffectAppliedModification(CharacterState affectedCharacter, string statusId, CharacterState.AddStatusEffectParams addStatusEffectParams, ICoreGameManagers coreGameManagers);
+}

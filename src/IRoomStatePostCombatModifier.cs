@@ -1,0 +1,6 @@
+using System.Collections;
+
+public interface IRoomStatePostCombatModifier : IRoomStateModifier
+{
+	IEnumerator PostCombat(RoomState room, ICoreGameManagers coreGameManagers);
+}

@@ -1,0 +1,8 @@
+using System.Collections;
+
+public interface IRoomStatePreCombatModifier : IRoomStateModifier
+{
+	bool CanApplyInPreviewMode { get; }
+
+	IEnumerator PreCombat(RoomState room, ICoreGameManagers coreGameManagers);
+}

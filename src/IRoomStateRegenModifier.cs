@@ -1,0 +1,4 @@
+public interface IRoomStateRegenModifier : IRoomStateModifier
+{
+	int GetModifiedRegen();
+}

@@ -1,0 +1,4 @@
+public interface IRoomStateTriggerCountModifier : IRoomStateModifier
+{
+	int GetTriggerCountModification(CharacterTriggerData.Trigger testTrigger);
+}

@@ -1,0 +1,7 @@
+public enum InputDeviceType
+{
+	None,
+	Mouse,
+	Keyboard,
+	Controller
+}

@@ -1,0 +1,7 @@
+public static class LanguageCodeExtensions
+{
+	public static int GetDisplayOrder(this LanguageManager.LanguageCode languageCode)
+	{
+		return (int)languageCode;
+	}
+}

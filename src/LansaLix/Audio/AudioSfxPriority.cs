@@ -1,0 +1,7 @@
+namespace LansaLix.Audio
+{
+	public enum AudioSfxPriority
+	{
+		Normal
+	}
+}

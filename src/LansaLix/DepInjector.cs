@@ -1,0 +1,130 @@
+using System.Collections.Generic;
+
+namespace LansaLix
+{
+	/// <summary>
+	/// Hands providers to clients. A client hears NewProviderAvailable for every provider already present and
+	/// every one added later, then NewProviderFullyInstalled for it; a removed provider is announced to the
+	/// remaining clients through ProviderRemoved. A provider that is also a client is registered as both.
+	/// </summary>
+	public static class DepInjector
+	{
+		private static readonly List<IProvider> providers = new List<IProvider>();
+		private static readonly List<IClient> clients = new List<IClient>();
+
+		public static void AddProvider(IProvider provider)
+		{
+			if (provider == null || providers.Contains(provider))
+			{
+				return;
+			}
+
+			providers.Add(provider);
+
+			List<IClient> listeners = new List<IClient>(clients);
+			foreach (IClient client in listeners)
+			{
+				if (clients.Contains(client) && providers.Contains(provider))
+				{
+					client.NewProviderAvailable(provider);
+				}
+			}
+
+			if (provider is IClient providerAsClient)
+			{
+				AddClient(providerAsClient);
+			}
+
+			foreach (IClient client in listeners)
+			{
+				if (clients.Contains(client) && providers.Contains(provider))
+				{
+					client.NewProviderFullyInstalled(provider);
+				}
+			}
+		}
+
+		public static void AddClient(IClient client)
+		{
+			if (client == null || clients.Contains(client))
+			{
+				return;
+			}
+
+			clients.Add(client);
+
+			List<IProvider> present = new List<IProvider>(providers);
+			foreach (IProvider provider in present)
+			{
+				if (clients.Contains(client) && providers.Contains(provider))
+				{
+					client.NewProviderAvailable(provider);
+				}
+			}
+			foreach (IProvider provider in present)
+			{
+				if (clients.Contains(client) && providers.Contains(provider))
+				{
+					client.NewProviderFullyInstalled(provider);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Unregisters obj as a client and as a provider; the remaining clients hear ProviderRemoved.
+		/// </summary>
+		public static void Remove<T>(T obj) where T : class
+		{
+			if (obj is IClient client)
+			{
+				clients.Remove(client);
+			}
+
+			if (obj is IProvider provider && providers.Remove(provider))
+			{
+				foreach (IClient remaining in new List<IClient>(clients))
+				{
+					if (clients.Contains(remaining))
+					{
+						remaining.ProviderRemoved(provider);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Sets field and returns true when newProvider is a T; otherwise leaves field as it is.
+		/// </summary>
+		public static bool MapProvider<T>(this IProvider newProvider, ref T field) where T : class
+		{
+			if (newProvider is T mapped)
+			{
+				field = mapped;
+				return true;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Gives newProvider as a T, or null when it is not one (an out argument is always written).
+		/// </summary>
+		public static bool MapProvider<T>(object newProvider, out T field) where T : class
+		{
+			field = newProvider as T;
+			return field != null;
+		}
+
+		/// <summary>
+		/// Puts replacement in field and returns true when field holds removedProvider.
+		/// </summary>
+		public static bool UnmapProvider<T>(this IProvider removedProvider, ref T field, T replacement = null) where T : class
+		{
+			if (field != null && ReferenceEquals(field, removedProvider))
+			{
+				field = replacement;
+				return true;
+			}
+			return false;
+		}
+	}
+}

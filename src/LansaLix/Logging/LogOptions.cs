@@ -1,0 +1,7 @@
+namespace LansaLix.Logging
+{
+	public enum LogOptions
+	{
+		None
+	}
+}

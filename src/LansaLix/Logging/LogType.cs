@@ -1,0 +1,12 @@
+namespace LansaLix.Logging
+{
+	public enum LogType
+	{
+		Debug,
+		Info,
+		Warning,
+		Error,
+		Assert,
+		Exception
+	}
+}

@@ -1,0 +1,12 @@
+namespace LansaLix
+{
+	public enum PlatformFeature
+	{
+		UserLogin,
+		AllowUserSwitching,
+		BackupFiles,
+		AuthTickets,
+		DiscordRedirect,
+		MuteMusicOnTransitions
+	}
+}

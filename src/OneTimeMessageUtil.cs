@@ -1,0 +1,7 @@
+public static class OneTimeMessageUtil
+{
+	public static string GetLocalizedText(OneTimeMessage message)
+	{
+		return ("OneTimeMessage_" + message).Localize();
+	}
+}

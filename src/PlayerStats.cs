@@ -1,0 +1,27 @@
+using System;
+
+/// <summary>
+/// A player's published stats, as the stats service sends them (one JSON object per player).
+/// </summary>
+[Serializable]
+public sealed class PlayerStats
+{
+	public string platformUserId;
+	public string displayName;
+	public int maxAscensionLevel;
+	public int maxScore;
+	public int winCount;
+
+	public int GetStat(PlayerStatFocus.PlayerStatType statType)
+	{
+		switch (statType)
+		{
+			case PlayerStatFocus.PlayerStatType.AscensionLevel:
+				return maxAscensionLevel;
+			case PlayerStatFocus.PlayerStatType.Score:
+				return maxScore;
+			default:
+				return winCount;
+		}
+	}
+}

@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using LansaLix;
+using LansaLix.Logging;
+using UnityEngine;
+
+/// <summary>
+/// Shows the short notices that pop up over units and the pyre. Without rendering, a notice is
+/// logged and kept among the latest ones shown.
+/// </summary>
+public abstract class PopupNotificationManagerBase : MonoBehaviour, IProvider
+{
+	private const int MaxRecentNotifications = 32;
+
+	private readonly Queue<string> recentNotifications = new Queue<string>();
+
+	public IEnumerable<string> RecentNotifications => recentNotifications;
+
+	protected virtual void Start()
+	{
+		DepInjector.AddProvider(this);
+	}
+
+	protected virtual void OnDestroy()
+	{
+		DepInjector.Remove(this);
+	}
+
+	public void ShowNotification(PopupNotificationUI.NotificationData data, CharacterUI source)
+	{
+		if (string.IsNullOrEmpty(data.text))
+		{
+			return;
+		}
+		Record($"{data.source}: {data.text}");
+	}
+
+	public void ShowPyreNotification(float delay, CharacterUI target)
+	{
+		Record("Pyre");
+	}
+
+	private void Record(string notification)
+	{
+		recentNotifications.Enqueue(notification);
+		while (recentNotifications.Count > MaxRecentNotifications)
+		{
+			recentNotifications.Dequeue();
+		}
+		Log.Info(LogGroups.UI, $"{GetType().Name}: {notification}");
+	}
+}

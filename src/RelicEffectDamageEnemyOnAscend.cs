@@ -1,0 +1,22 @@
+/// <summary>
+/// Holds the damage (DamageAmount) for the enemies of a unit that moves up a floor; damage from this relic ignores armor (DamageHelper).
+/// </summary>
+public sealed class RelicEffectDamageEnemyOnAscend : RelicEffectBase
+{
+	public int DamageAmount { get; private set; }
+
+	public override PropDescriptions CreateEditorInspectorDescriptions()
+	{
+		return new PropDescriptions
+		{
+			[RelicEffectFieldNamesHelper.GetFieldName(RelicEffectFieldNames.ParamInt)]
+				= new PropDescription("Damage")
+		};
+	}
+
+	public override void Initialize(RelicState relicState, RelicData relicData, RelicEffectData relicEffectData)
+	{
+		base.Initialize(relicState, relicData, relicEffectData);
+		DamageAmount = relicEffectData.GetParamInt();
+	}
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// The groups the relic effect editor sorts effect classes into.
+/// </summary>
+public enum RelicEffectFieldGroup
+{
+	CardAddGiveRemove
+}

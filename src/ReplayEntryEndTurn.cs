@@ -1,0 +1,10 @@
+using System;
+
+[Serializable]
+public sealed class ReplayEntryEndTurn : ReplayEntry
+{
+	public override ReplayEntryType GetEntryType()
+	{
+		return ReplayEntryType.EndTurn;
+	}
+}

@@ -1,0 +1,6 @@
+public enum SaveManagerUserState
+{
+	NoUser,
+	UserLoading,
+	UserLoaded
+}

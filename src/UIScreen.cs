@@ -1,0 +1,207 @@
+using System.Collections.Generic;
+using LansaLix;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The base of every screen. A screen registers with the screen manager as soon as it has one, and
+/// stays hidden until the manager opens it. It initializes once, the first time CanInitialize holds
+/// while it is open.
+/// </summary>
+public abstract class UIScreen : MonoBehaviour, IClient, IScreen
+{
+	[SerializeField]
+	protected CanvasScaler canvasScaler;
+
+	protected ScreenManager screenManager;
+	protected SoundManager soundManager;
+	protected InputManager inputManager;
+	protected AllGameManagers allGameManagers;
+	protected AssetLoadingManager assetLoadingManager;
+
+	protected readonly List<FocusableNavigationLayer> navigationLayerStack = new List<FocusableNavigationLayer>();
+
+	private bool initialized;
+	private bool registered;
+	private bool screenActive;
+	private bool interactable = true;
+	private bool navigationAllowed = true;
+
+	public abstract ScreenName GetScreenName();
+
+	public virtual ScreenManager.ScreenPriority GetScreenPriority()
+	{
+		return ScreenManager.ScreenPriority.Default;
+	}
+
+	public virtual Hud.State GetHudState()
+	{
+		return Hud.State.NONE;
+	}
+
+	protected virtual void Start()
+	{
+		DepInjector.AddClient(this);
+	}
+
+	protected virtual void OnDestroy()
+	{
+		screenManager?.UnregisterScreen(this);
+		DepInjector.Remove<UIScreen>(this);
+	}
+
+	protected virtual void Update()
+	{
+		TryInitialize();
+	}
+
+	/// <summary>
+	/// Initializes now if the screen is open, not yet initialized and CanInitialize holds.
+	/// </summary>
+	protected void TryInitialize()
+	{
+		if (!initialized && screenActive && CanInitialize())
+		{
+			initialized = true;
+			Initialize();
+		}
+	}
+
+	public virtual void NewProviderAvailable(IProvider newProvider)
+	{
+		DepInjector.MapProvider(newProvider, ref screenManager);
+		DepInjector.MapProvider(newProvider, ref inputManager);
+		DepInjector.MapProvider(newProvider, ref allGameManagers);
+		DepInjector.MapProvider(newProvider, ref assetLoadingManager);
+	}
+
+	/// <summary>
+	/// Registration waits until CanRegister holds, after every manager the screen maps has had its
+	/// turn. A screen that the manager doesn't open at once is hidden.
+	/// </summary>
+	public virtual void NewProviderFullyInstalled(IProvider newProvider)
+	{
+		if (!registered && CanRegister())
+		{
+			registered = true;
+			screenManager.RegisterScreen(this);
+			if (!screenManager.GetScreenActive(GetScreenName()))
+			{
+				screenActive = false;
+				gameObject.SetActive(false);
+			}
+		}
+	}
+
+	protected virtual bool CanRegister()
+	{
+		return screenManager != null;
+	}
+
+	public virtual void ProviderRemoved(IProvider removeProvider)
+	{
+		DepInjector.UnmapProvider(removeProvider, ref screenManager);
+		DepInjector.UnmapProvider(removeProvider, ref inputManager);
+		DepInjector.UnmapProvider(removeProvider, ref allGameManagers);
+		DepInjector.UnmapProvider(removeProvider, ref assetLoadingManager);
+	}
+
+	protected virtual bool CanInitialize()
+	{
+		return screenManager != null;
+	}
+
+	protected virtual void Initialize()
+	{
+	}
+
+	public bool IsInitialized()
+	{
+		return initialized;
+	}
+
+	public bool IsScreenActive()
+	{
+		return screenActive;
+	}
+
+	public virtual void SetScreenActive(bool active)
+	{
+		screenActive = active;
+		gameObject.SetActive(active);
+	}
+
+	public bool IsInteractable()
+	{
+		return interactable;
+	}
+
+	public virtual void SetScreenInteractable(bool setInteractable)
+	{
+		interactable = setInteractable;
+		ToggleScreenNavigation(setInteractable);
+	}
+
+	protected virtual void ToggleScreenNavigation(bool canNavigate)
+	{
+		navigationAllowed = canNavigate;
+	}
+
+	public bool AllowUINavigation()
+	{
+		return screenActive && interactable && navigationAllowed;
+	}
+
+	/// <summary>
+	/// A layer pushed over the screen (an open dialog) takes the focus until it is popped.
+	/// </summary>
+	protected void PushNavigationLayer(FocusableNavigationLayer layer)
+	{
+		navigationLayerStack.Remove(layer);
+		navigationLayerStack.Add(layer);
+	}
+
+	protected void PopNavigationLayer(FocusableNavigationLayer layer)
+	{
+		navigationLayerStack.Remove(layer);
+	}
+
+	public bool IsLayerNavigatable(FocusableNavigationLayer layer)
+	{
+		return navigationLayerStack.Count == 0 ? AllowUINavigation() : navigationLayerStack[navigationLayerStack.Count - 1] == layer;
+	}
+
+	/// <summary>
+	/// A screen that blocks interactions keeps input from the screens below it.
+	/// </summary>
+	public virtual bool DoesBlockInteractions()
+	{
+		return GetScreenPriority() != ScreenManager.ScreenPriority.Bottom;
+	}
+
+	/// <summary>
+	/// Completes the screen: the manager closes it and runs its completion callbacks.
+	/// </summary>
+	public virtual void Close()
+	{
+		screenManager?.SetScreenActive(GetScreenName(), false);
+	}
+
+	public virtual void OnLanguageChanged()
+	{
+	}
+
+	public virtual void OnInputModeChanged(InputDeviceType deviceID, InputDeviceType previousdeviceID)
+	{
+	}
+
+	public virtual IGameUIComponent GetDefaultGameUISelectable()
+	{
+		return navigationLayerStack.Count > 0 ? navigationLayerStack[navigationLayerStack.Count - 1].GetDefaultGameSelectable() : null;
+	}
+
+	public virtual bool ApplyScreenInput(CoreInputControlMapping mapping, IGameUIComponent triggeredUI, InputManager.Controls triggeredMappingID)
+	{
+		return false;
+	}
+}

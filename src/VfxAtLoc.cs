@@ -1,0 +1,71 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// A visual effect and the place it appears: on a character or over its room.
+/// </summary>
+[Serializable]
+public sealed class VfxAtLoc
+{
+	public enum Location
+	{
+		CharacterFloor,
+		CharacterCenter,
+		CharacterHead,
+		RoomCenter
+	}
+
+	/// <summary>
+	/// What a location is relative to, as flags, so that a field can allow several.
+	/// </summary>
+	[Flags]
+	public enum LocAttr
+	{
+		None = 0,
+		Character = 1,
+		Room = 2,
+		All = Character | Room
+	}
+
+	/// <summary>
+	/// Which way the effect faces: as the character does, or always one way.
+	/// </summary>
+	public enum Facing
+	{
+		Character,
+		Left,
+		Right
+	}
+
+	[SerializeField]
+	private GameObject vfxPrefab;
+
+	[SerializeField]
+	private Location spawnLocation;
+
+	[SerializeField]
+	private Facing facing;
+
+	public Location GetSpawnLocation()
+	{
+		return spawnLocation;
+	}
+
+	public Facing GetFacing()
+	{
+		return facing;
+	}
+
+	/// <summary>
+	/// The same prefab serves a character facing either way; GetFacing gives its rotation.
+	/// </summary>
+	public GameObject GetVfxPrefab(float characterFacing = 1f)
+	{
+		return vfxPrefab;
+	}
+
+	public bool IsEmpty()
+	{
+		return vfxPrefab == null;
+	}
+}

@@ -1,0 +1,6 @@
+public enum VictorySectionState
+{
+	NotReached,
+	TrueFinalBoss,
+	Victory
+}

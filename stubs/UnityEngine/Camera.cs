@@ -1,0 +1,7 @@
+// Stand-in for the game engine (UnityEngine): a camera (nothing is rendered).
+namespace UnityEngine
+{
+	public sealed class Camera : Behaviour
+	{
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in for the game engine (UnityEngine): a shader asset.
+namespace UnityEngine
+{
+	public sealed class Shader : Object
+	{
+	}
+}
