@@ -8,7 +8,7 @@ using UnityEngine;
 /// so other clients can receive it in turn. The core subset lives in a separate struct that only
 /// counts as ready once every one of its fields is set.
 /// </summary>
-public sealed class AllGameManagers : MonoBehaviour, global::IProvider, global::IClient, ISystemManagers, IHasUnityObjectNullCheck {
+public sealed partial class AllGameManagers : MonoBehaviour, global::IProvider, global::IClient, ISystemManagers, IHasUnityObjectNullCheck {
     [SerializeField]
     [AssertNotNull]
     private AllGameData allGameData;
@@ -68,10 +68,6 @@ public sealed class AllGameManagers : MonoBehaviour, global::IProvider, global::
 
     public RelicManager GetRelicManager() {
         return relicManager;
-    }
-
-    public PlayerManager GetPlayerManager() {
-        return playerManager;
     }
 
     public StatusEffectManager GetStatusEffectManager() {

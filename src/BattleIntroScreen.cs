@@ -100,19 +100,19 @@ public sealed class BattleIntroScreen : UIScreen
 	{
 		base.NewProviderAvailable(newProvider);
 
-		if (DepInjector.MapProvider(newProvider, out saveManager))
+		if (DepInjector.MapProvider(newProvider, ref saveManager))
 		{
 			// Preload starts once the save manager is available. Initialize is blocked until its
 			// callback sets loadingDone.
 			PreloadScenes();
 		}
 
-		DepInjector.MapProvider(newProvider, out soundManager);
-		DepInjector.MapProvider(newProvider, out relicManager);
+		DepInjector.MapProvider(newProvider, ref soundManager);
+		DepInjector.MapProvider(newProvider, ref relicManager);
 		
 		// The status effect manager may arrive after the relic UIs were populated, so it is
 		// applied again here.
-		if (DepInjector.MapProvider(newProvider, out statusEffectManager))
+		if (DepInjector.MapProvider(newProvider, ref statusEffectManager))
 		{
 			SetStatusEffectManagerOnRelicUIs();
 		}

@@ -132,6 +132,13 @@ public sealed class CardEffectData : ICardEffectDataOrState
 	private VfxAtLoc appliedVFX;
 
 	/// <summary>
+	/// Used when the data is read, so that the field defaults above apply.
+	/// </summary>
+	private CardEffectData()
+	{
+	}
+
+	/// <summary>
 	/// An effect made in code rather than authored, aimed at a team with a character and an
 	/// upgrade as its parameters.
 	/// </summary>

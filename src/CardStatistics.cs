@@ -32,7 +32,6 @@ public sealed class CardStatistics : MonoBehaviour, IProvider, IClient
 
 	private SaveManager saveManager;
 
-	private readonly Dictionary<TrackedValueType, int> statsThisTurn = new Dictionary<TrackedValueType, int>();
 	private readonly Dictionary<TrackedValueType, int> statsThisBattle = new Dictionary<TrackedValueType, int>();
 	private readonly Dictionary<CardType, int> cardsPlayedThisTurnByType = new Dictionary<CardType, int>();
 	private readonly Dictionary<CardState, int> cardPlayedCosts = new Dictionary<CardState, int>();
@@ -69,7 +68,6 @@ public sealed class CardStatistics : MonoBehaviour, IProvider, IClient
 			return;
 		}
 
-		Add(statsThisTurn, trackedValue, amount);
 		Add(statsThisBattle, trackedValue, amount);
 		if (trackedValue == TrackedValueType.TimesPlayed && cardState != null)
 		{
@@ -141,7 +139,6 @@ public sealed class CardStatistics : MonoBehaviour, IProvider, IClient
 
 	public void UpdateStatsForNextTurn()
 	{
-		statsThisTurn.Clear();
 		cardsPlayedThisTurnByType.Clear();
 		attackDamageDealt = 0;
 	}

@@ -1,11 +1,10 @@
 /// <summary>
-/// The card is played by being discarded rather than from the hand.
+/// An infusion the player mixes in hand: it stays in hand rather than being discarded.
 /// </summary>
 public sealed class CardTraitInfusion : CardTraitState
 {
-	public override bool GetIsPlayableFromHand(CardManager cardManager, RoomManager roomManager, out CommonSelectionBehavior.SelectionError selectionError)
+	public override bool GetIsDiscardable()
 	{
-		selectionError = CommonSelectionBehavior.SelectionError.Unplayable;
 		return false;
 	}
 }

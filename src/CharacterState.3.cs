@@ -243,7 +243,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 		yield break;
 	}
 
-	public IEnumerator Sacrifice(CardState damageSourceCard, bool ignoreTriggers = false, bool doNotFullyRemove = false, CharacterState attacker = null)
+	public IEnumerator Sacrifice(CardState damageSourceCard = null, bool ignoreTriggers = false, bool doNotFullyRemove = false, CharacterState attacker = null)
 	{
 		this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
 		// Sacrifice flags, zero HP and the sacrificing card are all set before any trigger runs,

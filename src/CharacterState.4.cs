@@ -767,7 +767,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
                                     if (!triggerState.GetTriggerData().GetOnlyTriggerIfEquipped() || GetHasEquipment())
                                     {
                                         // test effect condition etc
-                                        if (GetSpawnPoint(false) == null || combatManager.TestEffects(triggerState.GetEffects(true), GetCurrentRoom(false).GetRoomIndex(), targetingRoomIndices: null, this, null, null, out CommonSelectionBehavior.SelectionError effectNotExecutedReason))
+                                        if (GetSpawnPoint(false) == null || combatManager.TestEffects(triggerState.GetEffects(true), GetCurrentRoom(false).GetRoomIndex(), playedCard: null, this, null, null, out CommonSelectionBehavior.SelectionError effectNotExecutedReason))
                                         {
                                             // Marked as fired before any yield, so a re-entrant
                                             // call during this trigger's effects sees it as
@@ -782,7 +782,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
                                                 {
                                                     if (!PreviewMode)
                                                     {
-                                                        DoMovementAttacking(0, ActiveTiming.UnitAttackDuration, MovementActionType.ResolvePostCombat, attackType: CharacterUI.Anim.Attack);
+                                                        DoMovementAttacking(0, ActiveTiming.UnitAttackDuration, MovementActionType.ResolvePostCombat, anim: CharacterUI.Anim.Attack);
                                                         PlayCharacterSound("Combat_Resolve");
                                                     }
                                                     hasFiredPostCombatTriggerAnimation = true;
@@ -791,7 +791,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 
                                             if (PreviewMode == false && trigger == CharacterTriggerData.Trigger.OnTurnBegin)
                                             {
-                                                DoMovementAttacking(0, ActiveTiming.UnitAttackDuration, MovementActionType.ResolveTurnBegin, attackType: CharacterUI.Anim.Attack);
+                                                DoMovementAttacking(0, ActiveTiming.UnitAttackDuration, MovementActionType.ResolveTurnBegin, anim: CharacterUI.Anim.Attack);
                                             }
 
                                             int roomIndex = GetCurrentRoomIndex();
@@ -936,7 +936,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
         if (isReplayable)
         {
             yield return relicManager.ApplyCharacterTriggerRelicEffect(trigger, this, paramInt, paramInt2, fireTriggersData?.paramString);
-            RoomState room = GetCurrentRoom(targetAlternativeLocation: true);
+            RoomState room = GetCurrentRoom(allowLastKnownRoom: true);
             if (room != null)
             {
                 yield return room.OnCharacterTriggerModification(trigger, this, fireTriggersData, allGameManagers.GetCoreManagers());
@@ -1027,7 +1027,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
         if (CanDestroyRoom() && oldSpawnPoint != null && oldSpawnPoint.GetRoomOwner() != null)
         {
             yield return roomUI.SetSelectedRoom(oldSpawnPoint.GetRoomOwner().GetRoomIndex());
-            yield return DoAttackAnimation(timingData, isNotEveryAttackAnim: true);
+            yield return DoAttackAnimation(timingData, holdTillAnimCompletes: true);
         }
 
         UpdateRoomRelentlessVfx(newSpawnPoint);

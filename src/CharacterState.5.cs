@@ -62,7 +62,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
         if (anchor != null) {
             if (animate) {
                 var worldData = new WorldMovementData();
-                worldData.Reset(usePathing: true);
+                worldData.Reset(willAnim: true);
                 worldData.position = anchor.GetAnchorPosition();
                 worldData.animationTime = 0.5f;
                 worldData.delay = 0.2f;
@@ -292,7 +292,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
         }
 
         if (combatManager != null) {
-            combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnStatusEffectChanged, paramData: new FireTriggersData { paramString = statusId, paramInt = stack.Count, paramInt2 = stackDelta });
+            combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnStatusEffectChanged, fireTriggersData: new FireTriggersData { paramString = statusId, paramInt = stack.Count, paramInt2 = stackDelta });
 
             if (statusId == "armor") {
                 combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnArmorAdded);
@@ -314,11 +314,11 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
             }
 
             if (statusId == "valor") {
-                combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnValiant, paramData: new FireTriggersData { paramInt = stack.Count });
+                combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnValiant, fireTriggersData: new FireTriggersData { paramInt = stack.Count });
             }
 
             if(statusId == "horde") {
-                combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnTroopAdded, paramData: new FireTriggersData { paramInt = stack.Count, paramInt2 = stackDelta });
+                combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnTroopAdded, fireTriggersData: new FireTriggersData { paramInt = stack.Count, paramInt2 = stackDelta });
             }
 
             if (statusId == "silenced") {
@@ -420,7 +420,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
             }
 
         }
-        combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnStatusEffectChanged, paramData: new FireTriggersData { paramString = statusId, paramInt = statusEffect.Count, paramInt2 = -stackDelta });
+        combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnStatusEffectChanged, fireTriggersData: new FireTriggersData { paramString = statusId, paramInt = statusEffect.Count, paramInt2 = -stackDelta });
 
         if (statusId == "cooldown") {
             // Mirrors the add path: ability becomes available only on the transition from some
@@ -434,7 +434,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
         }
 
         if(statusId == "horde") {
-            combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnTroopRemoved, paramData: new FireTriggersData { paramInt = statusEffect.Count, paramInt2 = stackDelta});
+            combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnTroopRemoved, fireTriggersData: new FireTriggersData { paramInt = statusEffect.Count, paramInt2 = stackDelta});
         }
 
         if(statusId == "silenced" && oldCount > 0 && statusEffect.Count <= 0) {

@@ -35,7 +35,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 		yield return tfbInCurrentRoom.RemoveCharacterInner(death, vanishUnit, activeList, removeList, roomUI, isLastDeathInSet, ignoreTriggers, doNotFullyRemove, fireRemovedSignal);
 		// The current-room instance must already be in InRemoveList before the first-room instance
 		// is detached.
-		TaskUtils.Assert(tfbInCurrentRoom.IsDestroyed(CharacterState.DestroyedState.InRemoveList), "tfbInCurrentRoom.IsDestroyed(CharacterState.DestroyedState.InRemoveList)", "TitanClient/Assets/Scripts/CharacterState.cs", 147);
+		TaskUtils.Assert(tfbInCurrentRoom.destroyedState >= CharacterState.DestroyedState.InRemoveList, "tfbInCurrentRoom.IsDestroyed(CharacterState.DestroyedState.InRemoveList)", "TitanClient/Assets/Scripts/CharacterState.cs", 147);
 		// The first-room instance holds the mesh (see GetCharacterStateThatHasMesh), so it is
 		// handled separately when the boss dies in a later room.
 		if (tfbInCurrentRoom != tfbInFirstRoom)
@@ -215,7 +215,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 		yield break;
 	}
 
-	private IEnumerator ApplyHarvestTriggers(SpawnPoint spawnPoint, bool runTriggerQueue)
+	private IEnumerator ApplyHarvestTriggers(SpawnPoint spawnPoint, bool runTriggerQueue = true)
 	{
 		// Queues one OnAllyDeath trigger for each occupied spawn point in the owner room that
 		// shares the dying unit's tag. Empty points add nothing.
@@ -338,7 +338,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 		return this.CreateMovementDoneToken(callback);
 	}
 
-	public CharacterState.MovementDoneToken DoMovementBackgroundOut(float timeFade, int sortingOrder, CharacterState.MovementDoneCallback callback = null)
+	public CharacterState.MovementDoneToken DoMovementBackgroundOut(float timeFade, int sortingOrder = 0, CharacterState.MovementDoneCallback callback = null)
 	{
 		this.CheckTransitionValidity(CharacterState.MovementState.Idle | CharacterState.MovementState.Background | CharacterState.MovementState.BackgroundOut, CharacterState.MovementState.BackgroundOut);
 		if (this.movementStateCur.State == CharacterState.MovementState.BackgroundOut)

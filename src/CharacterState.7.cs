@@ -816,11 +816,11 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 		yield return ApplyHarvestTriggers(GetSpawnPoint());
 		
 		CombatManager combatManager = this.allGameManagers.GetCoreManagers().GetCombatManager();
-		combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnReanimated, null,  true, overrideValueCheck: true);
+		combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnReanimated, null,  true, canFireTriggers: true);
 
 		var fireTrigData = new FireTriggersData();
 		fireTrigData.paramInt = 1;
-		combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnDeath, null, true, overrideValueCheck: true, fireTriggersData: fireTrigData);
+		combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnDeath, null, true, canFireTriggers: true, fireTriggersData: fireTrigData);
 
 		// same as trigger block in damage
 		yield return roomManager.UpdateTrainRoomAttachments();

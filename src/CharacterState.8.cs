@@ -41,7 +41,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
             characterState = setCharacterState;
             hasAllowed = false;
             
-            if (!onlyIfDestroyed || characterState.destroyedState != DestroyedState.NotDestroyed) {
+            if (!onlyIfDestroyed || characterState.destroyedState != DestroyedState.None) {
                 bool prev = characterState.SetAllowDestroyedAccess(true);
                 // If access was already allowed, this scope leaves it on when it ends. That way
                 // nested scopes do not turn it off for an outer one.

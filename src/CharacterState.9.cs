@@ -26,6 +26,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
     Off,
     Calculating,
     On,
+    Temporary,
   }
 
   public enum DamageShake

@@ -589,7 +589,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 
         foreach (StatusEffectStackData statusEffect in statusEffectUpgrades)
         {
-            yield return RemoveStatusEffect(statusEffect.statusId, statusEffect.count);
+            RemoveStatusEffect(statusEffect.statusId, statusEffect.count);
         }
         yield return combatManager.RunTriggerQueue();
         // Removing status stacks may strip starting statuses too, so the starting set is applied
@@ -794,7 +794,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
                     // A lost-deathwish trigger fires once as it is removed, before RemoveAt.
                     if (characterTriggerState.GetTrigger() == CharacterTriggerData.Trigger.OnDeathwishLost)
                     {
-                        yield return combatManager.QueueAndRunTrigger(this, characterTriggerState.GetTrigger(), null, true, true, postSimulationState: characterTriggerState);
+                        yield return combatManager.QueueAndRunTrigger(this, characterTriggerState.GetTrigger(), null, true, true, exclusiveTrigger: characterTriggerState);
                     }
 
                     triggers.RemoveAt(i);

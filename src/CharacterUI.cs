@@ -1,5 +1,15 @@
+using System;
+using System.Collections.Generic;
+using LansaLix;
+using TMPro;
 using UnityEngine;
 
+/// <summary>
+/// A unit on the train: its name, attack, health and status effects. Its object is named after the
+/// unit, so the player can click it as a target. Animations end at once: each callback runs as soon
+/// as the animation starts, since nothing is drawn.
+/// </summary>
+[RequireComponent(typeof(GameUISelectableButton))]
 public class CharacterUI : MonoBehaviour
 {
 	public enum Anim
@@ -8,5 +18,304 @@ public class CharacterUI : MonoBehaviour
 		Attack,
 		Hit,
 		Death,
+	}
+
+	public enum AnimNote
+	{
+		VfxLinesStart,
+		VfxLinesStop,
+		BossSpellCast,
+		TakeDamage,
+	}
+
+	public enum EffectVfxReason
+	{
+		None,
+	}
+
+	[SerializeField]
+	private TextMeshProUGUI nameLabel;
+
+	[SerializeField]
+	private TextMeshProUGUI statusLabel;
+
+	[SerializeField]
+	private HealthBarUI healthBarUI;
+
+	[SerializeField]
+	private PrimaryAbilityDisplay primaryAbilityDisplay;
+
+	private CharacterState character;
+	private bool visible = true;
+	private bool highlighted;
+	private bool allowDestroyedAccess;
+	private CharacterState.DestroyedState destroyedState;
+	private readonly List<CardUpgradeData> equipment = new List<CardUpgradeData>();
+
+	public void Setup(CharacterState setCharacter, AllGameManagers allGameManagers, Camera mainCamera)
+	{
+		character = setCharacter;
+		name = setCharacter.GetName();
+		nameLabel.SetTextSafe(setCharacter.GetName());
+		ApplyStateToUI(setCharacter, null);
+	}
+
+	public CharacterState GetCharacterState()
+	{
+		return character;
+	}
+
+	public HealthBarUI GetHealthBarUI()
+	{
+		return healthBarUI;
+	}
+
+	public PrimaryAbilityDisplay GetPrimaryAbilityDisplay()
+	{
+		return primaryAbilityDisplay;
+	}
+
+	/// <summary>
+	/// Shows the unit's health, attack and status effects as they are now. The amount is what the
+	/// last change did (int.MaxValue when nothing is to be shown of it).
+	/// </summary>
+	public void ApplyStateToUI(CharacterState state, PopupNotificationManager popupNotificationManager, int amount = int.MaxValue, bool isDamage = true, bool showNotification = true, RelicState sourceRelicState = null)
+	{
+		healthBarUI.SetHealth(state.GetHP(), state.GetStatusEffectStacks("armor"), state.GetMaxHP(), state.GetStatusEffectStacks("armor") != 0);
+		primaryAbilityDisplay.Set(state.GetAttackDamage() > 0, state.GetAttackDamage(), 1, state.GetAttackDamage(), PrimaryAbilityDisplay.AttackColor.Normal);
+		RefreshIcons(state);
+	}
+
+	public void RefreshIcons(CharacterState state)
+	{
+		List<CharacterState.StatusEffectStack> stacks = new List<CharacterState.StatusEffectStack>();
+		state.GetStatusEffects(ref stacks, false);
+		List<string> statuses = new List<string>();
+		foreach (CharacterState.StatusEffectStack stack in stacks)
+		{
+			statuses.Add($"{stack.State.GetStatusId()} {stack.Count}");
+		}
+		statusLabel.SetTextSafe(string.Join(", ", statuses));
+	}
+
+	public void RefreshStatsVisibility(CharacterState state)
+	{
+		ApplyStateToUI(state, null);
+	}
+
+	public void RefreshUnitAbilityUI(CharacterState state)
+	{
+	}
+
+	public void AddAbility(CharacterState state)
+	{
+	}
+
+	public void RemoveAbility(CharacterState state)
+	{
+	}
+
+	public void AddEquipment(CharacterState state, CardUpgradeData equipmentData)
+	{
+		equipment.Add(equipmentData);
+	}
+
+	public void RemoveEquipment(CharacterState state, CardUpgradeData equipmentData)
+	{
+		equipment.Remove(equipmentData);
+	}
+
+	public void ShowEquipment(CharacterState state, CardState equipmentCard)
+	{
+	}
+
+	public void AddStatusEffect(CharacterState state, CharacterState.StatusEffectStack stack, int stackDelta, PopupNotificationManager popupNotificationManager, bool spawnEffect, RelicState sourceRelicState)
+	{
+		RefreshIcons(state);
+	}
+
+	public void RemoveStatusEffect(CharacterState state, CharacterState.StatusEffectStack stack, int stackDelta, PopupNotificationManager popupNotificationManager, RelicState sourceRelicState)
+	{
+		RefreshIcons(state);
+	}
+
+	public void SetVisible(bool setVisible)
+	{
+		visible = setVisible;
+	}
+
+	public bool IsVisible()
+	{
+		return visible;
+	}
+
+	public void SetHighlightVisible(bool show, SelectionStyle style)
+	{
+		highlighted = show;
+	}
+
+	public void SetAllowDestroyedAccess(bool allow)
+	{
+		allowDestroyedAccess = allow;
+	}
+
+	public void SetDestroyedState(CharacterState.DestroyedState state)
+	{
+		destroyedState = state;
+	}
+
+	public void SetShowMaxAttack(CharacterState state, bool show)
+	{
+		primaryAbilityDisplay.SetShowMaxAttack(show);
+	}
+
+	public void ToggleCharacterHover(bool showMaxHp, CharacterState state)
+	{
+		healthBarUI.SetShowMaxHp(showMaxHp);
+	}
+
+	public void UpdatePreviewState(CharacterState state)
+	{
+	}
+
+	public void ToggleAscendDescendPreview(int bumpAmount)
+	{
+	}
+
+	public void SetPyreHeart(Color? characterColor)
+	{
+	}
+
+	public void SetTriggersDirty()
+	{
+	}
+
+	public void DisplayCheatIds(bool show)
+	{
+	}
+
+	public void DoAttackAnimation(float facing, float beforeStrikeTime, float afterStrikeTime, CharacterState.MovementActionType movementActionType, Action callback, Anim anim = Anim.Attack)
+	{
+		callback?.Invoke();
+	}
+
+	public void DoDamageAnimation(CharacterState state, float facing, float timeHitReact, float pctTimeMoveBack, float distHitReactBack, Action callback)
+	{
+		callback?.Invoke();
+	}
+
+	public void DoDeathAnimation(float facing, float deathSlideTiming, float deathSlideBackwardsDist, float dissolveDuration, BalanceData balanceData, Action callback)
+	{
+		callback?.Invoke();
+	}
+
+	public void DoDeathDissolve(float delay, float duration, int steps, Action callback)
+	{
+		callback?.Invoke();
+	}
+
+	public void MoveToBackground(float timeFade, float fadeAlpha, float fadeDetailsAlpha, float fadeGrayscale, float distFadeZ, Action callback)
+	{
+		callback?.Invoke();
+	}
+
+	public void MoveToForeground(float timeFade, int sortingOrder, Action callback)
+	{
+		callback?.Invoke();
+	}
+
+	public void DoExecuteActionAnimation(Anim anim)
+	{
+	}
+
+	public void DoIdleAnimation()
+	{
+	}
+
+	public void PlayIdleWithoutSetup(CharacterState state)
+	{
+	}
+
+	public void DoSpriteFadeout(float duration = 0f, bool fadeOut = false, float delay = 0f)
+	{
+	}
+
+	public void SetDetailsAlpha(float alpha)
+	{
+	}
+
+	public void SetSortingLayer(string sortingLayer)
+	{
+	}
+
+	public void OnAnimEvent(AnimNote note)
+	{
+	}
+
+	public void PlayTriggerVFX(CharacterTriggerState triggerState)
+	{
+	}
+
+	public void ShowEffectVFX(CharacterState state, VfxAtLoc vfx, int appliedVfxId = 0, EffectVfxReason reason = EffectVfxReason.None)
+	{
+	}
+
+	public void ShowStatusEffectAffectedVFX(CharacterState state, VfxAtLoc vfx)
+	{
+	}
+
+	public void ShowStatusEffectTriggeredVFX(CharacterState state, StatusEffectState statusEffect)
+	{
+	}
+
+	public void RemoveAllPersistentVFX()
+	{
+	}
+
+	public void UpdateClipBottom(CharacterState state, CameraControls gameCamera, RoomManager roomManager)
+	{
+	}
+
+	public void UpdateDissolveEffect()
+	{
+	}
+
+	public void UpdateGradientEffect()
+	{
+	}
+
+	public void GetVfxPositions(List<Vector3> positions, VfxAtLoc.Location location)
+	{
+		positions.Add(transform.position);
+	}
+
+	public Vector3 GetProjectileHitPt()
+	{
+		return transform.position;
+	}
+
+	/// <summary>
+	/// Where a projectile leaves this unit: the first point of the given location on it.
+	/// </summary>
+	public Vector3 GetProjectileStartPt(VfxAtLoc.Location position)
+	{
+		List<Vector3> positions = new List<Vector3>();
+		GetVfxPositions(positions, position);
+		return positions.Count > 0 ? positions[0] : transform.position;
+	}
+
+	public bool ShouldUseTeleportSeparationDist()
+	{
+		return false;
+	}
+
+	public float GetTeleportSeparationDist()
+	{
+		return 0f;
+	}
+
+	public static Quaternion GetVfxRotation(float spawnFacing, float attackerFacing)
+	{
+		return spawnFacing * attackerFacing < 0f ? Quaternion.Euler(0f, 180f, 0f) : Quaternion.identity;
 	}
 }

@@ -1,5 +1,20 @@
 using UnityEngine;
 
+/// <summary>
+/// Swaps its object's colour between a default and an alternative one.
+/// </summary>
 public class ColorSwapper : MonoBehaviour
 {
+	[SerializeField]
+	private Color defaultColor = Color.white;
+
+	[SerializeField]
+	private Color alternativeColor = Color.white;
+
+	private bool useAlternative;
+
+	public void SetAlternativeColor(bool alternative)
+	{
+		useAlternative = alternative;
+	}
 }

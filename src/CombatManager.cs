@@ -7,7 +7,7 @@ using LansaLix.Audio;
 using LansaLix.Logging;
 using UnityEngine;
 
-public sealed class CombatManager : MonoBehaviour, IProvider, IClient, ICharacterNotifications
+public sealed partial class CombatManager : MonoBehaviour, IProvider, IClient, ICharacterNotifications
 {
     [SerializeField]
     private AllGameData allGameData;
@@ -1498,11 +1498,11 @@ public sealed class CombatManager : MonoBehaviour, IProvider, IClient, ICharacte
         }
         if (cardEffectState.GetCardEffect() is CardEffectSpawnMonster)
         {
-            dropLocation = this.roomManager.GetFirstEmptyMonsterPointFromBack(selectedRoom);
+            dropLocation = this.roomManager.GetFirstEmptyMonsterPointFromBack(this.roomManager.GetRoom(selectedRoom));
         }
         else if (cardEffectState.GetCardEffect() is CardEffectSpawnHero)
         {
-            dropLocation = this.roomManager.GetFirstEmptyHeroPoint(selectedRoom);
+            dropLocation = this.roomManager.GetFirstEmptyHeroPoint(this.roomManager.GetRoom(selectedRoom));
         }
 
         this.effectsQueue.Enqueue(new CombatManager.EffectQueueData()
@@ -1528,7 +1528,7 @@ public sealed class CombatManager : MonoBehaviour, IProvider, IClient, ICharacte
         ToggleCombatPreviewFromExternalSource();
     }
 
-    public void QueueEffect(CardState cardState, int roomIndex, CharacterState selfTarget, SpawnPoint dropLocation, bool fromPlayedCard, CharacterState characterThatActivatedAbility, CombatManager.ApplyPreEffectsVfxAction onPreEffectsFiredVfx, CombatManager.ApplyEffectsAction onEffectsFired)
+    public void QueueEffect(CardState cardState, int roomIndex = -1, CharacterState selfTarget = null, SpawnPoint dropLocation = null, bool fromPlayedCard = false, CharacterState characterThatActivatedAbility = null, CombatManager.ApplyPreEffectsVfxAction onPreEffectsFiredVfx = null, CombatManager.ApplyEffectsAction onEffectsFired = null)
     {
         this.effectsQueue.Enqueue(new CombatManager.EffectQueueData()
         {
@@ -2086,7 +2086,7 @@ public sealed class CombatManager : MonoBehaviour, IProvider, IClient, ICharacte
         }
     }
 
-    public IEnumerator ApplyCardTriggers(CardTriggerType triggerType, CardState playedCard, bool fireAllMonsterTriggersInRoom, int roomIndex = -1, bool ignoreDeadInTargeting = true, CharacterState triggeredCharacter = null, CharacterState dyingCharacter = null, Action cardTriggerFiredCallback = null, SpawnPoint dropLocation = null, CombatManager.ApplyPreEffectsVfxAction onPreEffectsFiredVfx = null)
+    public IEnumerator ApplyCardTriggers(CardTriggerType triggerType, CardState playedCard, bool fireAllMonsterTriggersInRoom = false, int roomIndex = -1, bool ignoreDeadInTargeting = true, CharacterState triggeredCharacter = null, CharacterState dyingCharacter = null, Action cardTriggerFiredCallback = null, SpawnPoint dropLocation = null, CombatManager.ApplyPreEffectsVfxAction onPreEffectsFiredVfx = null)
     {
         // At deployment (turn 0), card triggers on the disallowed list are skipped.
         if (this.turnCounter == 0 && this.allGameData.GetBalanceData().GetDisallowedDeploymentPhaseCardTriggers().Contains(triggerType))
@@ -2333,7 +2333,7 @@ public sealed class CombatManager : MonoBehaviour, IProvider, IClient, ICharacte
         room.AddCharactersToList(charactersInRoom, Team.Type.Heroes | Team.Type.Monsters);
         foreach (CharacterState character in charactersInRoom)
         {
-            yield return character.ClearStatusEffects(runningAfterPostCombat);
+            yield return character.ResolveTurnEndStatusEffectUpdates(runningAfterPostCombat);
         }
         yield return this.RunTriggerQueue();
     }
@@ -2724,7 +2724,7 @@ public sealed class CombatManager : MonoBehaviour, IProvider, IClient, ICharacte
                                 if (isSweepAttack == false || targetIdx == 0)
                                 {
                                     attackerState.DoMovementAttacking(this.ActiveTiming.UnitAttackWindUpDuration, this.ActiveTiming.UnitAttackDuration, 
-                                        CharacterState.MovementActionType.Attack, movingAgroTarget: null, CharacterUI.Anim.Attack);
+                                        CharacterState.MovementActionType.Attack, callback: null, CharacterUI.Anim.Attack);
                                     projectile = this.SpawnAttackerProjectile(attackerState);
                                 }
                                 yield return this.FlyProjectile(projectile, attackerState, targetIdx, this.unitCombatAttackerCharacters, isSweepAttack);
@@ -3620,9 +3620,9 @@ public sealed class CombatManager : MonoBehaviour, IProvider, IClient, ICharacte
             defenderPostTarget = attackerTransform.position.x + teleportSeparationDist * attackerFacing;
         }
 
-        CharacterState.MovementDoneToken movementDoneAttacker = attackInfo.attacker.DoMovementTeleportingIn(moveDuration: moveDuration, attackTarget, showPulse: true);
+        CharacterState.MovementDoneToken movementDoneAttacker = attackInfo.attacker.DoMovementTeleportingIn(teleportTime: moveDuration, attackTarget, attacker: true);
         CharacterState.MovementDoneToken movementDoneDefender = useDefenderWorldOffset ? 
-            attackInfo.defenderNearest.DoMovementTeleportingIn(moveDuration: moveDuration, defenderPostTarget, showPulse: false) : default;
+            attackInfo.defenderNearest.DoMovementTeleportingIn(teleportTime: moveDuration, defenderPostTarget, attacker: false) : default;
 
         yield return CoreUtil.WaitUntilOrBreak(() => (movementDoneAttacker.IsDone() && movementDoneDefender.IsDone()));
     }

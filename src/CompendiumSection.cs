@@ -19,7 +19,10 @@ public abstract class CompendiumSection : MonoBehaviour, IClient
 
 	private bool initialized;
 
-	protected virtual void Start()
+	/// <summary>
+	/// Runs as the section is first shown, so the managers are there when Open initializes it.
+	/// </summary>
+	protected virtual void Awake()
 	{
 		compendiumScreen = GetComponentInParent<CompendiumScreen>();
 		DepInjector.AddClient(this);

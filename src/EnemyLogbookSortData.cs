@@ -30,6 +30,8 @@ public sealed class EnemyLogbookSortData : GameData
 		public float Scale => scale;
 
 		public List<CharacterData> VariantCharacterDatas => variantCharacterDatas;
+
+		public bool HasMultipleVariants => variantCharacterDatas.Count > 1;
 	}
 
 	[SerializeField]

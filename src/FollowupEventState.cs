@@ -11,7 +11,6 @@ public sealed class FollowupEventState
 	[SerializeField] private FollowupEventData followupEventData;
 	[SerializeField] private string storyEventDataId;
 	[SerializeField] private int distanceQueued;
-	[SerializeField] private bool shown;
 
 	public FollowupEventState(FollowupEventData followupEventData, int distanceQueued)
 	{
@@ -24,20 +23,11 @@ public sealed class FollowupEventState
 
 	public string StoryEventDataId => storyEventDataId;
 
-	public int DistanceQueued => distanceQueued;
-
-	public bool Shown => shown;
-
 	public bool CanShowAfterVictory => followupEventData.CanShowAfterVictory;
 
 	public bool CanShow(SaveManager saveManager)
 	{
-		return !shown && StoryEvent != null && followupEventData.AreConditionsMet(saveManager, distanceQueued);
-	}
-
-	public void SetShown()
-	{
-		shown = true;
+		return StoryEvent != null && followupEventData.AreConditionsMet(saveManager, distanceQueued);
 	}
 
 	public bool LoadFromFile(AllGameData allGameData)

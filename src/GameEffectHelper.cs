@@ -8,8 +8,10 @@ using System.Collections.Generic;
 public static class GameEffectHelper
 {
 	/// <summary>
-	/// Collects the effect's targets into the params and asks the effect whether it can apply. In
-	/// preview mode an effect that can't be previewed still passes, and is then not applied.
+	/// Collects the effect's targets into the params and asks the effect whether it can apply.
+	/// Random targets are picked from the testing stream, so a test leaves the battle's draws as
+	/// they were. In preview mode an effect that can't be previewed still passes, and is then not
+	/// applied.
 	/// </summary>
 	public static bool TestEffect(CardEffectState cardEffectState, CardEffectParams cardEffectParams, ICoreGameManagers coreGameManagers, bool previewMode)
 	{
@@ -23,15 +25,23 @@ public static class GameEffectHelper
 	}
 
 	/// <summary>
-	/// Applies the effect to the targets TestEffect collected, as many times as the effect asks,
-	/// after the pre-effect VFX.
+	/// Applies the effect to the targets TestEffect collected (random ones picked again, from the
+	/// battle's stream, outside preview), as many times as the effect asks, after the pre-effect
+	/// VFX.
 	/// </summary>
 	public static IEnumerator ApplyEffect(CardEffectState cardEffectState, CardEffectParams cardEffectParams, CombatManager.ApplyPreEffectsVfxAction onPreEffectsFiredVfx, ICoreGameManagers coreGameManagers, ISystemManagers sysManagers)
 	{
 		ICardEffect cardEffect = cardEffectState.GetCardEffect();
-		if (cardEffect == null || (coreGameManagers.GetSaveManager().PreviewMode && !cardEffect.CanApplyInPreviewMode))
+		bool previewMode = coreGameManagers.GetSaveManager().PreviewMode;
+		if (cardEffect == null || (previewMode && !cardEffect.CanApplyInPreviewMode))
 		{
 			yield break;
+		}
+		if (!previewMode && cardEffectState.HasRandomTarget(coreGameManagers.GetCombatManager()))
+		{
+			cardEffectParams.targets.Clear();
+			cardEffectParams.targetCards.Clear();
+			TargetHelper.CollectTargets(cardEffectState, cardEffectParams, coreGameManagers);
 		}
 		onPreEffectsFiredVfx?.Invoke(cardEffectState, cardEffectParams);
 		int count = cardEffect.GetEffectApplicationCount(cardEffectState, cardEffectParams, coreGameManagers, sysManagers);

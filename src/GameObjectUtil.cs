@@ -69,9 +69,9 @@ public static class GameObjectUtil
 
 	/// <summary>
 	/// Shows one view per item under container, in item order, and returns the views used. The container's views
-	/// are reused; more are made as copies of the first (or new, when it has none) unless isStatic says the
-	/// container's views are fixed, in which case items beyond them are left out. Views beyond the items are
-	/// cleared and hidden.
+	/// are reused; more are made as copies of the first, unless isStatic says the container's views are fixed, in
+	/// which case items beyond them are left out. A container with no views at all gets new ones. Views beyond the
+	/// items are cleared and hidden.
 	/// </summary>
 	public static List<TView> PopulateViewList<TData, TView>(Component container, IList<TData> items, bool isStatic = false) where TView : Component, IDataView<TData>
 	{

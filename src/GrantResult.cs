@@ -18,6 +18,4 @@ public sealed class GrantResult
 		this.assetName = assetName;
 		this.rewardType = rewardType;
 	}
-
-	public bool IsEmpty => string.IsNullOrEmpty(id);
 }

@@ -70,11 +70,6 @@ public abstract class GrantableRewardData : GameData
 		saveManager = setSaveManager;
 	}
 
-	public string GetRewardTitleKey()
-	{
-		return _rewardTitleKey;
-	}
-
 	/// <summary>
 	/// Fills this reward from an entry drawn from a pool; a costs override replaces the authored
 	/// costs.

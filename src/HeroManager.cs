@@ -43,7 +43,14 @@ public sealed class HeroManager : CharacterManager
 		combatActive = false;
 	}
 
+	public IReadOnlyList<CharacterState> GetAllEnemies()
+	{
+		return characters;
+	}
+
 	#region Boss
+
+	public bool HasBossEnemy => GetOuterTrainBossCharacter() != null;
 
 	public CharacterState GetOuterTrainBossCharacter()
 	{
@@ -295,6 +302,7 @@ public sealed class HeroManager : CharacterManager
 				}
 
 				moves.Add((hero, hero.GetSpawnPoint(), destination));
+				hero.SetSpawnPoint(destination, false, false);
 				hero.MoveUpDownTrain(destination, moves.Count - 1, roomIndex, () => arrivals++);
 			}
 		}
@@ -318,11 +326,12 @@ public sealed class HeroManager : CharacterManager
 	}
 
 	/// <summary>
-	/// The next wave boards; with none left and every hero and boss beaten, the battle is won.
+	/// The next wave boards, after the deployment turn; with none left and every hero and boss
+	/// beaten, the battle is won.
 	/// </summary>
 	public IEnumerator DoEndOfTurn(BalanceData.TimingData timing)
 	{
-		if (!combatActive)
+		if (!combatActive || combatManager.IsPlacementPhase)
 		{
 			yield break;
 		}

@@ -85,7 +85,7 @@ public sealed class InputManager : MonoBehaviour, IProvider, IClient
 		SetInputDeviceMode(device);
 
 		GameInputControlMapping mapping = new GameInputControlMapping(control);
-		Log.Info(LogGroups.UI, $"InputManager: {control} on {(triggeredUI != null ? triggeredUI.ToString() : "nothing")}");
+		Log.Info(LogGroups.UI, $"InputManager: {control} on {(triggeredUI != null ? triggeredUI.gameObject.name : "nothing")}");
 		CoreSignals.ControlMappingTriggered.Dispatch(mapping);
 		if (triggeredUI != null)
 		{

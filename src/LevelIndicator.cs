@@ -1,5 +1,43 @@
+using System;
+using System.Collections;
+using TMPro;
 using UnityEngine;
 
-public class LevelIndicator : MonoBehaviour
+/// <summary>
+/// A clan level: as a number, or as one pip of the level row, filled by the share of the level
+/// reached.
+/// </summary>
+public class LevelIndicator : MonoBehaviour, IDataView<float>
 {
+	[SerializeField]
+	private TextMeshProUGUI levelLabel;
+
+	private float fill;
+
+	public void Set(float fillAmount, int index)
+	{
+		fill = fillAmount;
+	}
+
+	public void Clear()
+	{
+		fill = 0f;
+	}
+
+	public void SetFilled(bool filled)
+	{
+		fill = filled ? 1f : 0f;
+	}
+
+	public void SetLevel(int level)
+	{
+		levelLabel.SetTextSafe(level.ToString());
+	}
+
+	public IEnumerator AnimateChangeLevelCoroutine(int level, BalanceData.ChecklistChangeAnimationTiming timing, Action<Vector3> changeAppliedCallback)
+	{
+		SetLevel(level);
+		changeAppliedCallback?.Invoke(transform.position);
+		yield return CoreUtil.WaitForSecondsOrBreak(timing.changeAnimationSpacing);
+	}
 }

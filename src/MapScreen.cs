@@ -1,15 +1,181 @@
+using System.Collections.Generic;
+using LansaLix;
+using LansaLix.Logging;
+using TMPro;
 using UnityEngine;
 
+/// <summary>
+/// The run's map at the current distance: the player picks a branch where the path splits, takes
+/// the reward nodes on it (one button each, named after the node) and then goes to the battle that
+/// ends the section.
+/// </summary>
 public class MapScreen : UIScreen
 {
+	public enum BranchSelection
+	{
+		Left,
+		Right,
+	}
+
+	[SerializeField]
+	private TextMeshProUGUI distanceLabel;
+
+	[SerializeField]
+	private GameUISelectableButton leftBranchButton;
+
+	[SerializeField]
+	private GameUISelectableButton rightBranchButton;
+
+	[SerializeField]
+	private GameUISelectableButton fightButton;
+
+	[SerializeField]
+	private Transform nodeList;
+
+	[SerializeField]
+	private GameUISelectableButton nodeButtonPrefab;
+
+	private readonly Dictionary<GameUISelectableButton, RewardNodeData> nodeButtons = new Dictionary<GameUISelectableButton, RewardNodeData>();
+	private readonly HashSet<RewardNodeData> takenNodes = new HashSet<RewardNodeData>();
+	private int shownDistance = -1;
+
 	public override ScreenName GetScreenName()
 	{
 		return ScreenName.Map;
 	}
 
-	public enum BranchSelection
+	public override Hud.State GetHudState()
 	{
-		Left,
-		Right,
+		return Hud.State.Visible;
+	}
+
+	public override void SetScreenActive(bool active)
+	{
+		base.SetScreenActive(active);
+		if (active)
+		{
+			Refresh();
+		}
+	}
+
+	private void Refresh()
+	{
+		SaveManager saveManager = allGameManagers?.GetSaveManager();
+		if (saveManager?.GetRunState() == null)
+		{
+			return;
+		}
+		RunState runState = saveManager.GetRunState();
+		if (IsBattleAtCurrentDistanceFought(saveManager))
+		{
+			saveManager.AdvanceToNextDistance();
+		}
+		int distance = runState.GetCurrentDistance();
+		if (distance != shownDistance)
+		{
+			shownDistance = distance;
+			takenNodes.Clear();
+		}
+		int branches = runState.GetNumBranchesAtDistance(distance);
+		int branch = Mathf.Max(0, runState.GetChosenBranchAtDistance(distance));
+		distanceLabel.SetTextSafe($"{distance + 1}/{saveManager.GetRunLength()} branch {branch + 1}/{branches}");
+		leftBranchButton.gameObject.SetActive(branches > 1);
+		rightBranchButton.gameObject.SetActive(branches > 1);
+		leftBranchButton.SetState(branch == (int)BranchSelection.Left ? GameUISelectableButton.State.Activated : GameUISelectableButton.State.Enabled);
+		rightBranchButton.SetState(branch == (int)BranchSelection.Right ? GameUISelectableButton.State.Activated : GameUISelectableButton.State.Enabled);
+
+		foreach (GameUISelectableButton button in nodeButtons.Keys)
+		{
+			Destroy(button.gameObject);
+		}
+		nodeButtons.Clear();
+		foreach (RewardNodeData node in runState.RewardsAtDistance(distance, branch))
+		{
+			GameUISelectableButton button = Instantiate(nodeButtonPrefab, nodeList);
+			button.name = node.name;
+			button.gameObject.SetActive(true);
+			button.interactable = !takenNodes.Contains(node);
+			nodeButtons[button] = node;
+		}
+	}
+
+	/// <summary>
+	/// The map reopens after the battle that ends a section; the run then moves on to the next one.
+	/// </summary>
+	private static bool IsBattleAtCurrentDistanceFought(SaveManager saveManager)
+	{
+		RunState runState = saveManager.GetRunState();
+		return saveManager.GetBattleRecords().Exists(record => record.loopIndex == runState.GetLoopIndex() && record.battleIndex == runState.GetCurrentDistance());
+	}
+
+	public override IGameUIComponent GetDefaultGameUISelectable()
+	{
+		return fightButton;
+	}
+
+	public override bool ApplyScreenInput(CoreInputControlMapping mapping, IGameUIComponent triggeredUI, InputManager.Controls triggeredMappingID)
+	{
+		SaveManager saveManager = allGameManagers.GetSaveManager();
+		if (leftBranchButton.TryTrigger(mapping, triggeredUI, triggeredMappingID))
+		{
+			SelectBranch(saveManager, BranchSelection.Left);
+			return true;
+		}
+		if (rightBranchButton.TryTrigger(mapping, triggeredUI, triggeredMappingID))
+		{
+			SelectBranch(saveManager, BranchSelection.Right);
+			return true;
+		}
+		if (fightButton.TryTrigger(mapping, triggeredUI, triggeredMappingID))
+		{
+			Log.Info(LogGroups.Gameflow, $"MapScreen: to the battle at distance {saveManager.GetCurrentDistance()}");
+			Close();
+			screenManager.ShowScreen(ScreenName.BattleIntro, null);
+			return true;
+		}
+		foreach (KeyValuePair<GameUISelectableButton, RewardNodeData> nodeButton in nodeButtons)
+		{
+			if (nodeButton.Key.TryTrigger(mapping, triggeredUI, triggeredMappingID))
+			{
+				TakeNode(saveManager, nodeButton.Key, nodeButton.Value);
+				return true;
+			}
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// The branch is chosen once its nodes have been taken from; until then the player may switch.
+	/// </summary>
+	private void SelectBranch(SaveManager saveManager, BranchSelection branch)
+	{
+		if (takenNodes.Count > 0)
+		{
+			return;
+		}
+		saveManager.SetCurrentBranch((int)branch);
+		Refresh();
+	}
+
+	private void TakeNode(SaveManager saveManager, GameUISelectableButton button, RewardNodeData node)
+	{
+		takenNodes.Add(node);
+		button.interactable = false;
+		Log.Info(LogGroups.Gameflow, $"MapScreen: take {node.name}");
+		RunState runState = saveManager.GetRunState();
+		int distance = runState.GetCurrentDistance();
+		int branch = Mathf.Max(0, runState.GetChosenBranchAtDistance(distance));
+		int index = runState.RewardsAtDistance(distance, branch).IndexOf(node);
+		foreach (GrantableRewardData reward in node.GetGrantableRewards(saveManager, saveManager.IsEndlessRun, saveManager.GetSubClass() != null))
+		{
+			reward.SetSaveManager(saveManager);
+			reward.GrantReward(new GrantableRewardData.GrantParams
+			{
+				coreGameManagers = allGameManagers.GetCoreManagers(),
+				systemManagers = allGameManagers.GetSystemManagers(),
+				source = GrantableRewardData.Source.Event,
+				correspondingReward = new RewardState(reward, new RewardState.Location(distance, branch, index)),
+			});
+		}
 	}
 }

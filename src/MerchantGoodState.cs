@@ -3,8 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// A good a merchant offers, kept in the run so a shop shows the same goods when it is visited
-/// again. The location is where it is on sale now; a good bought once per visit is sold out until
-/// the next visit.
+/// again; the location is where it is on sale now.
 /// </summary>
 [Serializable]
 public sealed class MerchantGoodState
@@ -15,10 +14,13 @@ public sealed class MerchantGoodState
 	[SerializeField] private int distance = -1;
 	[SerializeField] private int branch;
 	[SerializeField] private int index;
-	[SerializeField] private bool purchased;
 
 	[NonSerialized] private GrantableRewardData rewardData;
 
+	/// <summary>
+	/// replacerRelicId names the relic that swapped this good in, when that relic shows
+	/// notifications; it is empty otherwise.
+	/// </summary>
 	public MerchantGoodState(GrantableRewardData rewardData, SaveManager saveManager, bool oncePerVisit, string replacerRelicId)
 	{
 		this.rewardData = rewardData;
@@ -32,40 +34,11 @@ public sealed class MerchantGoodState
 
 	public string RewardDataId => rewardDataId;
 
-	public bool OncePerVisit => oncePerVisit;
-
-	/// <summary>
-	/// The relic that swapped this good in, when that relic shows notifications; empty otherwise.
-	/// </summary>
-	public string ReplacerRelicId => replacerRelicId;
-
-	public int Distance => distance;
-
-	public int Branch => branch;
-
-	public int Index => index;
-
-	public bool Purchased => purchased;
-
 	public void SetActive(int setDistance, int setBranch, int setIndex)
 	{
-		if (setDistance != distance && oncePerVisit)
-		{
-			purchased = false;
-		}
 		distance = setDistance;
 		branch = setBranch;
 		index = setIndex;
-	}
-
-	public bool IsActiveAt(int atDistance, int atBranch, int atIndex)
-	{
-		return distance == atDistance && branch == atBranch && index == atIndex;
-	}
-
-	public void SetPurchased()
-	{
-		purchased = true;
 	}
 
 	public bool IsSameGood(MerchantGoodState other)

@@ -15,7 +15,7 @@ public static class MoonPhaseExtensions
 	}
 }
 
-public sealed class PlayerManager : MonoBehaviour, IProvider, IClient
+public sealed partial class PlayerManager : MonoBehaviour, IProvider, IClient
 {
 	/// <summary>
 	/// Values are single bits so that phases can be combined with OR and tested with masks; for
@@ -290,7 +290,7 @@ public sealed class PlayerManager : MonoBehaviour, IProvider, IClient
 	///
 	/// You might need to apply other room state modifiers for this to behave as you expect
 	/// </summary>
-	public bool CurrentMoonPhaseMatches(int mask, MoonPhaseModifierMode modifierMode, int roomIndex, ICoreGameManagers coreGameManagers)
+	public bool CurrentMoonPhaseMatches(MoonPhase mask, MoonPhaseModifierMode modifierMode, int roomIndex, ICoreGameManagers coreGameManagers)
 	{
 		int moonPhaseValue = (int)((saveManager != null && saveManager.PreviewMode) ? currentMoonPhasePreview : currentMoonPhase);
 
@@ -318,7 +318,7 @@ public sealed class PlayerManager : MonoBehaviour, IProvider, IClient
 			}
 		}
 
-		return ( moonPhaseValue & mask ) != 0;
+		return ( moonPhaseValue & (int)mask ) != 0;
 	}
 
 	public IEnumerator SetMoonPhase(MoonPhase phase, bool shouldTriggerShift = true )

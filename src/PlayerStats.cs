@@ -11,17 +11,4 @@ public sealed class PlayerStats
 	public int maxAscensionLevel;
 	public int maxScore;
 	public int winCount;
-
-	public int GetStat(PlayerStatFocus.PlayerStatType statType)
-	{
-		switch (statType)
-		{
-			case PlayerStatFocus.PlayerStatType.AscensionLevel:
-				return maxAscensionLevel;
-			case PlayerStatFocus.PlayerStatType.Score:
-				return maxScore;
-			default:
-				return winCount;
-		}
-	}
 }

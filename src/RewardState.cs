@@ -34,22 +34,13 @@ public sealed class RewardState
 	[SerializeField] private int remainingUses;
 	[SerializeField] private bool claimed;
 
-	[NonSerialized] private GrantableRewardData rewardData;
-
 	public RewardState(GrantableRewardData rewardData, Location location)
 	{
-		this.rewardData = rewardData;
 		this.rewardDataId = rewardData != null ? rewardData.GetID() : string.Empty;
 		this.location = location;
 		totalUses = rewardData != null ? rewardData.NumUses : 1;
 		remainingUses = totalUses;
 	}
-
-	public GrantableRewardData RewardData => rewardData;
-
-	public string RewardDataId => rewardDataId;
-
-	public Location GetLocation() => location;
 
 	public int TotalUses => totalUses;
 
@@ -58,8 +49,6 @@ public sealed class RewardState
 		get { return remainingUses; }
 		set { remainingUses = Math.Max(0, value); }
 	}
-
-	public bool IsClaimed => claimed;
 
 	public void ClaimReward()
 	{

@@ -31,11 +31,6 @@ public sealed class RunStats
 		public int GetCompareValue() => compareValue;
 	}
 
-	public IReadOnlyList<RunStat> GetStats()
-	{
-		return stats;
-	}
-
 	public RunStat Find(RunStat.StatType statType, string subType)
 	{
 		foreach (RunStat stat in stats)

@@ -62,6 +62,7 @@ public sealed class SaveData : BaseSaveData
 
 	[SerializeField] private string gameSequence = GameSequence.None.ToString();
 	[SerializeField] private bool isEndless;
+	[SerializeField] private bool runStarted;
 	[SerializeField] private bool endlessStartRunDraftCompleted;
 	[SerializeField] private int gold;
 	[SerializeField] private int towerHP;
@@ -143,12 +144,20 @@ public sealed class SaveData : BaseSaveData
 
 	public bool IsEndless() => isEndless;
 
+	/// <summary>
+	/// Whether the run's starting gold, pyre health and covenants have been given out.
+	/// </summary>
+	public bool IsRunStarted() => runStarted;
+
+	public void MarkRunStarted()
+	{
+		runStarted = true;
+	}
+
 	public void SetEndless()
 	{
 		isEndless = true;
 	}
-
-	public bool IsEndlessStartRunDraftCompleted() => endlessStartRunDraftCompleted;
 
 	public void SetEndlessStartRunDraftCompleted(bool completed)
 	{
@@ -215,8 +224,6 @@ public sealed class SaveData : BaseSaveData
 		dragonsHoard = Math.Max(0, amount);
 	}
 
-	public int GetDragonsHoardCap() => dragonsHoardCap;
-
 	public void SetDragonsHoardCap(int cap)
 	{
 		dragonsHoardCap = cap;
@@ -225,8 +232,6 @@ public sealed class SaveData : BaseSaveData
 	// The map
 
 	public RunState GetRunState() => runState;
-
-	public int GetCurrentBranch() => currentBranch;
 
 	public void SetCurrentBranch(int branch)
 	{
@@ -249,11 +254,6 @@ public sealed class SaveData : BaseSaveData
 	public void SetDailyChallengeStartDate(DateTime startDate)
 	{
 		dailyChallengeStartDate = startDate.ToUniversalTime().ToString("o");
-	}
-
-	public DateTime GetDailyChallengeStartDate()
-	{
-		return DateTime.TryParse(dailyChallengeStartDate, null, System.Globalization.DateTimeStyles.RoundtripKind, out DateTime date) ? date : DateTime.MinValue;
 	}
 
 	public bool WasDevCheatUsed() => wasDevCheatUsed;
@@ -462,8 +462,6 @@ public sealed class SaveData : BaseSaveData
 		merchantGoods.Add(good);
 	}
 
-	public List<MerchantGoodState> GetMerchantGoods() => merchantGoods;
-
 	public void LoadMerchantGoodsFromFile(SaveManager saveManager)
 	{
 		AllGameData allGameData = saveManager.GetAllGameData();
@@ -495,8 +493,6 @@ public sealed class SaveData : BaseSaveData
 		storyEvents.Add(eventState);
 	}
 
-	public List<StoryEventState> GetStoryEvents() => storyEvents;
-
 	public bool HasFollowupEvent(StoryEventData eventData)
 	{
 		return followupEvents.Exists(eventState => eventState.StoryEventDataId == eventData.GetID());
@@ -508,11 +504,11 @@ public sealed class SaveData : BaseSaveData
 	}
 
 	/// <summary>
-	/// The follow-ups not shown yet, in the order they were queued.
+	/// The follow-ups queued in this run, in the order they were queued.
 	/// </summary>
 	public List<FollowupEventState> GetActiveFollowupEvents()
 	{
-		return followupEvents.FindAll(eventState => !eventState.Shown);
+		return followupEvents;
 	}
 
 	public void LoadStoryEventsFromFile(AllGameData allGameData, SaveManager saveManager)
@@ -626,10 +622,5 @@ public sealed class SaveData : BaseSaveData
 	public void CompleteInscryptionEvent()
 	{
 		inscryptionEventSuccess = true;
-	}
-
-	public void SetHasDestroyedGrosMichelRelic()
-	{
-		hasDestroyedGrosMichelRelic = true;
 	}
 }

@@ -44,7 +44,7 @@ public static class SaveDataIO
 				return cached;
 			}
 		}
-		return await File.ReadAllTextAsync(path, Encoding.UTF8);
+		return await File.ReadAllTextAsync(path, Encoding.UTF8).ConfigureAwait(false);
 	}
 
 	public static Task FileDelete(string path)
@@ -75,7 +75,7 @@ public static class SaveDataIO
 		{
 			File.Copy(path, path + BackupExtension, true);
 		}
-		await WriteAllTextSafely(path, text);
+		await WriteAllTextSafely(path, text).ConfigureAwait(false);
 	}
 
 	public static async Task WriteAllTextWithCacheAndBackup(string path, string text)
@@ -89,7 +89,7 @@ public static class SaveDataIO
 		}
 		try
 		{
-			await write;
+			await write.ConfigureAwait(false);
 		}
 		finally
 		{
@@ -111,7 +111,7 @@ public static class SaveDataIO
 		{
 			writes = pendingWrites.ToArray();
 		}
-		await Task.WhenAll(writes);
+		await Task.WhenAll(writes).ConfigureAwait(false);
 	}
 
 	private static async Task WriteAllTextSafely(string path, string text)
@@ -122,7 +122,7 @@ public static class SaveDataIO
 			Directory.CreateDirectory(directory);
 		}
 		string tempPath = path + ".tmp";
-		await File.WriteAllTextAsync(tempPath, text, Encoding.UTF8);
+		await File.WriteAllTextAsync(tempPath, text, Encoding.UTF8).ConfigureAwait(false);
 		File.Move(tempPath, path, true);
 	}
 }

@@ -50,6 +50,9 @@ public sealed partial class SaveManager
 	private MetagameSaveData metagameSaveData;
 	private MutableRules mutableRules;
 	private RelicModifiedRules relicModifiedRules = new RelicModifiedRules();
+	private List<RelicState> pyreArtifactStates;
+	private string pyreArtifactsCharacterId;
+	private SaveData pyreArtifactsSave;
 	private SaveData potentialEndlessSaveData;
 	private MutableRules potentialEndlessMutableRules;
 	private bool hasLoadedMetagame;
@@ -109,12 +112,35 @@ public sealed partial class SaveManager
 	private void Start()
 	{
 		Initialize();
+		undoFinishedSignal.AddListener(() => UndoMode = UndoMode.None);
 		DepInjector.AddProvider(this);
+		if (AppManager.PlatformServices != null)
+		{
+			AppManager.PlatformServices.PlayerIDChanged += HandleUserIdChanged;
+			AppManager.PlatformServices.PlayerIDInitialized += HandleUserIdChanged;
+		}
 		HandleUserIdChanged();
+	}
+
+	/// <summary>
+	/// Progress kept across runs is written once it has changed, outside battles (a battle changes
+	/// it at every card played; its end writes it).
+	/// </summary>
+	private void LateUpdate()
+	{
+		if (metagameSaveData != null && metagameSaveData.Dirty && hasLoadedMetagame && !PreviewMode && !IsInBattle())
+		{
+			StartSavingMetagame();
+		}
 	}
 
 	private void OnDestroy()
 	{
+		if (AppManager.PlatformServices != null)
+		{
+			AppManager.PlatformServices.PlayerIDChanged -= HandleUserIdChanged;
+			AppManager.PlatformServices.PlayerIDInitialized -= HandleUserIdChanged;
+		}
 		DepInjector.Remove<SaveManager>(this);
 	}
 
@@ -355,6 +381,7 @@ public sealed partial class SaveManager
 			saveData.SetPlayerIdentity(platformServices.GetPlayerUniquePlatformID(), platformServices.GetPlayerDisplayName(), AppManager.BuildVersion);
 		}
 		saveRunTypeData.SetSaveData(saveData);
+		RandomManager.Init(saveData.GetRandomState(), this);
 
 		mutableRules = new MutableRules();
 		relicModifiedRules = new RelicModifiedRules();

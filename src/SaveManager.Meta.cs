@@ -172,15 +172,13 @@ public sealed partial class SaveManager
 
 	/// <summary>
 	/// Replaces the save of this run type with a new run from the starting conditions (the run's
-	/// clans, covenant, pyre heart and so on): starting gold, the pyre at full health, the
-	/// covenants of the chosen level and the mutators; SetupRun then builds the map and the
-	/// start-of-run relics deal the starting deck.
+	/// clans, covenant, pyre heart and so on) and sets it up: its covenants and mutators, starting
+	/// gold and full pyre health, then the map; the start-of-run relics deal the starting deck.
 	/// </summary>
 	public void StartNewRun(RunType runType, string sharecode, StartingConditions startingConditions)
 	{
 		ResetSave(runType, sharecode);
-		SaveData saveData = ActiveSaveData;
-		if (saveData == null)
+		if (ActiveSaveData == null)
 		{
 			return;
 		}
@@ -188,32 +186,55 @@ public sealed partial class SaveManager
 		{
 			startingConditions.SetSeed(RandomManager.Range(1, int.MaxValue, RngId.NonDeterministic));
 		}
-		for (int level = 1; level <= startingConditions.AscensionLevel; level++)
-		{
-			CovenantData covenantData = allGameData.GetAscensionCovenantForLevel(level);
-			if (covenantData != null && !startingConditions.Covenants.Contains(covenantData.GetID()))
-			{
-				startingConditions.Covenants.Add(covenantData.GetID());
-			}
-		}
-		saveData.Init(startingConditions, runType);
+		ActiveSaveData.Init(startingConditions, runType);
 		if (platformServices != null)
 		{
-			saveData.SetPlayerIdentity(platformServices.GetPlayerUniquePlatformID(), platformServices.GetPlayerDisplayName(), AppManager.BuildVersion);
+			ActiveSaveData.SetPlayerIdentity(platformServices.GetPlayerUniquePlatformID(), platformServices.GetPlayerDisplayName(), AppManager.BuildVersion);
 		}
-		saveData.SetGold(GetBalanceData().GetStartingGold());
-		RandomManager.Init(saveData.GetRandomState(), this);
-
-		mutableRules = new MutableRules();
-		LoadMutatorsFromFile();
-		LoadCovenantsFromFile();
-		SetActiveSavePyreCharacter(startingConditions.PyreCharacterId, startingConditions.IsRandomPyreHeart ? "random" : string.Empty);
-
-		metagameSaveData.SetClassSelectState(startingConditions);
+		RandomManager.Init(ActiveSaveData.GetRandomState(), this);
+		InitializeNewRunState();
 		SetupRun();
 		SetGameSequence(SaveData.GameSequence.StartOfRun);
 		RestartRunTimeAccumulator();
 		Save();
 		StartSavingMetagame();
+	}
+
+	/// <summary>
+	/// Gives a run that has just been made from its starting conditions what it starts with: the
+	/// covenants up to its covenant level, its covenants and mutators in play, the starting gold
+	/// (on top of any a start-of-run relic gave) and the pyre heart at full health. SetupNodes
+	/// runs it too, so a run made by other means gets it as well; it happens once per run.
+	/// </summary>
+	private void InitializeNewRunState()
+	{
+		SaveData saveData = ActiveSaveData;
+		if (saveData == null || saveData.IsRunStarted() || saveData.IsEndless())
+		{
+			return;
+		}
+		saveData.MarkRunStarted();
+
+		List<string> covenantIds = saveData.GetCovenantIDs();
+		for (int level = 1; level <= saveData.GetAscensionLevel(); level++)
+		{
+			CovenantData covenantData = allGameData.GetAscensionCovenantForLevel(level);
+			if (covenantData != null && !covenantIds.Contains(covenantData.GetID()))
+			{
+				covenantIds.Add(covenantData.GetID());
+			}
+		}
+		if (saveData.GetCovenants().Count == 0)
+		{
+			LoadCovenantsFromFile();
+		}
+		if (saveData.GetMutators().Count == 0)
+		{
+			LoadMutatorsFromFile();
+		}
+
+		saveData.SetGold(saveData.GetGold() + GetBalanceData().GetStartingGold());
+		SetActiveSavePyreCharacter(saveData.GetPyreCharacterId(), saveData.GetStartingConditions().IsRandomPyreHeart ? "random" : string.Empty);
+		metagameSaveData.SetClassSelectState(saveData.GetStartingConditionsCopy());
 	}
 }

@@ -64,17 +64,24 @@ public sealed partial class SaveManager
 	}
 
 	/// <summary>
-	/// Drops what the current turn changed in memory, so an undo reloads the run as it was saved
-	/// at the turn's start.
+	/// Starts an undo: the run in memory is put back to the one last written to disk (the state
+	/// the turn is replayed from), so nothing the abandoned turn changed can be saved over it. The
+	/// undo mode lasts until the replay reports it has finished.
 	/// </summary>
 	private void UndoTransientSaveData()
 	{
+		UndoMode = UndoMode.Undo;
 		pendingAddedCards.Clear();
 		SaveRunTypeData saveRunTypeData = ActiveSaveRunTypeData;
-		if (saveRunTypeData != null && saveRunTypeData.LastSavedJson.IsValid())
+		if (saveRunTypeData == null)
+		{
+			return;
+		}
+		string json = SaveDataIO.FileExists(ActiveSavePath).GetAwaiter().GetResult() ? SaveDataIO.ReadAllText(ActiveSavePath).GetAwaiter().GetResult() : saveRunTypeData.LastSavedJson.Json;
+		if (!string.IsNullOrEmpty(json))
 		{
 			SaveData saved = ScriptableObject.CreateInstance<SaveData>();
-			JsonUtility.FromJsonOverwrite(saveRunTypeData.LastSavedJson.Json, saved);
+			JsonUtility.FromJsonOverwrite(json, saved);
 			saveRunTypeData.SetSaveData(saved);
 		}
 	}
@@ -297,10 +304,12 @@ public sealed partial class SaveManager
 	}
 
 	/// <summary>
-	/// Places the run's trials and bosses on the map just built.
+	/// Places the run's trials and bosses on the map just built (giving a new run what it starts
+	/// with first).
 	/// </summary>
 	private void SetupNodes()
 	{
+		InitializeNewRunState();
 		GenerateTrials();
 		GenerateBosses();
 	}
@@ -506,17 +515,25 @@ public sealed partial class SaveManager
 	}
 
 	/// <summary>
-	/// The relics the pyre heart brings to the run.
+	/// The relics the pyre heart brings to the run, made once per run and pyre heart so every caller sees
+	/// the same relic states.
 	/// </summary>
 	private List<RelicState> GetActiveSavePyreArtifactStates()
 	{
-		List<RelicState> artifacts = new List<RelicState>();
-		RelicData artifact = GetActiveSavePyreCharacterData()?.GetPyreHeartData()?.GetPyreArtifact();
-		if (artifact != null)
+		CharacterData pyreCharacterData = GetActiveSavePyreCharacterData();
+		string pyreCharacterId = pyreCharacterData != null ? pyreCharacterData.GetID() : string.Empty;
+		if (pyreArtifactStates == null || pyreArtifactsCharacterId != pyreCharacterId || pyreArtifactsSave != ActiveSaveData)
 		{
-			artifacts.Add(new RelicState(artifact, mutableRules));
+			pyreArtifactStates = new List<RelicState>();
+			pyreArtifactsCharacterId = pyreCharacterId;
+			pyreArtifactsSave = ActiveSaveData;
+			RelicData artifact = pyreCharacterData?.GetPyreHeartData()?.GetPyreArtifact();
+			if (artifact != null)
+			{
+				pyreArtifactStates.Add(new RelicState(artifact, mutableRules));
+			}
 		}
-		return artifacts;
+		return pyreArtifactStates;
 	}
 
 	public int GetTowerHP()

@@ -2,7 +2,8 @@ using LansaLix;
 using UnityEngine;
 
 /// <summary>
-/// The effects that belong to the scene rather than to a unit. Nothing is drawn, so it only makes itself known to the managers.
+/// The effects that belong to the scene rather than to a unit. Nothing is drawn, so it only makes
+/// itself known to the managers.
 /// </summary>
 public sealed class SceneVFXManager : MonoBehaviour, IProvider
 {

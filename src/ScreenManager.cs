@@ -19,13 +19,12 @@ public sealed class ScreenManager : MonoBehaviour, IProvider, IClient
 		Default,
 		Hud,
 		AboveHud,
-		Dialog,
-		Top
+		Dialog
 	}
 
 	/// <summary>
 	/// Screens that hold the player's attention, so a tutorial dialog waits until they close, as it
-	/// waits for another tutorial and for loading.
+	/// waits for loading.
 	/// </summary>
 	private static readonly ScreenName[] ScreensThatDelayFtue =
 	{
@@ -256,7 +255,7 @@ public sealed class ScreenManager : MonoBehaviour, IProvider, IClient
 				return true;
 			}
 		}
-		return GameStateManager.IsFtueSequenceActive || LoadingScreen.IsWorking();
+		return LoadingScreen.IsWorking();
 	}
 
 	public bool IsGameplayScreenActive()
@@ -294,6 +293,11 @@ public sealed class ScreenManager : MonoBehaviour, IProvider, IClient
 	/// </summary>
 	public IEnumerator WaitForDialog(Dialog.Data data, CutoutOverlay.Data cutoutData = null)
 	{
+		if (!IsScreenAvailable(ScreenName.Dialog))
+		{
+			yield break;
+		}
+
 		bool closed = false;
 		OnScreenCompleted(ScreenName.Dialog, _ => closed = true);
 		SetScreenActive(ScreenName.Dialog, true, screen => (screen as Dialog)?.Show(data, cutoutData));
@@ -318,6 +322,11 @@ public sealed class ScreenManager : MonoBehaviour, IProvider, IClient
 	/// </summary>
 	public bool TryShowCharacterDialogueScreen(DialogueTriggerType triggerType, DialogueSlotType slotType)
 	{
+		if (!IsScreenAvailable(ScreenName.CharacterDialogue))
+		{
+			return false;
+		}
+
 		MetagameSaveData.RolledDialogue rolledDialogue = saveManager?.FindDialogueToShow(triggerType, slotType);
 		DialogueData dialogueData = rolledDialogue != null ? saveManager.GetAllGameData().FindDialogueData(rolledDialogue.dialogueDataId) : null;
 		if (dialogueData == null)
@@ -334,7 +343,7 @@ public sealed class ScreenManager : MonoBehaviour, IProvider, IClient
 	/// </summary>
 	public IEnumerator TryShowStoryDialogueScreens()
 	{
-		while (saveManager != null && saveManager.HasStoryDialogueToDisplay())
+		while (saveManager != null && saveManager.HasStoryDialogueToDisplay() && IsScreenAvailable(ScreenName.CharacterDialogue))
 		{
 			StoryProgressionData progression = saveManager.GetCurrentStoryProgressionData();
 			bool closed = false;
@@ -438,6 +447,19 @@ public sealed class ScreenManager : MonoBehaviour, IProvider, IClient
 	}
 
 	#endregion
+
+	/// <summary>
+	/// A wait on a screen that is not in the game would never end, so it is skipped with a warning.
+	/// </summary>
+	private bool IsScreenAvailable(ScreenName screenName)
+	{
+		if (GetScreen(screenName) != null)
+		{
+			return true;
+		}
+		Log.Warning(LogGroups.UI, $"ScreenManager: {screenName} is not in the game");
+		return false;
+	}
 
 	private static void AddCallback(Dictionary<ScreenName, List<Action<IScreen>>> callbacks, ScreenName screenName, Action<IScreen> callback)
 	{

@@ -1,1 +1,1 @@
-public delegate void ScreenSetupConfirmationDelegate();
+public delegate void ScreenSetupConfirmationDelegate(GrantResult result);

@@ -16,7 +16,6 @@ public sealed class StatusEffectManager : MonoBehaviour, IProvider
 
 	private readonly Dictionary<string, StatusEffectData> statusEffectsById = new Dictionary<string, StatusEffectData>(StringComparer.OrdinalIgnoreCase);
 	private readonly HashSet<StatusEffectData.TriggerStage> stagesInUse = new HashSet<StatusEffectData.TriggerStage>();
-	private readonly List<CharacterState.StatusEffectStack> stacksBuffer = new List<CharacterState.StatusEffectStack>();
 	private int indexedCount = -1;
 
 	public static StatusEffectManager Instance { get; private set; }
@@ -137,32 +136,27 @@ public sealed class StatusEffectManager : MonoBehaviour, IProvider
 			yield break;
 		}
 
-		List<CharacterState.StatusEffectStack> stacks = new List<CharacterState.StatusEffectStack>(CollectStacks(character, stage));
-		foreach (CharacterState.StatusEffectStack stack in stacks)
+		foreach (CharacterState.StatusEffectStack stack in CollectStacks(character, stage))
 		{
 			yield return stack.State.Trigger(inputParams, outputParams, visualOnly);
 		}
 	}
 
+	/// <summary>
+	/// The unit's stacks whose effect acts at this stage, as they are now; triggering one may add or
+	/// remove others.
+	/// </summary>
 	private List<CharacterState.StatusEffectStack> CollectStacks(CharacterState character, StatusEffectData.TriggerStage stage)
 	{
-		stacksBuffer.Clear();
+		List<CharacterState.StatusEffectStack> stacks = new List<CharacterState.StatusEffectStack>();
 		EnsureIndexed();
 		if (character == null || !stagesInUse.Contains(stage))
 		{
-			return stacksBuffer;
+			return stacks;
 		}
 
-		List<CharacterState.StatusEffectStack> all = new List<CharacterState.StatusEffectStack>();
-		character.GetStatusEffects(ref all);
-		foreach (CharacterState.StatusEffectStack stack in all)
-		{
-			StatusEffectData data = stack.State.GetSourceStatusEffectData();
-			if (data != null && data.GetTriggerStage() == stage)
-			{
-				stacksBuffer.Add(stack);
-			}
-		}
-		return stacksBuffer;
+		character.GetStatusEffects(ref stacks);
+		stacks.RemoveAll(stack => stack.State.GetSourceStatusEffectData()?.GetTriggerStage() != stage);
+		return stacks;
 	}
 }

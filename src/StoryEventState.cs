@@ -10,7 +10,6 @@ public sealed class StoryEventState
 	[SerializeField] private string storyEventDataId;
 	[SerializeField] private int distance;
 	[SerializeField] private int branch;
-	[SerializeField] private bool completed;
 
 	[NonSerialized] private StoryEventData storyEventData;
 
@@ -22,20 +21,7 @@ public sealed class StoryEventState
 		this.branch = branch;
 	}
 
-	public StoryEventData StoryEventData => storyEventData;
-
 	public string StoryEventDataId => storyEventDataId;
-
-	public int Distance => distance;
-
-	public int Branch => branch;
-
-	public bool Completed => completed;
-
-	public void SetCompleted()
-	{
-		completed = true;
-	}
 
 	public bool IsSameEvent(StoryEventState other)
 	{

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// A unit subtype, known by its key (for example "SubtypesData_Imp"); the key also names its
-/// localized text.
+/// localized text. Two subtypes with the same key are equal.
 /// </summary>
 [Serializable]
 public sealed class SubtypeData
@@ -14,6 +14,13 @@ public sealed class SubtypeData
 
 	[SerializeField]
 	private string key = NoneKey;
+
+	/// <summary>
+	/// Used when the data is read, so that a subtype without a key is None.
+	/// </summary>
+	private SubtypeData()
+	{
+	}
 
 	private SubtypeData(string key)
 	{
@@ -39,5 +46,15 @@ public sealed class SubtypeData
 	public bool IsMorsel()
 	{
 		return key == "SubtypesData_Morsel";
+	}
+
+	public override bool Equals(object obj)
+	{
+		return obj is SubtypeData other && other.key == key;
+	}
+
+	public override int GetHashCode()
+	{
+		return key != null ? key.GetHashCode() : 0;
 	}
 }

@@ -13,6 +13,12 @@ public abstract class UIScreen : MonoBehaviour, IClient, IScreen
 	[SerializeField]
 	protected CanvasScaler canvasScaler;
 
+	/// <summary>
+	/// The fade a screen shows while it hands over to another one.
+	/// </summary>
+	[SerializeField]
+	protected GameObject screenTransition;
+
 	protected ScreenManager screenManager;
 	protected SoundManager soundManager;
 	protected InputManager inputManager;
@@ -21,7 +27,7 @@ public abstract class UIScreen : MonoBehaviour, IClient, IScreen
 
 	protected readonly List<FocusableNavigationLayer> navigationLayerStack = new List<FocusableNavigationLayer>();
 
-	private bool initialized;
+	protected bool initialized;
 	private bool registered;
 	private bool screenActive;
 	private bool interactable = true;
@@ -70,6 +76,7 @@ public abstract class UIScreen : MonoBehaviour, IClient, IScreen
 	public virtual void NewProviderAvailable(IProvider newProvider)
 	{
 		DepInjector.MapProvider(newProvider, ref screenManager);
+		DepInjector.MapProvider(newProvider, ref soundManager);
 		DepInjector.MapProvider(newProvider, ref inputManager);
 		DepInjector.MapProvider(newProvider, ref allGameManagers);
 		DepInjector.MapProvider(newProvider, ref assetLoadingManager);
@@ -81,6 +88,7 @@ public abstract class UIScreen : MonoBehaviour, IClient, IScreen
 	/// </summary>
 	public virtual void NewProviderFullyInstalled(IProvider newProvider)
 	{
+		TryInitialize();
 		if (!registered && CanRegister())
 		{
 			registered = true;
@@ -101,6 +109,7 @@ public abstract class UIScreen : MonoBehaviour, IClient, IScreen
 	public virtual void ProviderRemoved(IProvider removeProvider)
 	{
 		DepInjector.UnmapProvider(removeProvider, ref screenManager);
+		DepInjector.UnmapProvider(removeProvider, ref soundManager);
 		DepInjector.UnmapProvider(removeProvider, ref inputManager);
 		DepInjector.UnmapProvider(removeProvider, ref allGameManagers);
 		DepInjector.UnmapProvider(removeProvider, ref assetLoadingManager);
@@ -125,10 +134,15 @@ public abstract class UIScreen : MonoBehaviour, IClient, IScreen
 		return screenActive;
 	}
 
+	/// <summary>
+	/// An opened screen initializes at once if it can; else on a later frame, or when a manager it
+	/// waits for arrives (a screen with its own Update gets only those chances).
+	/// </summary>
 	public virtual void SetScreenActive(bool active)
 	{
 		screenActive = active;
 		gameObject.SetActive(active);
+		TryInitialize();
 	}
 
 	public bool IsInteractable()
@@ -193,6 +207,43 @@ public abstract class UIScreen : MonoBehaviour, IClient, IScreen
 
 	public virtual void OnInputModeChanged(InputDeviceType deviceID, InputDeviceType previousdeviceID)
 	{
+	}
+
+	/// <summary>
+	/// Highlights the focused card of a layout; focusing none lets the layout lay its cards out
+	/// again. loreTooltipSetting says whether the card's lore tooltip shows.
+	/// </summary>
+	public static void FocusCardInLayoutGroup(CardUI focusedCard, LayoutGroupReplacementElement layoutGroup, CardTooltipContainer.LoreTooltipSetting loreTooltipSetting = CardTooltipContainer.LoreTooltipSetting.Preferences)
+	{
+		if (focusedCard != null)
+		{
+			focusedCard.SetEdgeFxActive(CardUI.EdgeHighlight.Selected);
+		}
+		else
+		{
+			layoutGroup?.EnableLayoutGroup();
+		}
+	}
+
+	/// <summary>
+	/// A unit shown on a screen (a champion, a logbook entry), built from the prefab under parent
+	/// and set up from its data without joining a battle.
+	/// </summary>
+	public CharacterState InstantiateCharacter(CharacterData characterData, Transform parent, bool _isEnemyTeam, GameObject characterPrefab, List<RimLight> rimLights)
+	{
+		GameObject characterObject = Instantiate(characterPrefab, parent);
+		characterObject.name = characterData.name;
+		characterObject.SetActive(true);
+		CharacterState character = characterObject.GetComponent<CharacterState>() ?? characterObject.AddComponent<CharacterState>();
+		character.InitialSetup(new CharacterState.CharacterStateSetup
+		{
+			characterData = characterData,
+			originalCharacterData = characterData,
+			characterTeam = _isEnemyTeam ? Team.Type.Monsters : Team.Type.Heroes,
+			characterSprite = characterData.GetCharacterSprite(),
+			allGameManagers = allGameManagers,
+		});
+		return character;
 	}
 
 	public virtual IGameUIComponent GetDefaultGameUISelectable()

@@ -27,31 +27,24 @@ public sealed class VfxAtLoc
 		All = Character | Room
 	}
 
-	/// <summary>
-	/// Which way the effect faces: as the character does, or always one way.
-	/// </summary>
-	public enum Facing
-	{
-		Character,
-		Left,
-		Right
-	}
-
 	[SerializeField]
 	private GameObject vfxPrefab;
 
 	[SerializeField]
 	private Location spawnLocation;
 
+	/// <summary>
+	/// 1: the effect faces the way its character faces; -1: the other way.
+	/// </summary>
 	[SerializeField]
-	private Facing facing;
+	private float facing = 1f;
 
 	public Location GetSpawnLocation()
 	{
 		return spawnLocation;
 	}
 
-	public Facing GetFacing()
+	public float GetFacing()
 	{
 		return facing;
 	}

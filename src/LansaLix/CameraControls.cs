@@ -25,6 +25,15 @@ namespace LansaLix
 		}
 
 		/// <summary>
+		/// True when the camera has no target left to move to; without rendering it reaches each one
+		/// at once.
+		/// </summary>
+		public bool CheckFocusListEmpty()
+		{
+			return true;
+		}
+
+		/// <summary>
 		/// Shakes only when the player allows camera shake.
 		/// </summary>
 		public void DoDamageShake(bool shakeEnabled, CharacterState.DamageShake shake)

@@ -1,11 +1,15 @@
+using System;
 using System.Collections.Generic;
+using LansaLix.Logging;
 
 namespace LansaLix
 {
 	/// <summary>
 	/// Hands providers to clients. A client hears NewProviderAvailable for every provider already present and
 	/// every one added later, then NewProviderFullyInstalled for it; a removed provider is announced to the
-	/// remaining clients through ProviderRemoved. A provider that is also a client is registered as both.
+	/// remaining clients through ProviderRemoved. A provider that is also a client is registered as both. Clients
+	/// and providers that are destroyed engine objects (gone without removing themselves) are dropped, and a client
+	/// that throws is logged without keeping the others from hearing.
 	/// </summary>
 	public static class DepInjector
 	{
@@ -14,7 +18,7 @@ namespace LansaLix
 
 		public static void AddProvider(IProvider provider)
 		{
-			if (provider == null || providers.Contains(provider))
+			if (provider == null || IsDestroyed(provider) || providers.Contains(provider))
 			{
 				return;
 			}
@@ -26,7 +30,7 @@ namespace LansaLix
 			{
 				if (clients.Contains(client) && providers.Contains(provider))
 				{
-					client.NewProviderAvailable(provider);
+					Notify(client, provider, (c, p) => c.NewProviderAvailable(p));
 				}
 			}
 
@@ -39,7 +43,7 @@ namespace LansaLix
 			{
 				if (clients.Contains(client) && providers.Contains(provider))
 				{
-					client.NewProviderFullyInstalled(provider);
+					Notify(client, provider, (c, p) => c.NewProviderFullyInstalled(p));
 				}
 			}
 		}
@@ -53,19 +57,20 @@ namespace LansaLix
 
 			clients.Add(client);
 
+			providers.RemoveAll(IsDestroyed);
 			List<IProvider> present = new List<IProvider>(providers);
 			foreach (IProvider provider in present)
 			{
 				if (clients.Contains(client) && providers.Contains(provider))
 				{
-					client.NewProviderAvailable(provider);
+					Notify(client, provider, (c, p) => c.NewProviderAvailable(p));
 				}
 			}
 			foreach (IProvider provider in present)
 			{
 				if (clients.Contains(client) && providers.Contains(provider))
 				{
-					client.NewProviderFullyInstalled(provider);
+					Notify(client, provider, (c, p) => c.NewProviderFullyInstalled(p));
 				}
 			}
 		}
@@ -86,10 +91,32 @@ namespace LansaLix
 				{
 					if (clients.Contains(remaining))
 					{
-						remaining.ProviderRemoved(provider);
+						Notify(remaining, provider, (c, p) => c.ProviderRemoved(p));
 					}
 				}
 			}
+		}
+
+		private static void Notify(IClient client, IProvider provider, Action<IClient, IProvider> call)
+		{
+			if (IsDestroyed(client))
+			{
+				clients.Remove(client);
+				return;
+			}
+			try
+			{
+				call(client, provider);
+			}
+			catch (Exception ex)
+			{
+				Log.Error(LogGroups.Engine, "DepInjector: " + client + " failed on " + provider + ": " + ex);
+			}
+		}
+
+		private static bool IsDestroyed(object obj)
+		{
+			return obj is UnityEngine.Object engineObject && engineObject == null;
 		}
 
 		/// <summary>

@@ -32,11 +32,6 @@ namespace UnityEngine
 			return m_GameObject.TryGetComponent(out component);
 		}
 
-		public T[] GetComponents<T>()
-		{
-			return m_GameObject.GetComponents<T>();
-		}
-
 		public T GetComponentInChildren<T>(bool includeInactive = false)
 		{
 			return m_GameObject.GetComponentInChildren<T>(includeInactive);
@@ -50,11 +45,6 @@ namespace UnityEngine
 		public T GetComponentInParent<T>(bool includeInactive = false)
 		{
 			return m_GameObject.GetComponentInParent<T>(includeInactive);
-		}
-
-		public T[] GetComponentsInParent<T>(bool includeInactive = false)
-		{
-			return m_GameObject.GetComponentsInParent<T>(includeInactive);
 		}
 	}
 }

@@ -29,10 +29,16 @@ namespace UnityEngine
 
 			Action[] due = s_NextFrameActions.ToArray();
 			s_NextFrameActions.Clear();
-			s_Placeholders.Clear();
 			foreach (Action action in due)
 			{
-				action();
+				try
+				{
+					action();
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+				}
 			}
 			RunPendingStarts();
 			foreach (MonoBehaviour mb in s_Behaviours.ToArray())

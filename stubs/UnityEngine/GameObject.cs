@@ -141,16 +141,6 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public T[] GetComponentsInParent<T>(bool includeInactive = false)
-		{
-			List<T> found = new List<T>();
-			for (Transform t = m_Transform; t != null; t = t.m_Parent)
-			{
-				Collect(t.m_GameObject, found, includeInactive, true);
-			}
-			return found.ToArray();
-		}
-
 		private static void Collect<T>(GameObject go, List<T> into, bool includeInactive, bool checkActive)
 		{
 			if (checkActive && !includeInactive && !go.activeInHierarchy)

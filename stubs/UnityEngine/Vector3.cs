@@ -31,21 +31,6 @@ namespace UnityEngine
 			get { return new Vector3(1f, 1f, 1f); }
 		}
 
-		public static Vector3 up
-		{
-			get { return new Vector3(0f, 1f, 0f); }
-		}
-
-		public static Vector3 right
-		{
-			get { return new Vector3(1f, 0f, 0f); }
-		}
-
-		public static Vector3 forward
-		{
-			get { return new Vector3(0f, 0f, 1f); }
-		}
-
 		public float magnitude
 		{
 			get { return (float)Math.Sqrt(x * x + y * y + z * z); }
@@ -60,11 +45,6 @@ namespace UnityEngine
 		{
 			t = Mathf.Clamp01(t);
 			return a + (b - a) * t;
-		}
-
-		public static float Distance(Vector3 a, Vector3 b)
-		{
-			return (a - b).magnitude;
 		}
 
 		public static Vector3 operator +(Vector3 a, Vector3 b)

@@ -16,7 +16,7 @@ namespace LansaLix.Networking
 	{
 		private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
-		public static string ServerUrl
+		private static string ServerUrl
 		{
 			get { return Environment.GetEnvironmentVariable("GAME_SERVER_URL"); }
 		}

@@ -1,7 +1,8 @@
-// Stand-in for the game engine (UnityEngine.UI): the base of the UI layout groups (no layout is computed).
+// Stand-in for the game engine (UnityEngine.UI): a UI layout group (no layout is computed). Not abstract here, so
+// that a field of this type can be given one when an object is built from its component type.
 namespace UnityEngine.UI
 {
-	public abstract class LayoutGroup : Behaviour
+	public class LayoutGroup : Behaviour
 	{
 		[SerializeField]
 		private TextAnchor m_ChildAlignment;

@@ -10,18 +10,6 @@ namespace UnityEngine.UI
 		[SerializeField]
 		private float m_Value;
 
-		public float minValue
-		{
-			get { return m_MinValue; }
-			set { m_MinValue = value; }
-		}
-
-		public float maxValue
-		{
-			get { return m_MaxValue; }
-			set { m_MaxValue = value; }
-		}
-
 		public float value
 		{
 			get { return m_Value; }
