@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using LansaLix;
 using UnityEngine;
@@ -88,7 +89,6 @@ public abstract class UIScreen : MonoBehaviour, IClient, IScreen
 	/// </summary>
 	public virtual void NewProviderFullyInstalled(IProvider newProvider)
 	{
-		TryInitialize();
 		if (!registered && CanRegister())
 		{
 			registered = true;
@@ -135,14 +135,26 @@ public abstract class UIScreen : MonoBehaviour, IClient, IScreen
 	}
 
 	/// <summary>
-	/// An opened screen initializes at once if it can; else on a later frame, or when a manager it
-	/// waits for arrives (a screen with its own Update gets only those chances).
+	/// An opened screen tries to initialize each frame until it can, even when a subclass's own
+	/// Update hides this one.
 	/// </summary>
 	public virtual void SetScreenActive(bool active)
 	{
 		screenActive = active;
 		gameObject.SetActive(active);
-		TryInitialize();
+		if (active && !initialized)
+		{
+			StartCoroutine(TryInitializeEachFrame());
+		}
+	}
+
+	private IEnumerator TryInitializeEachFrame()
+	{
+		while (!initialized && screenActive)
+		{
+			yield return null;
+			TryInitialize();
+		}
 	}
 
 	public bool IsInteractable()
