@@ -64,6 +64,11 @@ public static class MainScene
 		typeof(UnlockScreen),
 		typeof(Dialog),
 		typeof(LansaLix.CharacterDialogueScreen),
+		typeof(RewardScreen),
+		typeof(CardDetailsScreen),
+		typeof(RunSummaryScreen),
+		typeof(ChallengeDetailsScreen),
+		typeof(DialogueFmvScreen),
 	};
 
 	/// <summary>
@@ -72,6 +77,16 @@ public static class MainScene
 	private static readonly Dictionary<Type, Type> Companions = new Dictionary<Type, Type>
 	{
 		{ typeof(SoundManager), typeof(LansaLix.Audio.CoreAudioSystem) },
+		{ typeof(BattleIntroScreen), typeof(Animator) },
+	};
+
+	/// <summary>
+	/// The clips of the animators the scene puts on its objects: for each trigger, its length and the
+	/// animation events sent to the object's scripts when it ends.
+	/// </summary>
+	private static readonly Dictionary<Type, RuntimeAnimatorController.Clip[]> Animations = new Dictionary<Type, RuntimeAnimatorController.Clip[]>
+	{
+		{ typeof(BattleIntroScreen), new[] { new RuntimeAnimatorController.Clip("Advance", 0.5f, "HandleOpenAnimationComplete"), new RuntimeAnimatorController.Clip("Close", 0.5f, "HandleCloseAnimationComplete") } },
 	};
 
 	public static string DefaultDataDirectory()
@@ -89,35 +104,35 @@ public static class MainScene
 		DepInjector.AddProvider(AppManager.PlatformServices);
 		Dictionary<Type, Component> scene = new Dictionary<Type, Component>();
 		List<GameObject> objects = new List<GameObject>();
+		GameObject canvas = new GameObject("Canvas");
+		canvas.AddComponent<UnityEngine.UI.CanvasScaler>();
 		foreach (Type type in SceneComponents)
 		{
 			GameObject go = new GameObject(type.Name);
 			go.SetActive(false);
+			if (typeof(UIScreen).IsAssignableFrom(type))
+			{
+				go.transform.SetParent(canvas.transform, false);
+			}
 			if (Companions.TryGetValue(type, out Type companion))
 			{
 				go.AddComponent(companion);
+			}
+			if (Animations.TryGetValue(type, out RuntimeAnimatorController.Clip[] clips))
+			{
+				go.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { clips = new List<RuntimeAnimatorController.Clip>(clips) };
 			}
 			scene[type] = go.AddComponent(type);
 			objects.Add(go);
 		}
 		foreach (Component component in scene.Values)
 		{
-			foreach (FieldInfo field in SerializedFields(component.GetType()))
-			{
-				if (field.GetValue(component) as UnityEngine.Object != null)
-				{
-					continue;
-				}
-				if (scene.TryGetValue(field.FieldType, out Component sceneComponent))
-				{
-					field.SetValue(component, sceneComponent);
-				}
-				else if (typeof(ScriptableObject).IsAssignableFrom(field.FieldType) && assets.TryGetValue(field.FieldType.Name, out UnityEngine.Object asset))
-				{
-					field.SetValue(component, asset);
-				}
-			}
+			SetReferences(component, scene, assets);
 			EngineRuntime.FillSerializedFields(component);
+			foreach (Component part in component.GetComponentsInChildren<Component>(true))
+			{
+				SetReferences(part, scene, assets);
+			}
 		}
 		BuildTrain((RoomManager)scene[typeof(RoomManager)]);
 		foreach (GameObject go in objects)
@@ -125,6 +140,29 @@ public static class MainScene
 			go.SetActive(true);
 		}
 		return (AllGameManagers)scene[typeof(AllGameManagers)];
+	}
+
+	/// <summary>
+	/// Points each unset serialized field at the scene's object of its type, or at the data asset named
+	/// after its type.
+	/// </summary>
+	private static void SetReferences(Component component, Dictionary<Type, Component> scene, Dictionary<string, UnityEngine.Object> assets)
+	{
+		foreach (FieldInfo field in SerializedFields(component.GetType()))
+		{
+			if (field.GetValue(component) as UnityEngine.Object != null)
+			{
+				continue;
+			}
+			if (scene.TryGetValue(field.FieldType, out Component sceneComponent))
+			{
+				field.SetValue(component, sceneComponent);
+			}
+			else if (typeof(ScriptableObject).IsAssignableFrom(field.FieldType) && assets.TryGetValue(field.FieldType.Name, out UnityEngine.Object asset))
+			{
+				field.SetValue(component, asset);
+			}
+		}
 	}
 
 	/// <summary>

@@ -22,6 +22,7 @@ public abstract class CharacterManager : MonoBehaviour, IProvider, IClient, ICha
 	protected readonly List<CharacterState> characters = new List<CharacterState>();
 	protected readonly List<CharacterState> removeList = new List<CharacterState>();
 	private readonly List<CharacterState> previewSpawnedCharacters = new List<CharacterState>();
+	private readonly List<CharacterState> previewRemovedCharacters = new List<CharacterState>();
 	private readonly List<ICharacterNotifications> notifications = new List<ICharacterNotifications>();
 	private static int nextCheatId = 1;
 
@@ -164,11 +165,12 @@ public abstract class CharacterManager : MonoBehaviour, IProvider, IClient, ICha
 	}
 
 	/// <summary>
-	/// Drops the characters that are on their way out, which no effect may pick any more.
+	/// Drops the characters that are on their way out, or that died in the preview being worked out,
+	/// which no effect may pick any more.
 	/// </summary>
 	public void FilterIgnoredCharacters(List<CharacterState> otherList)
 	{
-		otherList.RemoveAll(character => character == null || character.IsBeingRemoved() || removeList.Contains(character));
+		otherList.RemoveAll(character => character == null || character.IsBeingRemoved() || removeList.Contains(character) || previewRemovedCharacters.Contains(character));
 	}
 
 	#endregion
@@ -284,10 +286,12 @@ public abstract class CharacterManager : MonoBehaviour, IProvider, IClient, ICha
 	}
 
 	/// <summary>
-	/// Takes away the characters that were made only to preview a card.
+	/// Takes away the characters that were made only to preview a card, and forgets the deaths the
+	/// preview simulated.
 	/// </summary>
 	public void ClearPreviewList()
 	{
+		previewRemovedCharacters.Clear();
 		foreach (CharacterState character in previewSpawnedCharacters)
 		{
 			characters.Remove(character);
@@ -401,6 +405,18 @@ public abstract class CharacterManager : MonoBehaviour, IProvider, IClient, ICha
 	{
 		if (removeCharacter == null || !characters.Contains(removeCharacter))
 		{
+			yield break;
+		}
+
+		// A preview only simulates the death, once per unit: the unit stays in the team, untouched,
+		// and is ignored until the preview ends.
+		if (saveManager != null && saveManager.PreviewMode)
+		{
+			yield return removeCharacter.InnerCharacterDeath(death, previewRemovedCharacters, ignoreTriggers);
+			if (!previewRemovedCharacters.Contains(removeCharacter))
+			{
+				previewRemovedCharacters.Add(removeCharacter);
+			}
 			yield break;
 		}
 

@@ -38,14 +38,12 @@ public class CompendiumScreen : UIScreen
 	public override void SetScreenActive(bool active)
 	{
 		base.SetScreenActive(active);
+		checklistSection.Close();
+		enemiesSection.Close();
+		openSection = null;
 		if (active)
 		{
 			OpenSection(checklistSection);
-		}
-		else
-		{
-			openSection?.Close();
-			openSection = null;
 		}
 	}
 

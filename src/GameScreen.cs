@@ -36,7 +36,7 @@ public class GameScreen : UIScreen
 	}
 
 	/// <summary>
-	/// Opening the battle screen starts the battle of the current distance, unless one is running.
+	/// Opening the battle screen closes the intro and starts the battle of the current distance, unless one is running.
 	/// </summary>
 	public override void SetScreenActive(bool active)
 	{
@@ -52,6 +52,7 @@ public class GameScreen : UIScreen
 			return;
 		}
 		combatManager.combatPhaseSignal.AddListener(HandleCombatPhase);
+		screenManager.SetScreenActive(ScreenName.BattleIntro, false);
 		ScenarioData scenario = allGameManagers.GetSaveManager().GetCurrentScenarioData();
 		if (scenario != null && !combatManager.GetIsRunningCombat())
 		{

@@ -78,20 +78,13 @@ public sealed class GameStateManager : MonoBehaviour, IProvider, IClient
 	}
 
 	/// <summary>
-	/// A fresh run on the given conditions, with a seed of its own when none is set.
+	/// A fresh run on the given conditions (a seed of its own when none is set), opened where it starts.
 	/// </summary>
 	public void StartRun(RunType runType, string sharecode, StartingConditions startingConditions, bool isFtueRun)
 	{
 		Log.Info(LogGroups.Gameflow, $"GameStateManager: start {runType} run{(isFtueRun ? " (tutorial)" : "")}");
-		saveManager.ResetSave(runType, sharecode ?? string.Empty, keepPotentialEndless: true);
-		if (startingConditions.Seed == 0)
-		{
-			startingConditions.SetSeed(RandomManager.Range(1, int.MaxValue, RngId.NonDeterministic));
-		}
 		startingConditions.SetIsFtueRun(isFtueRun);
-		saveManager.ActiveSaveData.Init(startingConditions, runType);
-		saveManager.SetupRun();
-		saveManager.NeedToShowRunOpeningInfo = true;
+		saveManager.StartNewRun(runType, sharecode ?? string.Empty, startingConditions);
 		EnterRun();
 	}
 

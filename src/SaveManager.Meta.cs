@@ -193,11 +193,46 @@ public sealed partial class SaveManager
 		}
 		RandomManager.Init(ActiveSaveData.GetRandomState(), this);
 		InitializeNewRunState();
+		DealStartingDeck();
 		SetupRun();
 		SetGameSequence(SaveData.GameSequence.StartOfRun);
 		RestartRunTimeAccumulator();
 		Save();
 		StartSavingMetagame();
+	}
+
+	/// <summary>
+	/// The deck the run starts from, before the start-of-run relics purge or add to it: the main
+	/// clan's starter cards and chosen champion, then the allied clan's starter cards, each upgraded
+	/// by its clan's starter upgrade.
+	/// </summary>
+	private void DealStartingDeck()
+	{
+		ClassData mainClass = GetMainClass();
+		ClassData subClass = GetSubClass();
+		List<CardData> cards = new List<CardData>();
+		if (mainClass != null)
+		{
+			cards.AddRange(mainClass.GetAllStarterCards());
+			cards.Add(mainClass.GetChampionCard(GetMainChampionIndex()));
+		}
+		if (subClass != null)
+		{
+			cards.AddRange(subClass.GetAllStarterCards());
+		}
+		foreach (CardData card in cards)
+		{
+			CardStateModifiers modifiers = null;
+			if (CheckIfCardShouldBeUpgradedByClassStarterUpgrade(card, mainClass, null) || CheckIfCardShouldBeUpgradedByClassStarterUpgrade(card, null, subClass))
+			{
+				CardUpgradeData upgrade = mainClass != null && mainClass.GetAllStarterCards().Contains(card) && mainClass.GetStarterCardUpgrade() != null ? mainClass.GetStarterCardUpgrade() : subClass.GetStarterCardUpgrade();
+				CardUpgradeState upgradeState = new CardUpgradeState();
+				upgradeState.Setup(upgrade);
+				modifiers = new CardStateModifiers();
+				modifiers.AddUpgrade(upgradeState, null);
+			}
+			AddCardToDeck(card, modifiers, showRewardAnimation: false);
+		}
 	}
 
 	/// <summary>

@@ -61,6 +61,7 @@ public sealed class ScreenManager : MonoBehaviour, IProvider, IClient
 
 	private SaveManager saveManager;
 	private AllGameManagers allGameManagers;
+	private AssetLoadingManager assetLoadingManager;
 
 	public Signal screenChangedSignal = new Signal();
 
@@ -80,6 +81,7 @@ public sealed class ScreenManager : MonoBehaviour, IProvider, IClient
 	{
 		DepInjector.MapProvider(newProvider, ref saveManager);
 		DepInjector.MapProvider(newProvider, ref allGameManagers);
+		DepInjector.MapProvider(newProvider, ref assetLoadingManager);
 	}
 
 	public void NewProviderFullyInstalled(IProvider newProvider)
@@ -90,6 +92,7 @@ public sealed class ScreenManager : MonoBehaviour, IProvider, IClient
 	{
 		DepInjector.UnmapProvider(removeProvider, ref saveManager);
 		DepInjector.UnmapProvider(removeProvider, ref allGameManagers);
+		DepInjector.UnmapProvider(removeProvider, ref assetLoadingManager);
 	}
 
 	#region Registration
@@ -334,21 +337,23 @@ public sealed class ScreenManager : MonoBehaviour, IProvider, IClient
 			return false;
 		}
 
-		SetScreenActive(ScreenName.CharacterDialogue, true, screen => (screen as CharacterDialogueScreen)?.ShowDialogue(dialogueData, null, true));
+		ShowCharacterDialogue(dialogueData, null);
 		return true;
 	}
 
 	/// <summary>
-	/// Plays the story's dialogues one after the other while the story has one ready.
+	/// Plays the story's dialogues one after the other while the story has one ready. The story's
+	/// progress is in the user's save, so this waits until that has loaded.
 	/// </summary>
 	public IEnumerator TryShowStoryDialogueScreens()
 	{
+		yield return new WaitWhile(() => saveManager != null && saveManager.UserState == SaveManagerUserState.UserLoading);
 		while (saveManager != null && saveManager.HasStoryDialogueToDisplay() && IsScreenAvailable(ScreenName.CharacterDialogue))
 		{
 			StoryProgressionData progression = saveManager.GetCurrentStoryProgressionData();
 			bool closed = false;
 			OnScreenCompleted(ScreenName.CharacterDialogue, _ => closed = true);
-			SetScreenActive(ScreenName.CharacterDialogue, true, screen => (screen as CharacterDialogueScreen)?.ShowDialogue(progression.GetDialogue(), progression.GetReward(), true));
+			ShowCharacterDialogue(progression.GetDialogue(), progression.GetReward());
 			yield return new WaitUntil(() => closed);
 
 			// A dialogue left unfinished stays the current one, so it is not shown again now.
@@ -356,6 +361,26 @@ public sealed class ScreenManager : MonoBehaviour, IProvider, IClient
 			{
 				yield break;
 			}
+		}
+	}
+
+	/// <summary>
+	/// The dialogue's portraits and backgrounds are loaded first; the screen opens once they are.
+	/// </summary>
+	private void ShowCharacterDialogue(DialogueData dialogueData, StoryProgressionReward reward)
+	{
+		void Show()
+		{
+			SetScreenActive(ScreenName.CharacterDialogue, true, screen => (screen as CharacterDialogueScreen)?.ShowDialogue(dialogueData, reward, true));
+		}
+
+		if (assetLoadingManager != null)
+		{
+			assetLoadingManager.LoadCharacterDialogue(dialogueData, Show);
+		}
+		else
+		{
+			Show();
 		}
 	}
 

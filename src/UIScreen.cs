@@ -59,6 +59,7 @@ public abstract class UIScreen : MonoBehaviour, IClient, IScreen
 
 	protected virtual void Update()
 	{
+		TryRegister();
 		TryInitialize();
 	}
 
@@ -83,11 +84,17 @@ public abstract class UIScreen : MonoBehaviour, IClient, IScreen
 		DepInjector.MapProvider(newProvider, ref assetLoadingManager);
 	}
 
+	public virtual void NewProviderFullyInstalled(IProvider newProvider)
+	{
+		TryRegister();
+	}
+
 	/// <summary>
 	/// Registration waits until CanRegister holds, after every manager the screen maps has had its
-	/// turn. A screen that the manager doesn't open at once is hidden.
+	/// turn, or, for a screen whose NewProviderFullyInstalled doesn't reach this one, until its first
+	/// Update. A screen that the manager doesn't open at once is hidden.
 	/// </summary>
-	public virtual void NewProviderFullyInstalled(IProvider newProvider)
+	private void TryRegister()
 	{
 		if (!registered && CanRegister())
 		{

@@ -49,6 +49,7 @@ namespace UnityEngine
 				}
 			}
 			StepCoroutines(false);
+			Animator.Advance();
 			RunPendingStarts();
 			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
 			{
@@ -85,6 +86,7 @@ namespace UnityEngine
 			s_Coroutines.Clear();
 			s_NextFrameActions.Clear();
 			s_Placeholders.Clear();
+			Animator.Clear();
 			Time.timeScale = 1f;
 			Time.deltaTime = 0f;
 			Time.unscaledDeltaTime = 0f;

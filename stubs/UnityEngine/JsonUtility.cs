@@ -69,9 +69,16 @@ namespace UnityEngine
 				return contract;
 			}
 
+			// A field hidden by one of the same name in a derived class is left out.
 			protected override List<MemberInfo> GetSerializableMembers(Type objectType)
 			{
-				return new List<MemberInfo>(EngineRuntime.SerializedFields(objectType));
+				Dictionary<string, MemberInfo> byName = new Dictionary<string, MemberInfo>();
+				foreach (FieldInfo field in EngineRuntime.SerializedFields(objectType))
+				{
+					byName.Remove(field.Name);
+					byName[field.Name] = field;
+				}
+				return new List<MemberInfo>(byName.Values);
 			}
 
 			protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
