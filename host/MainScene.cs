@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using LansaLix;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -69,6 +71,7 @@ public static class MainScene
 		typeof(RunSummaryScreen),
 		typeof(ChallengeDetailsScreen),
 		typeof(DialogueFmvScreen),
+		typeof(SettingsScreen),
 	};
 
 	/// <summary>
@@ -125,6 +128,7 @@ public static class MainScene
 			scene[type] = go.AddComponent(type);
 			objects.Add(go);
 		}
+		ApplySceneSettings(scene, dataDirectory);
 		foreach (Component component in scene.Values)
 		{
 			SetReferences(component, scene, assets);
@@ -140,6 +144,25 @@ public static class MainScene
 			go.SetActive(true);
 		}
 		return (AllGameManagers)scene[typeof(AllGameManagers)];
+	}
+
+	/// <summary>
+	/// The values the scene file gives its objects' serialized fields: data/scene.json holds, for each
+	/// scene component by type name, its fields as JSON (assets by name); the story is read from
+	/// data/stories.
+	/// </summary>
+	private static void ApplySceneSettings(Dictionary<Type, Component> scene, string dataDirectory)
+	{
+		string path = Path.Combine(dataDirectory, "scene.json");
+		if (File.Exists(path))
+		{
+			foreach (JProperty settings in JObject.Parse(File.ReadAllText(path)).Properties())
+			{
+				Component component = scene.Values.First(c => c.GetType().Name == settings.Name);
+				JsonUtility.FromJsonOverwrite(settings.Value.ToString(), component);
+			}
+		}
+		typeof(StoryManager).GetField("storyJson", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(scene[typeof(StoryManager)], GameDataLoader.ReadStory(dataDirectory));
 	}
 
 	/// <summary>

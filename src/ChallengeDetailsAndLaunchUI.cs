@@ -1,10 +1,11 @@
+using System.Collections.Generic;
 using LansaLix;
 using TMPro;
 using UnityEngine;
 
 /// <summary>
-/// The selected special challenge: its clans and covenant, a button to start it, and one to
-/// resume it when a run of it is saved.
+/// The selected special challenge: its clans and covenant, a button to start it once it is
+/// unlocked, and one to resume it when a run of it is saved.
 /// </summary>
 public class ChallengeDetailsAndLaunchUI : MonoBehaviour
 {
@@ -44,9 +45,26 @@ public class ChallengeDetailsAndLaunchUI : MonoBehaviour
 			resumeButton.gameObject.SetActive(false);
 			return;
 		}
+		startButton.interactable = IsUnlocked(challengeData);
 		detailsLabel.SetTextSafe($"{challengeData.GetMainClan().GetTitle()} / {challengeData.GetAlliedClan().GetTitle()} {challengeData.GetCovenantLevel()}");
 		SaveData savedRun = saveManager.GetMalickaChallengeSaveData();
 		resumeButton.gameObject.SetActive(saveManager.HasRun(RunType.MalickaChallenge) && savedRun != null && savedRun.GetGameSequence() != SaveData.GameSequence.GameOver && savedRun.GetSpChallengeId() == challengeData.GetID());
+	}
+
+	/// <summary>
+	/// The challenges open one after the other: the first with the challenge runs, each next one
+	/// once the one before it is won. An opened challenge is kept as unlocked in the metagame save.
+	/// </summary>
+	private bool IsUnlocked(SpChallengeData challenge)
+	{
+		MetagameSaveData metagameSave = saveManager.GetMetagameSave();
+		List<SpChallengeData> challenges = saveManager.GetBalanceData().GetSpChallenges();
+		int index = challenges.IndexOf(challenge);
+		if (index == 0 || (index > 0 && metagameSave.HasCompletedSpChallenge(challenges[index - 1].GetID())))
+		{
+			metagameSave.TrackSpChallengeUnlock(challenge.GetID());
+		}
+		return metagameSave.HasUnlockedSpChallenge(challenge.GetID());
 	}
 
 	/// <summary>

@@ -36,6 +36,11 @@ public abstract class CharacterManager : MonoBehaviour, IProvider, IClient, ICha
 
 	public abstract Team.Type GetTeamType();
 
+	public CharacterState GetCharacterPrefab()
+	{
+		return characterPrefab;
+	}
+
 	private void Start()
 	{
 		DepInjector.AddProvider(this);

@@ -171,6 +171,7 @@ public sealed class GameStateManager : MonoBehaviour, IProvider, IClient
 	private void EnterRun()
 	{
 		screenManager.SetScreenActive(ScreenName.MainMenu, false);
+		screenManager.SetScreenActive(ScreenName.ChallengeProgress, false);
 		screenManager.ShowScreen(ScreenName.Hud, null);
 		if (saveManager.GetGameSequence() == SaveData.GameSequence.InBattle)
 		{

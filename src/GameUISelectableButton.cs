@@ -4,7 +4,7 @@ using UnityEngine.Events;
 
 /// <summary>
 /// A button: TryTrigger is true, and its onClick listeners run, when the input is a click that
-/// landed on this button while it can be used. There is no pad to rumble nor navigation sound here.
+/// landed on this button while it can be used; it then plays its activated sound. There is no pad to rumble here.
 /// </summary>
 public class GameUISelectableButton : GameUISelectable
 {
@@ -47,6 +47,10 @@ public class GameUISelectableButton : GameUISelectable
 			return false;
 		}
 		onClick.Invoke();
+		if (playNavigationSounds)
+		{
+			SoundManager.PlayButtonActivatedSfxSignal.Dispatch(this);
+		}
 		return true;
 	}
 }

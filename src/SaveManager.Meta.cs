@@ -203,31 +203,33 @@ public sealed partial class SaveManager
 
 	/// <summary>
 	/// The deck the run starts from, before the start-of-run relics purge or add to it: the main
-	/// clan's starter cards and chosen champion, then the allied clan's starter cards, each upgraded
-	/// by its clan's starter upgrade.
+	/// clan's starter cards and chosen champion, then the allied clan's starter cards, each starter
+	/// card upgraded by its clan's starter upgrade.
 	/// </summary>
 	private void DealStartingDeck()
 	{
 		ClassData mainClass = GetMainClass();
-		ClassData subClass = GetSubClass();
-		List<CardData> cards = new List<CardData>();
-		if (mainClass != null)
+		if (mainClass == null)
 		{
-			cards.AddRange(mainClass.GetAllStarterCards());
-			cards.Add(mainClass.GetChampionCard(GetMainChampionIndex()));
+			return;
 		}
-		if (subClass != null)
+		AddStarterCards(mainClass);
+		AddCardToDeck(mainClass.GetChampionCard(GetMainChampionIndex()), showRewardAnimation: false);
+		if (GetSubClass() != null)
 		{
-			cards.AddRange(subClass.GetAllStarterCards());
+			AddStarterCards(GetSubClass());
 		}
-		foreach (CardData card in cards)
+	}
+
+	private void AddStarterCards(ClassData classData)
+	{
+		foreach (CardData card in classData.GetAllStarterCards())
 		{
 			CardStateModifiers modifiers = null;
-			if (CheckIfCardShouldBeUpgradedByClassStarterUpgrade(card, mainClass, null) || CheckIfCardShouldBeUpgradedByClassStarterUpgrade(card, null, subClass))
+			if (classData.GetStarterCardUpgrade() != null)
 			{
-				CardUpgradeData upgrade = mainClass != null && mainClass.GetAllStarterCards().Contains(card) && mainClass.GetStarterCardUpgrade() != null ? mainClass.GetStarterCardUpgrade() : subClass.GetStarterCardUpgrade();
 				CardUpgradeState upgradeState = new CardUpgradeState();
-				upgradeState.Setup(upgrade);
+				upgradeState.Setup(classData.GetStarterCardUpgrade());
 				modifiers = new CardStateModifiers();
 				modifiers.AddUpgrade(upgradeState, null);
 			}

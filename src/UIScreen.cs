@@ -246,14 +246,16 @@ public abstract class UIScreen : MonoBehaviour, IClient, IScreen
 
 	/// <summary>
 	/// A unit shown on a screen (a champion, a logbook entry), built from the prefab under parent
-	/// and set up from its data without joining a battle.
+	/// and set up from its data without joining a battle. A prefab that is only a look, with no unit
+	/// on it, gets the unit of its team's template.
 	/// </summary>
 	public CharacterState InstantiateCharacter(CharacterData characterData, Transform parent, bool _isEnemyTeam, GameObject characterPrefab, List<RimLight> rimLights)
 	{
-		GameObject characterObject = Instantiate(characterPrefab, parent);
-		characterObject.name = characterData.name;
-		characterObject.SetActive(true);
-		CharacterState character = characterObject.GetComponent<CharacterState>() ?? characterObject.AddComponent<CharacterState>();
+		CharacterManager team = _isEnemyTeam ? allGameManagers.GetMonsterManager() : allGameManagers.GetHeroManager();
+		CharacterState template = characterPrefab.GetComponent<CharacterState>() ?? team.GetCharacterPrefab();
+		CharacterState character = Instantiate(template, parent);
+		character.name = characterData.name;
+		character.gameObject.SetActive(true);
 		character.InitialSetup(new CharacterState.CharacterStateSetup
 		{
 			characterData = characterData,
