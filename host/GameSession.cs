@@ -39,6 +39,14 @@ public sealed class GameSession
 	{
 		GameSession session = new GameSession(MainScene.Build(dataDirectory), output);
 		session.RunFrames(StartFrames);
+		// The user's saves are read from disk off the frames; the player waits on the loading screen
+		// until they are in, as a run started before would be overwritten by them.
+		System.Diagnostics.Stopwatch loading = System.Diagnostics.Stopwatch.StartNew();
+		while (session.Managers.GetSaveManager().UserState == SaveManagerUserState.UserLoading && loading.Elapsed.TotalSeconds < 10)
+		{
+			System.Threading.Thread.Sleep(1);
+			session.RunFrames(1);
+		}
 		return session;
 	}
 

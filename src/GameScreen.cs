@@ -36,7 +36,8 @@ public class GameScreen : UIScreen
 	}
 
 	/// <summary>
-	/// Opening the battle screen closes the intro and starts the battle of the current distance, unless one is running.
+	/// Opening the battle screen closes the intro and starts the battle of the current distance, with
+	/// the deck shuffled into the draw pile, unless one is running.
 	/// </summary>
 	public override void SetScreenActive(bool active)
 	{
@@ -56,6 +57,8 @@ public class GameScreen : UIScreen
 		ScenarioData scenario = allGameManagers.GetSaveManager().GetCurrentScenarioData();
 		if (scenario != null && !combatManager.GetIsRunningCombat())
 		{
+			allGameManagers.GetCardManager().ClearCards();
+			allGameManagers.GetCardManager().SetupCards();
 			combatManager.StartCombat(scenario);
 		}
 	}
@@ -73,6 +76,7 @@ public class GameScreen : UIScreen
 		allGameManagers.GetCombatManager().combatPhaseSignal.RemoveListener(HandleCombatPhase);
 		Log.Info(LogGroups.Gameflow, $"GameScreen: battle at distance {saveManager.GetCurrentDistance()} won");
 		saveManager.RecordBattleResult(true);
+		allGameManagers.GetCardManager().OnScenarioCompleteReset();
 		saveManager.SetGameSequence(SaveData.GameSequence.BattleRewards);
 		Close();
 		screenManager.StartCoroutine(GrantBattleRewardsThenShowMap(saveManager));
