@@ -169,6 +169,7 @@ public sealed class BattleIntroScreen : UIScreen
 	{
 		Log.Info(LogGroups.Gameflow, "Entered Battle Intro");
 		base.Initialize();
+		fightButton.interactable = true;
 
 		SetupScenarioInfo();
 

@@ -11,6 +11,28 @@ public sealed class ChampionUpgradeRewardData : GrantableRewardData
 	[Tooltip("Upgrades applied at random to the champion when the run starts.")]
 	private int numStartingUpgrades;
 
+	public override InteractionType interactionType => InteractionType.Draft;
+
+	/// <summary>
+	/// One pick, and one more for each extra upgrade the relics in play give.
+	/// </summary>
+	public override int NumUses
+	{
+		get
+		{
+			int uses = 1;
+			RelicManager relicManager = AllGameManagers.Instance != null ? AllGameManagers.Instance.GetRelicManager() : null;
+			if (relicManager != null)
+			{
+				foreach (RelicEffectExtraChampionUpgrades effect in relicManager.GetRelicEffects(new System.Collections.Generic.List<RelicEffectExtraChampionUpgrades>()))
+				{
+					uses += effect.ExtraUpgrades;
+				}
+			}
+			return uses;
+		}
+	}
+
 	public override void GrantReward(GrantParams grantParams)
 	{
 		SaveManager grantSaveManager = grantParams.coreGameManagers.GetSaveManager();

@@ -142,9 +142,20 @@ public abstract class CharacterManager : MonoBehaviour, IProvider, IClient, ICha
 		}
 	}
 
+	/// <summary>
+	/// A None subtype passes any unit; with the all-subtypes relic, any monster passes.
+	/// </summary>
 	public bool DoesCharacterPassSubtypeCheck(CharacterState character, SubtypeData subtype)
 	{
-		return subtype == null || character.GetHasSubtype(subtype);
+		if (subtype == null || subtype.IsNone)
+		{
+			return true;
+		}
+		if (character.GetTeamType() == Team.Type.Monsters && relicManager != null && relicManager.TryGetRelicEffect(out RelicEffectMonstersAreAllSubtypes allSubtypes) && allSubtypes.IsValidSubtype(subtype))
+		{
+			return true;
+		}
+		return character.GetHasSubtype(subtype);
 	}
 
 	public void AddCharactersWithSubtypeToList(List<CharacterState> outCharacters, SubtypeData subtype)

@@ -64,18 +64,24 @@ public class GameScreen : UIScreen
 	}
 
 	/// <summary>
-	/// A battle that ends with the pyre standing is won; a lost one ends the run elsewhere.
+	/// A battle that ends with the pyre standing is won; either way it is recorded. A lost one ends
+	/// the run once the pyre's destruction has played (CombatManager.StopCombat).
 	/// </summary>
 	private void HandleCombatPhase(CombatManager.Phase phase)
 	{
 		SaveManager saveManager = allGameManagers.GetSaveManager();
-		if (phase != CombatManager.Phase.EndOfCombat || saveManager.GetTowerHP() <= 0 || saveManager.GetGameSequence() != SaveData.GameSequence.InBattle)
+		if (phase != CombatManager.Phase.EndOfCombat || saveManager.GetGameSequence() != SaveData.GameSequence.InBattle)
 		{
 			return;
 		}
 		allGameManagers.GetCombatManager().combatPhaseSignal.RemoveListener(HandleCombatPhase);
-		Log.Info(LogGroups.Gameflow, $"GameScreen: battle at distance {saveManager.GetCurrentDistance()} won");
-		saveManager.RecordBattleResult(true);
+		bool won = saveManager.GetTowerHP() > 0;
+		Log.Info(LogGroups.Gameflow, $"GameScreen: battle at distance {saveManager.GetCurrentDistance()} {(won ? "won" : "lost")}");
+		saveManager.RecordBattleResult(won);
+		if (!won)
+		{
+			return;
+		}
 		allGameManagers.GetCardManager().OnScenarioCompleteReset();
 		saveManager.SetGameSequence(SaveData.GameSequence.BattleRewards);
 		Close();
@@ -83,7 +89,8 @@ public class GameScreen : UIScreen
 	}
 
 	/// <summary>
-	/// Each reward may open its own screen; the next waits until the player is done with it.
+	/// Each reward may open its own screen; the next waits until the player is done with it. The
+	/// last battle's rewards end the run in victory.
 	/// </summary>
 	private IEnumerator GrantBattleRewardsThenShowMap(SaveManager saveManager)
 	{
@@ -108,6 +115,11 @@ public class GameScreen : UIScreen
 					yield return new WaitUntil(() => interactionComplete);
 				}
 			}
+		}
+		if (distance >= saveManager.GetRunLength() - 1)
+		{
+			allGameManagers.GetGameStateManager().EndGame(GameStateManager.EndGameReason.Victory);
+			yield break;
 		}
 		screenManager.ShowScreen(ScreenName.Map, null);
 	}

@@ -143,6 +143,7 @@ public sealed class GameStateManager : MonoBehaviour, IProvider, IClient
 	public void EndGame(EndGameReason reason)
 	{
 		Log.Info(LogGroups.Gameflow, $"GameStateManager: run ends ({reason})");
+		saveManager.AnalyticsTrackRunEnd(reason == EndGameReason.Victory, saveManager.IsInBattle());
 		saveManager.SetGameSequence(SaveData.GameSequence.GameOver);
 		LeaveGame();
 		screenManager.ShowScreen(ScreenName.GameOver, null);

@@ -223,15 +223,15 @@ public class HandUI : MonoBehaviour, IProvider, IClient
 	}
 
 	/// <summary>
-	/// The hand asks the player to choose a card (to discard or copy, say); the cards that the filter
-	/// refuses can't be chosen.
+	/// The hand asks the player to choose a card (to discard or copy, say); the cards the filter
+	/// callback picks out (returns true for) can't be chosen.
 	/// </summary>
 	public void ShowHandSelection(HandSelectionUI.Params parameters)
 	{
 		handSelection = parameters;
 		foreach (CardUI cardUI in cardUIs)
 		{
-			bool eligible = parameters.filterCallback == null || parameters.filterCallback(cardUI.GetCardState());
+			bool eligible = parameters.filterCallback == null || !parameters.filterCallback(cardUI.GetCardState());
 			cardUI.EnableInteractivity(eligible || !parameters.disableIneligibleCards);
 			cardUI.SetUIState(parameters.selectionHandState);
 		}

@@ -22,8 +22,8 @@ public sealed class PyreRoomState : RoomState
 	}
 
 	/// <summary>
-	/// Places the run's pyre heart in the front monster point. A relic that overrides the pyre
-	/// heart wins over the one the run started with.
+	/// Places the run's pyre heart in the front monster point, with the pyre's health: what it loses
+	/// the pyre loses. A relic that overrides the pyre heart wins over the one the run started with.
 	/// </summary>
 	public IEnumerator CreatePyreHeart()
 	{
@@ -47,7 +47,13 @@ public sealed class PyreRoomState : RoomState
 		{
 			yield break;
 		}
-		yield return monsterManager.CreateMonsterState(pyreHeartData, null, GetRoomIndex(), character => pyreHeart = character, SpawnMode.SelectedSlot, GetMonsterPoint(0));
+		yield return monsterManager.CreateMonsterState(pyreHeartData, null, GetRoomIndex(), character =>
+		{
+			pyreHeart = character;
+			pyreHeart.SetPyreHeart(null);
+			pyreHeart.SetHealth(saveManager.GetTowerHP(), saveManager.GetMaxTowerHP());
+			pyreHeart.AddHpChangedListener(allGameManagers.GetCombatManager().AttackTower);
+		}, SpawnMode.SelectedSlot, GetMonsterPoint(0));
 	}
 
 	private static CharacterData GetPyreHeartData(SaveManager saveManager)

@@ -9,7 +9,7 @@ using UnityEngine;
 /// While its room is selected, gives cards in hand a temporary upgrade adding MagicPower to attack
 /// damage and healing, and removes it when the room is deselected.
 /// </summary>
-public sealed class RoomStateConduitModifier : RoomStateModifierBase, IRoomStateRoomSelectedModifier, 
+public sealed partial class RoomStateConduitModifier : RoomStateModifierBase, IRoomStateRoomSelectedModifier, 
     IRoomStateSpawnPointsChangedModifier, IRoomStateCardManagerModifier, IRoomStateDamageModifier
 {
     /// <summary>

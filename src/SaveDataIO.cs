@@ -7,7 +7,8 @@ using System.Threading.Tasks;
 /// The save files on disk. Writes go through a temporary file so a crash never leaves half a
 /// file; a write "with backup" first keeps the previous file as path.backup. Writes "with cache"
 /// are remembered until they finish, so a read of the same path right after sees the new text,
-/// and FlushWriteCache waits for them all.
+/// and FlushWriteCache waits for them all. The files are read and written at once, within the
+/// frame that asks, so that a run of the game goes the same way each time.
 /// </summary>
 public static class SaveDataIO
 {
@@ -35,16 +36,16 @@ public static class SaveDataIO
 		return Task.FromResult(File.Exists(path));
 	}
 
-	public static async Task<string> ReadAllText(string path)
+	public static Task<string> ReadAllText(string path)
 	{
 		lock (cacheLock)
 		{
 			if (writeCache.TryGetValue(path, out string cached))
 			{
-				return cached;
+				return Task.FromResult(cached);
 			}
 		}
-		return await File.ReadAllTextAsync(path, Encoding.UTF8).ConfigureAwait(false);
+		return Task.FromResult(File.ReadAllText(path, Encoding.UTF8));
 	}
 
 	public static Task FileDelete(string path)
@@ -114,7 +115,7 @@ public static class SaveDataIO
 		await Task.WhenAll(writes).ConfigureAwait(false);
 	}
 
-	private static async Task WriteAllTextSafely(string path, string text)
+	private static Task WriteAllTextSafely(string path, string text)
 	{
 		string directory = Path.GetDirectoryName(path);
 		if (!string.IsNullOrEmpty(directory))
@@ -122,7 +123,8 @@ public static class SaveDataIO
 			Directory.CreateDirectory(directory);
 		}
 		string tempPath = path + ".tmp";
-		await File.WriteAllTextAsync(tempPath, text, Encoding.UTF8).ConfigureAwait(false);
+		File.WriteAllText(tempPath, text, Encoding.UTF8);
 		File.Move(tempPath, path, true);
+		return Task.CompletedTask;
 	}
 }

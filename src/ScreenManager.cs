@@ -342,12 +342,10 @@ public sealed class ScreenManager : MonoBehaviour, IProvider, IClient
 	}
 
 	/// <summary>
-	/// Plays the story's dialogues one after the other while the story has one ready. The story's
-	/// progress is in the user's save, so this waits until that has loaded.
+	/// Plays the story's dialogues one after the other while the story has one ready.
 	/// </summary>
 	public IEnumerator TryShowStoryDialogueScreens()
 	{
-		yield return new WaitWhile(() => saveManager != null && saveManager.UserState == SaveManagerUserState.UserLoading);
 		while (saveManager != null && saveManager.HasStoryDialogueToDisplay() && IsScreenAvailable(ScreenName.CharacterDialogue))
 		{
 			StoryProgressionData progression = saveManager.GetCurrentStoryProgressionData();

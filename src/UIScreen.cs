@@ -6,8 +6,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The base of every screen. A screen registers with the screen manager as soon as it has one, and
-/// stays hidden until the manager opens it. It initializes once, the first time CanInitialize holds
-/// while it is open.
+/// stays hidden until the manager opens it. It initializes each time it opens, the first time
+/// CanInitialize holds while it is open.
 /// </summary>
 public abstract class UIScreen : MonoBehaviour, IClient, IScreen
 {
@@ -122,9 +122,13 @@ public abstract class UIScreen : MonoBehaviour, IClient, IScreen
 		DepInjector.UnmapProvider(removeProvider, ref assetLoadingManager);
 	}
 
+	/// <summary>
+	/// What a screen shows comes from the user's saves, so it initializes once they have loaded.
+	/// </summary>
 	protected virtual bool CanInitialize()
 	{
-		return screenManager != null;
+		SaveManager saveManager = allGameManagers?.GetSaveManager();
+		return screenManager != null && (saveManager == null || saveManager.UserState != SaveManagerUserState.UserLoading);
 	}
 
 	protected virtual void Initialize()
@@ -143,13 +147,17 @@ public abstract class UIScreen : MonoBehaviour, IClient, IScreen
 
 	/// <summary>
 	/// An opened screen tries to initialize each frame until it can, even when a subclass's own
-	/// Update hides this one.
+	/// Update hides this one. Each opening initializes it afresh, as a newly loaded screen.
 	/// </summary>
 	public virtual void SetScreenActive(bool active)
 	{
 		screenActive = active;
 		gameObject.SetActive(active);
-		if (active && !initialized)
+		if (!active)
+		{
+			initialized = false;
+		}
+		else if (!initialized)
 		{
 			StartCoroutine(TryInitializeEachFrame());
 		}

@@ -4,8 +4,9 @@ using UnityEngine;
 
 /// <summary>
 /// One upgrade offered for a champion: the champion's card as the upgrade leaves it, clicked to
-/// choose the upgrade.
+/// choose the upgrade. A choice made for the list at run time shows its card on its own object.
 /// </summary>
+[RequireComponent(typeof(CardUI))]
 public class UpgradeCardChoiceItem : MonoBehaviour, IDataView<ChampionUpgradeScreen.UpgradeData>
 {
 	public CardUI cardUI;
@@ -14,6 +15,14 @@ public class UpgradeCardChoiceItem : MonoBehaviour, IDataView<ChampionUpgradeScr
 	public ChampionUpgradeScreen.UpgradeData upgradeData;
 
 	private bool focused;
+
+	private void Awake()
+	{
+		if (cardUI == null)
+		{
+			cardUI = GetComponent<CardUI>();
+		}
+	}
 
 	public IGameUIComponent SelectableUI => cardUI.SelectableUI;
 

@@ -30,9 +30,17 @@ namespace UnityEngine
 			get { return true; }
 		}
 
+		// Raised as the application ends, before its objects go (EngineRuntime.Reset).
+		public static event Action quitting;
+
 		public static void Quit()
 		{
 			EngineRuntime.QuitRequested = true;
+		}
+
+		internal static void RaiseQuitting()
+		{
+			quitting?.Invoke();
 		}
 	}
 }

@@ -72,6 +72,7 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
+			Application.RaiseQuitting();
 			foreach (GameObject go in s_Objects.ToArray())
 			{
 				if (go.transform.m_Parent == null)

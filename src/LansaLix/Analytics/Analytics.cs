@@ -18,6 +18,11 @@ namespace LansaLix.Analytics
 		private static bool none;
 		private static AnalyticsEvent.CommonProperties commonProperties;
 
+		static Analytics()
+		{
+			Application.quitting += EndSession;
+		}
+
 		public static bool Initialized { get; private set; }
 
 		/// <summary>
@@ -67,6 +72,18 @@ namespace LansaLix.Analytics
 			{
 				Record(pending.Dequeue());
 			}
+		}
+
+		/// <summary>
+		/// The session ends with the application: what is queued is recorded, and the next Init starts anew.
+		/// </summary>
+		private static void EndSession()
+		{
+			Update();
+			recorded.Clear();
+			none = false;
+			Initialized = false;
+			commonProperties = default;
 		}
 
 		private static void Record(IAnalyticsEvent analyticsEvent)

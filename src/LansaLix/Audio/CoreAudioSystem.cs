@@ -1,5 +1,6 @@
 // Stands in for the sound engine, which is not part of this project: it plays nothing and logs each
-// cue, music track and snapshot that the SoundManager asks for, keeping the state that it reads back.
+// cue, music track and snapshot that the SoundManager asks for, with the volume it would play at (music
+// stingers play on the music's volume), keeping the state that it reads back.
 using System.Collections.Generic;
 using LansaLix.Logging;
 using UnityEngine;
@@ -18,7 +19,7 @@ namespace LansaLix.Audio
 		public AudioHandle PlaySfx(string cueName, AudioSfxPriority priority = AudioSfxPriority.Normal, bool isMusicEffect = false)
 		{
 			AudioHandle handle = new AudioHandle(nextHandleId++);
-			Log.Info(LogGroups.Audio, $"[audio] sfx {cueName} (priority {priority}{(isMusicEffect ? ", music stinger" : "")}, volume {sfxVolume})");
+			Log.Info(LogGroups.Audio, $"[audio] sfx {cueName} (priority {priority}{(isMusicEffect ? ", music stinger" : "")}, volume {(isMusicEffect ? musicVolume : sfxVolume)})");
 			return handle;
 		}
 

@@ -35,9 +35,16 @@ namespace LansaLix.Loading
 			{
 				return;
 			}
+			// The runner is gone when the game it lived in was taken down mid-work: the work queued for that
+			// game went with it, and the queue starts again.
+			if (working && runner == null)
+			{
+				queue.Clear();
+				working = false;
+				displaying = false;
+			}
 			queue.Enqueue((task, showScreen));
-			// The runner is gone when the scene it lived in was torn down mid-work: the queue starts again.
-			if (!working || runner == null)
+			if (!working)
 			{
 				working = true;
 				runner = GlobalMonoBehavior.Inst;
