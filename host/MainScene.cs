@@ -132,7 +132,6 @@ public static class MainScene
 			scene[type] = go.AddComponent(type);
 			objects.Add(go);
 		}
-		ApplySceneSettings(scene, dataDirectory);
 		foreach (Component component in scene.Values)
 		{
 			SetReferences(component, scene, assets);
@@ -142,6 +141,7 @@ public static class MainScene
 				SetReferences(part, scene, assets);
 			}
 		}
+		ApplySceneSettings(scene, dataDirectory);
 		BuildTrain((RoomManager)scene[typeof(RoomManager)]);
 		foreach (GameObject go in objects)
 		{
@@ -152,8 +152,9 @@ public static class MainScene
 
 	/// <summary>
 	/// The values the scene file gives its objects' serialized fields: data/scene.json holds, for each
-	/// scene component by type name, its fields as JSON (assets by name); the story is read from
-	/// data/stories.
+	/// scene component by type name, its fields as JSON (assets by name). A name of the form
+	/// "Type/child/.../ComponentType" sets a component on one of that object's children. The story is
+	/// read from data/stories.
 	/// </summary>
 	private static void ApplySceneSettings(Dictionary<Type, Component> scene, string dataDirectory)
 	{
@@ -162,7 +163,17 @@ public static class MainScene
 		{
 			foreach (JProperty settings in JObject.Parse(File.ReadAllText(path)).Properties())
 			{
-				Component component = scene.Values.First(c => c.GetType().Name == settings.Name);
+				string[] names = settings.Name.Split('/');
+				Component component = scene.Values.First(c => c.GetType().Name == names[0]);
+				if (names.Length > 1)
+				{
+					Transform child = component.transform;
+					for (int i = 1; i < names.Length - 1; i++)
+					{
+						child = child.Cast<Transform>().First(t => t.name == names[i]);
+					}
+					component = child.gameObject.GetComponents<Component>().First(c => c.GetType().Name == names[names.Length - 1]);
+				}
 				JsonUtility.FromJsonOverwrite(settings.Value.ToString(), component);
 			}
 		}

@@ -49,16 +49,20 @@ public class CardSelectionBehaviour : CommonSelectionBehavior
 	}
 
 	/// <summary>
-	/// Plays the focused card, on the slot given (null for a card that needs none), and reports why
-	/// it couldn't be played.
+	/// Plays the focused card into the room given, on the slot given (null for a card that needs
+	/// none), and reports why it couldn't be played (a card the player can't pay for, say).
 	/// </summary>
-	public bool TryPlayFocusedCard(CardManager cardManager, SpawnPoint dropLocation, out SelectionError selectionError)
+	public bool TryPlayFocusedCard(CardManager cardManager, int roomIndex, SpawnPoint dropLocation, out SelectionError selectionError)
 	{
 		selectionError = SelectionError.None;
 		int index = focusedCard != null ? handUI.GetCardUIList().IndexOf(focusedCard) : -1;
 		if (index < 0)
 		{
 			selectionError = SelectionError.Invalid;
+			return false;
+		}
+		if (!cardManager.CanPlayHandCard(index, roomIndex, out selectionError))
+		{
 			return false;
 		}
 		bool played = cardManager.PlayCard(index, dropLocation, ref selectionError);

@@ -188,7 +188,7 @@ public class GameScreen : UIScreen
 		}
 
 		CharacterUI characterUI = triggeredUI.GetUISubComponent<CharacterUI>();
-		if (characterUI != null && selection.GetFocusedCard() != null)
+		if (characterUI != null && selection.GetFocusedCard() != null && selection.FocusedCardNeedsTarget())
 		{
 			Play(selection, characterUI.GetCharacterState().GetSpawnPoint());
 			return true;
@@ -198,7 +198,7 @@ public class GameScreen : UIScreen
 
 	private void Play(CardSelectionBehaviour selection, SpawnPoint dropLocation)
 	{
-		if (!selection.TryPlayFocusedCard(allGameManagers.GetCardManager(), dropLocation, out CommonSelectionBehavior.SelectionError selectionError))
+		if (!selection.TryPlayFocusedCard(allGameManagers.GetCardManager(), allGameManagers.GetRoomManager().GetSelectedRoom(), dropLocation, out CommonSelectionBehavior.SelectionError selectionError))
 		{
 			Log.Info(LogGroups.UI, $"GameScreen: the card can't be played: {selectionError}");
 			messageLabel.SetTextSafe(selectionError.ToString());

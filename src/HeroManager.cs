@@ -191,6 +191,9 @@ public sealed class HeroManager : CharacterManager
 		yield return SpawnNextWave(timing);
 	}
 
+	/// <summary>
+	/// A relic's substitution replaces the hero before it spawns.
+	/// </summary>
 	public IEnumerator SpawnHeroInRoom(CharacterData characterData, int roomIndex, CharacterState spawnedBy)
 	{
 		RoomState room = roomManager.GetRoom(roomIndex);
@@ -199,6 +202,18 @@ public sealed class HeroManager : CharacterManager
 		{
 			Log.Info(LogGroups.Gameplay, $"HeroManager: room {roomIndex} has no free point for {characterData}");
 			yield break;
+		}
+
+		if (relicManager != null)
+		{
+			foreach (RelicEffectOnSpawnHeroSubstitution substitution in relicManager.GetRelicEffects(new List<RelicEffectOnSpawnHeroSubstitution>()))
+			{
+				if (substitution.TryGetSubstitution(characterData, out CharacterData substitute))
+				{
+					characterData = substitute;
+					break;
+				}
+			}
 		}
 
 		CharacterState hero = null;
@@ -392,8 +407,44 @@ public sealed class HeroManager : CharacterManager
 		if (!moveFailed)
 		{
 			yield return character.HandleRoomMoonPhaseSet();
+			yield return ApplyMoveDamageRelics(character, direction);
 		}
 		yield return ShiftCharacterTrigger(character);
+	}
+
+	/// <summary>
+	/// The relics that punish an enemy moved up (or down) a floor hurt it; their damage ignores
+	/// armor (DamageHelper).
+	/// </summary>
+	private IEnumerator ApplyMoveDamageRelics(CharacterState character, CardEffectBump.BumpDirection direction)
+	{
+		ICoreGameManagers coreGameManagers = allGameManagers.GetCoreManagers();
+		foreach (RelicState relic in saveManager.GetAllRelics())
+		{
+			int damage = 0;
+			IRelicEffect fired = null;
+			if (direction == CardEffectBump.BumpDirection.Up)
+			{
+				foreach (RelicEffectDamageEnemyOnAscend effect in relic.GetEffectsOfType<RelicEffectDamageEnemyOnAscend>())
+				{
+					damage += effect.DamageAmount;
+					fired = effect;
+				}
+			}
+			else
+			{
+				foreach (RelicEffectDamageEnemyOnDescend effect in relic.GetEffectsOfType<RelicEffectDamageEnemyOnDescend>())
+				{
+					damage += effect.DamageAmount;
+					fired = effect;
+				}
+			}
+			if (damage > 0 && character.IsAlive)
+			{
+				relicManager.NotifyRelicTriggered(relic, fired);
+				yield return character.ApplyDamage(damage, new CharacterState.ApplyDamageParams { damageSourceRelic = relic }, coreGameManagers.GetPlayerManager(), coreGameManagers.GetCardStatistics());
+			}
+		}
 	}
 
 	#endregion

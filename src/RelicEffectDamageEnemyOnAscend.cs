@@ -1,5 +1,5 @@
 /// <summary>
-/// Holds the damage (DamageAmount) for the enemies of a unit that moves up a floor; damage from this relic ignores armor (DamageHelper).
+/// An enemy a card moves up a floor takes DamageAmount damage (HeroManager); damage from this relic ignores armor (DamageHelper).
 /// </summary>
 public sealed class RelicEffectDamageEnemyOnAscend : RelicEffectBase
 {

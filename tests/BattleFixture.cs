@@ -3,9 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// A game in the first battle of a Class run, at the player's turn, reached as the player does (RunFlow).
-/// Cards made
-/// from JSON in the data/assets format go into the hand through the game's own code and are played as
-/// the hand plays them.
+/// Cards made from JSON in the data/assets format go into the hand through the game's own code and are
+/// played as the hand plays them.
 /// </summary>
 public sealed class BattleFixture : System.IDisposable
 {

@@ -44,6 +44,20 @@ public class CardEffectTestsStatusAndPlace
 	}
 
 	[Fact]
+	public void TransferAllStatusEffectsFromUnitMovesTheUnitsStacksToAnEnemy()
+	{
+		using BattleFixture battle = new BattleFixture();
+		CharacterState hero = battle.Hero();
+		CharacterState footman = battle.Monster();
+		battle.PlayEffect(AddStatus("FrontInRoom", "armor", 2));
+
+		Assert.True(battle.PlayEffect(Effect("CardEffectTransferAllStatusEffectsFromUnit", "FrontInRoom", "Monsters", "\"paramInt\":0,\"paramStatusEffects\":[" + Stacks("armor", 1) + "]")));
+
+		Assert.Equal(0, footman.GetStatusEffectStacks("armor"));
+		Assert.Equal(2, hero.GetStatusEffectStacks("armor"));
+	}
+
+	[Fact]
 	public void AdjustDragonsHoardPerStatusEffectCountsTheTargetsStacks()
 	{
 		using BattleFixture battle = new BattleFixture();
@@ -100,5 +114,21 @@ public class CardEffectTestsStatusAndPlace
 		Assert.True(battle.PlayEffect(Effect("CardEffectSetUnitAbility", "FrontInRoom", "Monsters", Ability)));
 
 		Assert.Equal("card-test-ability", footman.GetUnitAbility()?.GetID());
+	}
+
+	[Fact]
+	public void AddStatusToRoomScalingByCasterStatusCountScalesByTheAbilityUsersStacks()
+	{
+		using BattleFixture battle = new BattleFixture();
+		CharacterState footman = battle.Monster(1);
+		RelicTestKit.EndTurn(battle);
+		string effect = Effect("CardEffectAddStatusToRoomScalingByCasterStatusCount", "Room", "Monsters", "\"paramInt\":2,\"paramStatusEffects\":[" + Stacks("armor", 1) + "," + Stacks("regen", 1) + "]");
+		battle.PlayEffect(Effect("CardEffectAddAbility", "FrontInRoom", "Monsters", "\"paramCardData\":{\"id\":\"card-test-ability\",\"isUnitAbility\":true,\"targetless\":true,\"effects\":[" + effect + "]}"), 1);
+		battle.PlayEffect(AddStatus("FrontInRoom", "regen", 3), 1);
+
+		Assert.True(footman.ActivateUnitAbility(battle.Cards));
+		battle.Settle();
+
+		Assert.Equal(3 * 2, footman.GetStatusEffectStacks("armor"));
 	}
 }

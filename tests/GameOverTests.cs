@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 public class GameOverTests
@@ -23,5 +24,32 @@ public class GameOverTests
 
 		Assert.True(game.IsOpen(ScreenName.MainMenu), game.Output);
 		Assert.False(game.IsOpen(ScreenName.GameOver));
+	}
+
+	[Fact]
+	public void WinningTheLastBattleEndsTheRunInVictory()
+	{
+		using TestGame game = new TestGame();
+		game.StartRun();
+		SaveManager save = game.Managers.GetSaveManager();
+		save.AdvanceToNextDistance();
+		game.KeepInDeck("Torch");
+		game.EnterBattle();
+		game.DeployChampion();
+		for (int turn = 0; turn < 20 && game.IsOpen(ScreenName.Game); turn++)
+		{
+			foreach (string card in game.Hand())
+			{
+				game.Do("click " + card);
+			}
+			game.EndTurn();
+		}
+		for (int i = 0; i < 5 && game.IsOpen(ScreenName.ChampionUpgrade); i++)
+		{
+			game.Do("click noUpgradesButton");
+		}
+
+		Assert.True(game.IsOpen(ScreenName.GameOver), $"pyre {save.GetTowerHP()}, open: {string.Join(",", game.Session.OpenScreens().Select(screen => screen.GetScreenName()))}");
+		Assert.True(save.GetVictoryTypeAfterGameOver() > SaveManager.VictoryType.None);
 	}
 }

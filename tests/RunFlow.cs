@@ -114,6 +114,10 @@ public static class RunFlow
 	/// </summary>
 	public static void DeployChampion(this TestGame game)
 	{
+		for (int i = 0; i < 10 && game.Hand().Count == 0; i++)
+		{
+			game.Session.RunFrames(30);
+		}
 		string champion = Assert.Single(game.Hand());
 		game.Do("click " + champion);
 		game.DismissMessages();
