@@ -55,7 +55,7 @@ public class CardSelectionBehaviour : CommonSelectionBehavior
 	public bool TryPlayFocusedCard(CardManager cardManager, int roomIndex, SpawnPoint dropLocation, out SelectionError selectionError)
 	{
 		selectionError = SelectionError.None;
-		int index = focusedCard != null ? handUI.GetCardUIList().IndexOf(focusedCard) : -1;
+		int index = focusedCard != null ? cardManager.GetCardIndexInHand(focusedCard.GetCardState()) : -1;
 		if (index < 0)
 		{
 			selectionError = SelectionError.Invalid;

@@ -50,4 +50,28 @@ public class BattleTests
 		Assert.Single(game.Managers.GetMonsterManager().GetCharactersReadOnly(), unit => unit.name == "Character_Warden");
 		Assert.True(game.Output.Contains("messageLabel: InsufficientEnergy"), game.Output);
 	}
+
+	[Fact]
+	public void ASpellThatAimsAtAUnitWaitsForTheUnitTheDamageKills()
+	{
+		using BattleFixture battle = new BattleFixture();
+		CharacterState raider = battle.Hero();
+		CharacterState footman = battle.Monster();
+		int footmanHP = footman.GetHP();
+		CardState spell = battle.AddToHandJson("{\"cost\":0,\"cardType\":\"Spell\",\"targetsRoom\":true,\"effects\":[" + BattleFixture.Effect("CardEffectDamage", "DropTargetCharacter", "Heroes", "\"paramInt\":" + raider.GetHP()) + "]}");
+		CardUI card = battle.Managers.GetHandUI().GetCardUIList().Single(cardUI => cardUI.GetCardState() == spell);
+
+		InputManager.Inst.TriggerInput(InputManager.Controls.Clicked, card.SelectableUI);
+		battle.Settle();
+		Assert.Contains(spell, battle.Cards.GetHand());
+
+		InputManager.Inst.TriggerInput(InputManager.Controls.Clicked, raider.GetCharacterUI().GetComponent<GameUISelectableButton>());
+		battle.Settle();
+
+		Assert.DoesNotContain(spell, battle.Cards.GetHand());
+		Assert.Contains(battle.Cards.GetHand(), card => card.IsChampionCard());
+		Assert.False(raider.IsAlive);
+		Assert.DoesNotContain(raider, battle.Units(Team.Type.Heroes));
+		Assert.Equal(footmanHP, footman.GetHP());
+	}
 }
