@@ -64,6 +64,7 @@ public static class MainScene
 		typeof(BattleIntroScreen),
 		typeof(ChampionUpgradeScreen),
 		typeof(ElixirDraftScreen),
+		typeof(CardDraftScreen),
 		typeof(GameOverScreen),
 		typeof(ChallengeProgressScreen),
 		typeof(CompendiumScreen),

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using LansaLix;
 using TMPro;
@@ -6,8 +7,8 @@ using UnityEngine;
 
 /// <summary>
 /// A unit on the train: its name, attack, health and status effects. Its object is named after the
-/// unit, so the player can click it as a target. Animations end at once: each callback runs as soon
-/// as the animation starts, since nothing is drawn.
+/// unit, so the player can click it as a target. Nothing is drawn, but each animation's callback runs
+/// when the animation would end, after its duration, as its callers expect.
 /// </summary>
 [RequireComponent(typeof(GameUISelectableButton))]
 public class CharacterUI : MonoBehaviour
@@ -196,32 +197,50 @@ public class CharacterUI : MonoBehaviour
 
 	public void DoAttackAnimation(float facing, float beforeStrikeTime, float afterStrikeTime, CharacterState.MovementActionType movementActionType, Action callback, Anim anim = Anim.Attack)
 	{
-		callback?.Invoke();
+		After(beforeStrikeTime + afterStrikeTime, callback);
 	}
 
 	public void DoDamageAnimation(CharacterState state, float facing, float timeHitReact, float pctTimeMoveBack, float distHitReactBack, Action callback)
 	{
-		callback?.Invoke();
+		After(timeHitReact, callback);
 	}
 
 	public void DoDeathAnimation(float facing, float deathSlideTiming, float deathSlideBackwardsDist, float dissolveDuration, BalanceData balanceData, Action callback)
 	{
-		callback?.Invoke();
+		After(deathSlideTiming, callback);
 	}
 
 	public void DoDeathDissolve(float delay, float duration, int steps, Action callback)
 	{
-		callback?.Invoke();
+		After(delay + duration, callback);
 	}
 
 	public void MoveToBackground(float timeFade, float fadeAlpha, float fadeDetailsAlpha, float fadeGrayscale, float distFadeZ, Action callback)
 	{
-		callback?.Invoke();
+		After(timeFade, callback);
 	}
 
 	public void MoveToForeground(float timeFade, int sortingOrder, Action callback)
 	{
-		callback?.Invoke();
+		After(timeFade, callback);
+	}
+
+	/// <summary>
+	/// Runs the callback once the seconds have passed, on the global behaviour, so that it still runs
+	/// when this unit's object is hidden or destroyed meanwhile.
+	/// </summary>
+	private static void After(float seconds, Action callback)
+	{
+		if (callback != null)
+		{
+			GlobalMonoBehavior.Inst.StartCoroutine(RunAfter(seconds, callback));
+		}
+	}
+
+	private static IEnumerator RunAfter(float seconds, Action callback)
+	{
+		yield return new WaitForSeconds(seconds);
+		callback();
 	}
 
 	public void DoExecuteActionAnimation(Anim anim)

@@ -92,11 +92,12 @@ public abstract class DraftScreenBase : UIScreen
 	protected abstract int GetGoldForSkipping(BalanceData.GoldForSkippingRewardsData data);
 
 	/// <summary>
-	/// Relics may change what skipping pays.
+	/// A relic that changes what skipping a draft gives sets the gold instead.
 	/// </summary>
 	protected int GetGoldForSkippingOverride(int gold)
 	{
-		return gold;
+		IModifyDraftSkipRelicEffect skipEffect = allGameManagers.GetRelicManager().GetRelicEffect<IModifyDraftSkipRelicEffect>();
+		return skipEffect != null ? skipEffect.GoldForSkipping : gold;
 	}
 
 	protected abstract void CreateFloatingReward(IDraftableUI draftedItem, Action callback);

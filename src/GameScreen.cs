@@ -118,6 +118,8 @@ public class GameScreen : UIScreen
 		}
 		if (distance >= saveManager.GetRunLength() - 1)
 		{
+			// Past the last distance, as the victory section expects (SaveManager.GetVictorySectionState).
+			saveManager.AdvanceToNextDistance();
 			allGameManagers.GetGameStateManager().EndGame(GameStateManager.EndGameReason.Victory);
 			yield break;
 		}

@@ -56,6 +56,8 @@ public class Hud : UIScreen
 		{
 			saveManager.goldChangedSignal.AddListener(OnGoldChanged);
 			saveManager.pyreHPChangedSignal.AddListener(OnPyreHPChanged);
+			saveManager.gameSequenceChangedSignal.AddListener(OnGameSequenceChanged);
+			OnGameSequenceChanged(saveManager.GetGameSequence());
 		}
 		if (DepInjector.MapProvider(newProvider, ref playerManager))
 		{
@@ -70,6 +72,7 @@ public class Hud : UIScreen
 		{
 			saveManager.goldChangedSignal.RemoveListener(OnGoldChanged);
 			saveManager.pyreHPChangedSignal.RemoveListener(OnPyreHPChanged);
+			saveManager.gameSequenceChangedSignal.RemoveListener(OnGameSequenceChanged);
 		}
 		if (removeProvider == (IProvider)playerManager)
 		{
@@ -123,6 +126,14 @@ public class Hud : UIScreen
 	private void OnPyreHPChanged(SaveManager.PyreHPChangedSignalData data)
 	{
 		pyreHealthLabel.SetTextSafe($"{data.newHP}/{saveManager.GetMaxTowerHP()}");
+	}
+
+	/// <summary>
+	/// The ember is the player's only in battle: its label shows then alone.
+	/// </summary>
+	private void OnGameSequenceChanged(SaveData.GameSequence previous)
+	{
+		energyLabel.gameObject.SetActive(saveManager.IsInBattle());
 	}
 
 	private void OnEnergyChanged(int energy)

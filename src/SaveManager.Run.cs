@@ -247,11 +247,13 @@ public sealed partial class SaveManager
 	}
 
 	/// <summary>
-	/// The map's last distance is the true final boss's, fought only by those who qualify.
+	/// Leaves out the map's last distance when it is the true final boss's, fought only by those who qualify.
 	/// </summary>
 	public int GetRunLengthWithoutTrueFinalBoss()
 	{
-		return Mathf.Max(0, GetRunLength() - 1);
+		int runLength = GetRunLength();
+		SpawnPatternData lastPattern = GetScenarioData(runLength - 1)?.GetSpawnPattern();
+		return lastPattern != null && lastPattern.GetBossType() == SpawnPatternData.BossType.TrueFinalBoss ? runLength - 1 : runLength;
 	}
 
 	public void SetCurrentBranch(int branch)

@@ -74,4 +74,38 @@ public class BattleTests
 		Assert.DoesNotContain(raider, battle.Units(Team.Type.Heroes));
 		Assert.Equal(footmanHP, footman.GetHP());
 	}
+
+	[Fact]
+	public void AUnitKilledInBattleLeavesNoErrorAndIsGoneFromItsRoom()
+	{
+		using BattleFixture battle = new BattleFixture();
+		CharacterState raider = battle.Hero();
+		using LogCapture log = new LogCapture();
+
+		battle.PlayEffect(BattleFixture.Effect("CardEffectDamage", "Room", "Heroes", "\"paramInt\":" + raider.GetHP()));
+
+		Assert.False(raider.IsAlive);
+		Assert.DoesNotContain(raider, battle.Units(Team.Type.Heroes));
+		Assert.False(log.Text.Contains("[Error]"), log.Text);
+	}
+
+	[Fact]
+	public void TheHudShowsTheEmberInBattleAlone()
+	{
+		using TestGame game = new TestGame();
+		game.StartRun();
+		game.EnterBattle();
+		game.Do("look");
+		Assert.Contains("energyLabel: " + game.Managers.GetCoreManagers().GetPlayerManager().GetEnergy(), game.Output);
+
+		game.DeployChampion();
+		for (int turn = 0; turn < 15 && game.IsOpen(ScreenName.Game); turn++)
+		{
+			game.EndTurn();
+		}
+		int looked = game.Output.Length;
+		game.Do("look");
+
+		Assert.DoesNotContain("energyLabel", game.Output.Substring(looked));
+	}
 }

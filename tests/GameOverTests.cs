@@ -52,4 +52,19 @@ public class GameOverTests
 		Assert.True(game.IsOpen(ScreenName.GameOver), $"pyre {save.GetTowerHP()}, open: {string.Join(",", game.Session.OpenScreens().Select(screen => screen.GetScreenName()))}");
 		Assert.True(save.GetVictoryTypeAfterGameOver() > SaveManager.VictoryType.None);
 	}
+
+	[Fact]
+	public void TheGameOverScreenCountsEveryDistanceOfARunWithoutATrueFinalBoss()
+	{
+		using TestGame game = new TestGame();
+		game.StartRun();
+		SaveManager save = game.Managers.GetSaveManager();
+		save.AdvanceToNextDistance();
+		game.EnterBattle();
+
+		game.Managers.GetCoreManagers().GetPlayerManager().AdjustTowerHP(-save.GetTowerHP(), true);
+		game.Do("wait 60", "look");
+
+		Assert.Contains($"Distance 1/{save.GetRunLength()}", game.Output);
+	}
 }

@@ -4,7 +4,7 @@ using Xunit;
 public class RewardTests
 {
 	[Fact]
-	public void WinningABattleGrantsItsCardAndAChampionUpgradeThenTheMapMovesOn()
+	public void WinningABattleGrantsItsCardADraftedCardAndAChampionUpgradeThenTheMapMovesOn()
 	{
 		using TestGame game = new TestGame();
 		game.StartRun();
@@ -17,6 +17,12 @@ public class RewardTests
 		SaveManager save = game.Managers.GetSaveManager();
 		Assert.True(save.GetBattleRecords().Single().WonBattle(), $"pyre {save.GetTowerHP()}, {save.GetBattleRecords().Count} records, open: {string.Join(",", game.Session.OpenScreens().Select(screen => screen.GetScreenName()))}");
 		Assert.Contains(save.GetDeckState(), card => card.GetAssetName() == "Insight");
+		CardUI[] offered = game.Session.OpenScreens().Single(screen => screen.GetScreenName() == ScreenName.Draft).GetComponentsInChildren<CardUI>();
+		Assert.Equal(3, offered.Length);
+		int copies = RelicTestKit.CountInDeck(game, offered[0].name);
+		game.Do("click " + offered[0].name);
+		Assert.Equal(copies + 1, RelicTestKit.CountInDeck(game, offered[0].name));
+		Assert.False(game.IsOpen(ScreenName.Draft));
 		Assert.True(game.IsOpen(ScreenName.ChampionUpgrade), game.Output);
 		Assert.False(game.IsOpen(ScreenName.Map));
 
