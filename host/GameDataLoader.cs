@@ -32,7 +32,7 @@ public static class GameDataLoader
 				pending.Add((asset, entry));
 			}
 		}
-		EngineRuntime.ResolveAsset = (type, key) => Find(assets, type, key);
+		EngineRuntime.ResolveAsset = (type, key) => Find(assets, type, key) ?? Portrait(assets, type, key);
 		foreach ((ScriptableObject asset, JObject fields) in pending)
 		{
 			JsonUtility.FromJsonOverwrite(fields.ToString(), asset);
@@ -60,6 +60,26 @@ public static class GameDataLoader
 	{
 		string path = Path.Combine(dataDirectory, "stories", "main.json");
 		return File.Exists(path) ? File.ReadAllText(path) : null;
+	}
+
+	/// <summary>
+	/// A dialogue character's portrait has no art here: it stands as a blank prefab that the asset loading
+	/// manager can take (it carries AddressableAssetPrefab).
+	/// </summary>
+	private static UnityEngine.Object Portrait(Dictionary<string, UnityEngine.Object> assets, Type type, string key)
+	{
+		if (type != typeof(GameObject) || string.IsNullOrEmpty(key))
+		{
+			return null;
+		}
+		foreach (UnityEngine.Object asset in assets.Values)
+		{
+			if (asset is DialogueCharacterData character && character.GetVisualPrefabRef()?.RuntimeKey.ToString() == key)
+			{
+				return ((Component)EngineRuntime.LoadAsset(typeof(AddressableAssetPrefab), key)).gameObject;
+			}
+		}
+		return null;
 	}
 
 	private static UnityEngine.Object Find(Dictionary<string, UnityEngine.Object> assets, Type type, string key)

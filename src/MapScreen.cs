@@ -36,8 +36,6 @@ public class MapScreen : UIScreen
 	private GameUISelectableButton nodeButtonPrefab;
 
 	private readonly Dictionary<GameUISelectableButton, RewardNodeData> nodeButtons = new Dictionary<GameUISelectableButton, RewardNodeData>();
-	private readonly HashSet<RewardNodeData> takenNodes = new HashSet<RewardNodeData>();
-	private int shownDistance = -1;
 
 	public override ScreenName GetScreenName()
 	{
@@ -71,11 +69,7 @@ public class MapScreen : UIScreen
 			saveManager.AdvanceToNextDistance();
 		}
 		int distance = runState.GetCurrentDistance();
-		if (distance != shownDistance)
-		{
-			shownDistance = distance;
-			takenNodes.Clear();
-		}
+		List<string> takenNodeIds = runState.GetNodeStateAtDistance(distance)?.takenNodeIds ?? new List<string>();
 		int branches = runState.GetNumBranchesAtDistance(distance);
 		int branch = Mathf.Max(0, runState.GetChosenBranchAtDistance(distance));
 		distanceLabel.SetTextSafe($"{distance + 1}/{saveManager.GetRunLength()} branch {branch + 1}/{branches}");
@@ -94,7 +88,7 @@ public class MapScreen : UIScreen
 			GameUISelectableButton button = Instantiate(nodeButtonPrefab, nodeList);
 			button.name = node.name;
 			button.gameObject.SetActive(true);
-			button.interactable = !takenNodes.Contains(node);
+			button.interactable = !takenNodeIds.Contains(node.GetID());
 			nodeButtons[button] = node;
 		}
 	}
@@ -149,7 +143,8 @@ public class MapScreen : UIScreen
 	/// </summary>
 	private void SelectBranch(SaveManager saveManager, BranchSelection branch)
 	{
-		if (takenNodes.Count > 0)
+		RunState runState = saveManager.GetRunState();
+		if (runState.GetNodeStateAtDistance(runState.GetCurrentDistance())?.takenNodeIds.Count > 0)
 		{
 			return;
 		}
@@ -159,11 +154,11 @@ public class MapScreen : UIScreen
 
 	private void TakeNode(SaveManager saveManager, GameUISelectableButton button, RewardNodeData node)
 	{
-		takenNodes.Add(node);
 		button.interactable = false;
 		Log.Info(LogGroups.Gameflow, $"MapScreen: take {node.name}");
 		RunState runState = saveManager.GetRunState();
 		int distance = runState.GetCurrentDistance();
+		runState.GetNodeStateAtDistance(distance)?.takenNodeIds.Add(node.GetID());
 		int branch = Mathf.Max(0, runState.GetChosenBranchAtDistance(distance));
 		int index = runState.RewardsAtDistance(distance, branch).IndexOf(node);
 		foreach (GrantableRewardData reward in node.GetGrantableRewards(saveManager, saveManager.IsEndlessRun, saveManager.GetSubClass() != null))
@@ -177,5 +172,6 @@ public class MapScreen : UIScreen
 				correspondingReward = new RewardState(reward, new RewardState.Location(distance, branch, index)),
 			});
 		}
+		saveManager.Save();
 	}
 }

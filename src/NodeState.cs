@@ -107,6 +107,7 @@ public sealed class NodeState
 	public List<BranchGroup> mapNodes = new List<BranchGroup>();
 	public int scenarioIndex = RunState.INVALID_INDEX;
 	public int chosenBranch = RunState.INVALID_INDEX;
+	public List<string> takenNodeIds = new List<string>();
 
 	public bool LoadFromFile(AllGameData allGameData, SaveManager saveManager)
 	{

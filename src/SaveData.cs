@@ -384,6 +384,11 @@ public sealed class SaveData : BaseSaveData
 	{
 		isTfbLoss = false;
 		int runLength = runState.GetRunLength();
+		if (!IsTrueFinalBossDistance(balanceData, runLength - 1))
+		{
+			CompletedBattleRecord lastRecord = FindBattleRecord(runLength - 1);
+			return lastRecord != null && lastRecord.WonBattle() ? SaveManager.VictoryType.Victory : SaveManager.VictoryType.None;
+		}
 		CompletedBattleRecord trueFinalBossRecord = FindBattleRecord(runLength - 1);
 		if (trueFinalBossRecord != null && trueFinalBossRecord.HasScoreEvent())
 		{
@@ -396,6 +401,22 @@ public sealed class SaveData : BaseSaveData
 		}
 		CompletedBattleRecord finalBossRecord = FindBattleRecord(runLength - 2);
 		return finalBossRecord != null && finalBossRecord.WonBattle() ? SaveManager.VictoryType.Victory : SaveManager.VictoryType.None;
+	}
+
+	/// <summary>
+	/// Whether the battle at this distance of the run is a true final boss fight.
+	/// </summary>
+	public bool IsTrueFinalBossDistance(BalanceData balanceData, int distance)
+	{
+		int scenarioIndex = runState.GetScenarioIndex(distance);
+		if (distance < 0 || scenarioIndex == RunState.INVALID_INDEX)
+		{
+			return false;
+		}
+		List<ScenarioData> scenarios = new List<ScenarioData>();
+		balanceData.GetRunData().GetDistanceData(distance).GetAllScenarioDatas(scenarios);
+		SpawnPatternData spawnPattern = scenarioIndex < scenarios.Count ? scenarios[scenarioIndex].GetSpawnPattern() : null;
+		return spawnPattern != null && spawnPattern.GetBossType() == SpawnPatternData.BossType.TrueFinalBoss;
 	}
 
 	private CompletedBattleRecord FindBattleRecord(int battleIndex)

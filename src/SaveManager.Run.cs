@@ -252,8 +252,7 @@ public sealed partial class SaveManager
 	public int GetRunLengthWithoutTrueFinalBoss()
 	{
 		int runLength = GetRunLength();
-		SpawnPatternData lastPattern = GetScenarioData(runLength - 1)?.GetSpawnPattern();
-		return lastPattern != null && lastPattern.GetBossType() == SpawnPatternData.BossType.TrueFinalBoss ? runLength - 1 : runLength;
+		return ActiveSaveData != null && ActiveSaveData.IsTrueFinalBossDistance(GetBalanceData(), runLength - 1) ? runLength - 1 : runLength;
 	}
 
 	public void SetCurrentBranch(int branch)

@@ -50,7 +50,7 @@ public class GameOverTests
 		}
 
 		Assert.True(game.IsOpen(ScreenName.GameOver), $"pyre {save.GetTowerHP()}, open: {string.Join(",", game.Session.OpenScreens().Select(screen => screen.GetScreenName()))}");
-		Assert.True(save.GetVictoryTypeAfterGameOver() > SaveManager.VictoryType.None);
+		Assert.Equal(SaveManager.VictoryType.Victory, save.GetVictoryTypeAfterGameOver());
 	}
 
 	[Fact]

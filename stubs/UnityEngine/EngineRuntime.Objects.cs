@@ -20,7 +20,7 @@ namespace UnityEngine
 
 		// ResolveAsset, or else what stands for art that has no data: a blank asset of the type (a blank prefab for a
 		// GameObject, a prefab built from the component type for a component), the same one for the same key.
-		internal static Object LoadAsset(Type type, string key)
+		public static Object LoadAsset(Type type, string key)
 		{
 			Object asset = ResolveAsset?.Invoke(type, key);
 			if (asset != null || type == typeof(Object) || typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract)
