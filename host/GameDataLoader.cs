@@ -64,10 +64,17 @@ public static class GameDataLoader
 
 	/// <summary>
 	/// A dialogue character's portrait has no art here: it stands as a blank prefab that the asset loading
-	/// manager can take (it carries AddressableAssetPrefab).
+	/// manager can take (it carries AddressableAssetPrefab). The dialogue screen's places for the speakers are
+	/// named after their side.
 	/// </summary>
 	private static UnityEngine.Object Portrait(Dictionary<string, UnityEngine.Object> assets, Type type, string key)
 	{
+		if (type == typeof(CharacterDialogueCharacter) && Enum.TryParse(key, out LansaLix.DialogueSide side))
+		{
+			CharacterDialogueCharacter spot = EngineRuntime.Create<CharacterDialogueCharacter>(key);
+			JsonUtility.FromJsonOverwrite($"{{\"dialogueSide\": {(int)side}}}", spot);
+			return spot;
+		}
 		if (type != typeof(GameObject) || string.IsNullOrEmpty(key))
 		{
 			return null;

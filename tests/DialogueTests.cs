@@ -32,6 +32,19 @@ public class DialogueTests
 	}
 
 	[Fact]
+	public void TheDialogueShowsWhoIsSpeakingWithTheLine()
+	{
+		using LogCapture log = new LogCapture();
+		using TestGame game = new TestGame();
+
+		game.Do("look");
+
+		Assert.Contains("speakerLabel: " + "DialogueCharacter_Conductor_Name".Localize(), game.Output);
+		Assert.Contains("typewriter: " + "Dialogue_Intro_1".Localize(), game.Output);
+		Assert.False(log.Text.Contains("[Error]"), log.Text);
+	}
+
+	[Fact]
 	public void SkippingADialogueAsksFirstAndThenCountsItAsSeen()
 	{
 		using TestGame game = new TestGame();

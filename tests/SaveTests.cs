@@ -35,6 +35,25 @@ public class SaveTests
 	}
 
 	[Fact]
+	public void ARewardNodeTakenBeforeAQuitCannotBeTakenAgainAfterContinuing()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		TestGame first = new TestGame(folder);
+		OutpostSteps.FinishStoryDialogues(first);
+		first.Do("click startRunButton", "click startButton", "click RewardNode_Recruit");
+		int deckSize = first.Managers.GetSaveManager().GetDeckState().Count;
+		OutpostSteps.QuitOnceSaved(first);
+
+		using TestGame second = new TestGame(folder);
+		second.Do("click startRunButton", "click continueButton");
+
+		Assert.True(second.IsOpen(ScreenName.Map));
+		second.Do("click RewardNode_Recruit");
+		Assert.Contains("? nothing to click named RewardNode_Recruit", second.Output);
+		Assert.Equal(deckSize, second.Managers.GetSaveManager().GetDeckState().Count);
+	}
+
+	[Fact]
 	public void ACorruptRunSaveIsReplacedByAFreshOneAndNoRunIsOffered()
 	{
 		string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
