@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 
 /// <summary>
 /// The program's start: builds the main scene, runs the engine's frames, and takes the player's

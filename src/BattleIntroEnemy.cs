@@ -13,9 +13,6 @@ public class BattleIntroEnemy : MonoBehaviour
 	[SerializeField]
 	private TextMeshProUGUI statsLabel;
 
-	private CharacterData characterData;
-	private Vector2 offset;
-
 	public void Set(CharacterData enemy, Vector2 displayOffset, AllGameManagers allGameManagers)
 	{
 		if (enemy == null)
@@ -23,8 +20,6 @@ public class BattleIntroEnemy : MonoBehaviour
 			Clear();
 			return;
 		}
-		characterData = enemy;
-		offset = displayOffset;
 		gameObject.SetActive(true);
 		nameLabel.SetTextSafe(enemy.GetName());
 		statsLabel.SetTextSafe($"{enemy.GetAttackDamage()}/{enemy.GetHealth()}");
@@ -32,7 +27,6 @@ public class BattleIntroEnemy : MonoBehaviour
 
 	public void Clear()
 	{
-		characterData = null;
 		nameLabel.SetTextSafe(string.Empty);
 		statsLabel.SetTextSafe(string.Empty);
 		gameObject.SetActive(false);

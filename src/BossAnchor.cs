@@ -6,18 +6,12 @@ using UnityEngine;
 /// </summary>
 public class BossAnchor : MonoBehaviour
 {
-	private bool anchorActive;
-	private RoomState.SelectionMode selectionMode;
-
 	public void ActivateAnchor(RoomState.SelectionMode mode)
 	{
-		anchorActive = true;
-		selectionMode = mode;
 	}
 
 	public void DeactivateAnchor()
 	{
-		anchorActive = false;
 	}
 
 	public Vector3 GetAnchorPosition()

@@ -19,22 +19,13 @@ public class CardEffectAdjustDragonsHoard : CardEffectBase, IDragonsHoardCardEff
 
 	public override IEnumerator ApplyEffect(CardEffectState cardEffectState, CardEffectParams cardEffectParams, ICoreGameManagers coreGameManagers, ISystemManagers sysManagers)
 	{
-		AdjustHoard(coreGameManagers.GetSaveManager(), GetHoardChange(cardEffectState, cardEffectParams));
+		SaveManager saveManager = coreGameManagers.GetSaveManager();
+		saveManager.SetDragonsHoard(saveManager.GetDragonsHoard() + GetHoardChange(cardEffectState, cardEffectParams));
 		yield break;
 	}
 
 	protected virtual int GetHoardChange(CardEffectState cardEffectState, CardEffectParams cardEffectParams)
 	{
 		return cardEffectState.GetParamInt();
-	}
-
-	private static void AdjustHoard(SaveManager saveManager, int change)
-	{
-		if (change == 0)
-		{
-			return;
-		}
-		int hoard = saveManager.GetDragonsHoard() + change;
-		saveManager.SetDragonsHoard(hoard < 0 ? 0 : hoard);
 	}
 }

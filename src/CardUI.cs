@@ -55,9 +55,6 @@ public class CardUI : MonoBehaviour, ICardUI, IDraftableUI, IDataView<CardUI.Sta
 
 	private CardState cardState;
 	private CardUpgradeData cardUpgrade;
-	private CardUIState uiState;
-	private EdgeHighlight edgeHighlight;
-	private TooltipSide tooltipSide;
 	private bool interactive = true;
 
 	public IGameUIComponent SelectableUI => GetComponent<GameUISelectableButton>();
@@ -77,19 +74,12 @@ public class CardUI : MonoBehaviour, ICardUI, IDraftableUI, IDataView<CardUI.Sta
 		return cardUpgrade;
 	}
 
-	public CardUIState GetUIState()
-	{
-		return uiState;
-	}
-
 	public void SetUIState(CardUIState state)
 	{
-		uiState = state;
 	}
 
 	public void Set(StateParams data, int index)
 	{
-		uiState = data.uiState;
 		cardUpgrade = data.upgradeData;
 		ApplyStateToUI(data.cardState, data.cardStats, data.monsterManager, data.heroManager, data.relicManager, data.saveManager, data.masteryType);
 	}
@@ -115,17 +105,14 @@ public class CardUI : MonoBehaviour, ICardUI, IDraftableUI, IDataView<CardUI.Sta
 
 	public void SetEdgeFxActive(EdgeHighlight highlight)
 	{
-		edgeHighlight = highlight;
 	}
 
 	public void SetTooltipSide(TooltipSide side)
 	{
-		tooltipSide = side;
 	}
 
 	public void ResetFocus()
 	{
-		edgeHighlight = EdgeHighlight.Off;
 	}
 
 	public void SetCardVisibleAndInteractable(bool visible, HandUI handUI = null)

@@ -19,7 +19,6 @@ public class ChallengeDetailsAndLaunchUI : MonoBehaviour
 	private GameUISelectableButton resumeButton;
 
 	private SaveManager saveManager;
-	private ScreenManager screenManager;
 	private SpChallengeData challengeData;
 
 	public readonly Signal<SpChallengeData> ChallengeStartedSignal = new Signal<SpChallengeData>();
@@ -29,7 +28,6 @@ public class ChallengeDetailsAndLaunchUI : MonoBehaviour
 	public void Initialize(SaveManager setSaveManager, ScreenManager setScreenManager)
 	{
 		saveManager = setSaveManager;
-		screenManager = setScreenManager;
 	}
 
 	/// <summary>

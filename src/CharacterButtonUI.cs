@@ -17,8 +17,6 @@ public class CharacterButtonUI : MonoBehaviour, IDataView<EnemyLogbookSortData.L
 	[SerializeField]
 	private ColorSwapper bgColorSwapper;
 
-	private bool isChosen;
-
 	public EnemyLogbookSortData.LogbookEnemyEntry CharacterEntry { get; private set; }
 
 	public bool IsDiscovered { get; private set; }
@@ -62,7 +60,6 @@ public class CharacterButtonUI : MonoBehaviour, IDataView<EnemyLogbookSortData.L
 
 	public void SetIsChosen(bool chosen)
 	{
-		isChosen = chosen;
 		Button.SetState(chosen ? GameUISelectableButton.State.Activated : GameUISelectableButton.State.Enabled);
 	}
 }

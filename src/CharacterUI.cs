@@ -47,11 +47,6 @@ public class CharacterUI : MonoBehaviour
 	private PrimaryAbilityDisplay primaryAbilityDisplay;
 
 	private CharacterState character;
-	private bool visible = true;
-	private bool highlighted;
-	private bool allowDestroyedAccess;
-	private CharacterState.DestroyedState destroyedState;
-	private readonly List<CardUpgradeData> equipment = new List<CardUpgradeData>();
 
 	public void Setup(CharacterState setCharacter, AllGameManagers allGameManagers, Camera mainCamera)
 	{
@@ -118,12 +113,10 @@ public class CharacterUI : MonoBehaviour
 
 	public void AddEquipment(CharacterState state, CardUpgradeData equipmentData)
 	{
-		equipment.Add(equipmentData);
 	}
 
 	public void RemoveEquipment(CharacterState state, CardUpgradeData equipmentData)
 	{
-		equipment.Remove(equipmentData);
 	}
 
 	public void ShowEquipment(CharacterState state, CardState equipmentCard)
@@ -142,27 +135,18 @@ public class CharacterUI : MonoBehaviour
 
 	public void SetVisible(bool setVisible)
 	{
-		visible = setVisible;
-	}
-
-	public bool IsVisible()
-	{
-		return visible;
 	}
 
 	public void SetHighlightVisible(bool show, SelectionStyle style)
 	{
-		highlighted = show;
 	}
 
 	public void SetAllowDestroyedAccess(bool allow)
 	{
-		allowDestroyedAccess = allow;
 	}
 
 	public void SetDestroyedState(CharacterState.DestroyedState state)
 	{
-		destroyedState = state;
 	}
 
 	public void SetShowMaxAttack(CharacterState state, bool show)
@@ -313,14 +297,9 @@ public class CharacterUI : MonoBehaviour
 		return transform.position;
 	}
 
-	/// <summary>
-	/// Where a projectile leaves this unit: the first point of the given location on it.
-	/// </summary>
 	public Vector3 GetProjectileStartPt(VfxAtLoc.Location position)
 	{
-		List<Vector3> positions = new List<Vector3>();
-		GetVfxPositions(positions, position);
-		return positions.Count > 0 ? positions[0] : transform.position;
+		return transform.position;
 	}
 
 	public bool ShouldUseTeleportSeparationDist()

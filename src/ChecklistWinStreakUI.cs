@@ -13,7 +13,6 @@ public class ChecklistWinStreakUI : MonoBehaviour, IDataView<WinStreak>
 	private TextMeshProUGUI streakLabel;
 
 	private int bucketStartLevel = -1;
-	private int shownLength;
 	private ChecklistChangeData pendingChange;
 
 	public void Set(WinStreak winStreak, int index)
@@ -57,7 +56,6 @@ public class ChecklistWinStreakUI : MonoBehaviour, IDataView<WinStreak>
 
 	private void Show(int length)
 	{
-		shownLength = length;
 		streakLabel.SetTextSafe($"{bucketStartLevel}+ {length}");
 	}
 }

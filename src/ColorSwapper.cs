@@ -11,10 +11,7 @@ public class ColorSwapper : MonoBehaviour
 	[SerializeField]
 	private Color alternativeColor = Color.white;
 
-	private bool useAlternative;
-
 	public void SetAlternativeColor(bool alternative)
 	{
-		useAlternative = alternative;
 	}
 }

@@ -18,23 +18,18 @@ public class CovenantRankMeter : MonoBehaviour
 	private TextMeshProUGUI friendsLabel;
 
 	private int numRanks;
-	private int shownRank;
-	private string playerUserId;
-	private Texture2D playerAvatar;
 	private readonly List<PlayerStats> friends = new List<PlayerStats>();
 	private ChecklistChangeData pendingChange;
 
 	public void Initialize(int maxAscensionLevel, int ranks, string platformUserId)
 	{
 		numRanks = ranks;
-		playerUserId = platformUserId;
 		pendingChange = null;
 		Show(maxAscensionLevel);
 	}
 
 	public void UpdatePlayerAvatar(Texture2D avatar)
 	{
-		playerAvatar = avatar;
 	}
 
 	public void ShowFriends(List<PlayerStats> friendStats)
@@ -84,7 +79,6 @@ public class CovenantRankMeter : MonoBehaviour
 
 	private void Show(int rank)
 	{
-		shownRank = rank;
 		rankLabel.SetTextSafe($"{rank}/{numRanks}");
 	}
 }

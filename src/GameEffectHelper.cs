@@ -21,6 +21,10 @@ public static class GameEffectHelper
 			return false;
 		}
 		TargetHelper.CollectTargets(cardEffectState, cardEffectParams, coreGameManagers, true);
+		if (previewMode && !cardEffect.CanApplyInPreviewMode)
+		{
+			return true;
+		}
 		return cardEffect.TestEffect(cardEffectState, cardEffectParams, coreGameManagers);
 	}
 

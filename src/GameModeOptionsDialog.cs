@@ -26,10 +26,8 @@ public class GameModeOptionsDialog : FocusableNavigationLayer
 	[SerializeField]
 	private GameUISelectableButton closeButton;
 
-	private ScreenManager screenManager;
 	private GameStateManager gameStateManager;
 	private SaveManager saveManager;
-	private SoundManager soundManager;
 	private Action onClosed;
 	private int clanIndex;
 
@@ -42,10 +40,8 @@ public class GameModeOptionsDialog : FocusableNavigationLayer
 
 	public void Initialize(ScreenManager setScreenManager, GameStateManager setGameStateManager, SaveManager setSaveManager, SoundManager setSoundManager)
 	{
-		screenManager = setScreenManager;
 		gameStateManager = setGameStateManager;
 		saveManager = setSaveManager;
-		soundManager = setSoundManager;
 	}
 
 	public void Open(Action setOnClosed)

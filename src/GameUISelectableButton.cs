@@ -20,16 +20,8 @@ public class GameUISelectableButton : GameUISelectable
 
 	public UnityEvent onClick = new UnityEvent();
 
-	private State state;
-
-	public State GetState()
-	{
-		return state;
-	}
-
 	public void SetState(State newState)
 	{
-		state = newState;
 		interactable = newState != State.Disabled;
 	}
 

@@ -33,8 +33,6 @@ public class HealthBarUI : MonoBehaviour
 
 	private bool modifiable = true;
 	private bool showMaxHp;
-	private HealthColor healthColor;
-	private HealthColor armorColor;
 
 	/// <summary>
 	/// The numbers change at once, so the bar never is.
@@ -66,8 +64,6 @@ public class HealthBarUI : MonoBehaviour
 
 	public void SetCurrentHealthColor(HealthColor setHealthColor, HealthColor setArmorColor)
 	{
-		healthColor = setHealthColor;
-		armorColor = setArmorColor;
 	}
 
 	public void EnableHealthPreview(HealthPreviewParameters parameters)

@@ -12,21 +12,16 @@ public class LevelIndicator : MonoBehaviour, IDataView<float>
 	[SerializeField]
 	private TextMeshProUGUI levelLabel;
 
-	private float fill;
-
 	public void Set(float fillAmount, int index)
 	{
-		fill = fillAmount;
 	}
 
 	public void Clear()
 	{
-		fill = 0f;
 	}
 
 	public void SetFilled(bool filled)
 	{
-		fill = filled ? 1f : 0f;
 	}
 
 	public void SetLevel(int level)

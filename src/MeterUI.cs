@@ -9,8 +9,6 @@ public class MeterUI : MonoBehaviour
 	[SerializeField]
 	private TextMeshProUGUI valueLabel;
 
-	private float fill;
-
 	/// <summary>
 	/// "value/total", the bar filled by that share (full for a total of 0).
 	/// </summary>
@@ -21,7 +19,6 @@ public class MeterUI : MonoBehaviour
 
 	public void ShowContent(float fillAmount, string text)
 	{
-		fill = fillAmount;
 		valueLabel.SetTextSafe(text);
 	}
 }

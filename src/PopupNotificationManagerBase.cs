@@ -1,20 +1,13 @@
-using System.Collections.Generic;
 using LansaLix;
 using LansaLix.Logging;
 using UnityEngine;
 
 /// <summary>
 /// Shows the short notices that pop up over units and the pyre. Without rendering, a notice is
-/// logged and kept among the latest ones shown.
+/// logged.
 /// </summary>
 public abstract class PopupNotificationManagerBase : MonoBehaviour, IProvider
 {
-	private const int MaxRecentNotifications = 32;
-
-	private readonly Queue<string> recentNotifications = new Queue<string>();
-
-	public IEnumerable<string> RecentNotifications => recentNotifications;
-
 	protected virtual void Start()
 	{
 		DepInjector.AddProvider(this);
@@ -41,11 +34,6 @@ public abstract class PopupNotificationManagerBase : MonoBehaviour, IProvider
 
 	private void Record(string notification)
 	{
-		recentNotifications.Enqueue(notification);
-		while (recentNotifications.Count > MaxRecentNotifications)
-		{
-			recentNotifications.Dequeue();
-		}
 		Log.Info(LogGroups.UI, $"{GetType().Name}: {notification}");
 	}
 }

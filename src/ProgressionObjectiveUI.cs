@@ -13,8 +13,6 @@ public class ProgressionObjectiveUI : MonoBehaviour
 	[SerializeField]
 	private TextMeshProUGUI progressLabel;
 
-	private float fill;
-
 	public void Set(UnlockCriteria unlockCriteria, SaveManager saveManager)
 	{
 		descriptionLabel.SetTextSafe($"{unlockCriteria.GetUnlockCondition()} {unlockCriteria.GetParamInt()}");
@@ -55,7 +53,6 @@ public class ProgressionObjectiveUI : MonoBehaviour
 	public void SetNumericValueAndFillAmount(int value, int unlockValue, float fillAmount)
 	{
 		progressLabel.SetTextSafe(unlockValue != 0 ? $"{value}/{unlockValue}" : string.Empty);
-		fill = fillAmount;
 	}
 
 	public void ResetAnimation()

@@ -27,10 +27,7 @@ public static class RandomManager
 		state = randomState ?? new RandomState();
 		owner = saveManager;
 		lastDrawWasPreview = false;
-		for (int i = state.streamStates.Count; i < StreamCount; i++)
-		{
-			state.streamStates.Add(StartValue(i, 0));
-		}
+		EnsureStreams();
 	}
 
 	/// <summary>

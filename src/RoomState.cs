@@ -49,7 +49,6 @@ public class RoomState : MonoBehaviour
 	private int heroCapacityDelta;
 	private int battleMaxCorruption;
 	private bool destroyed;
-	private bool showHitbox;
 	private int currentCorruption;
 	private int previewCorruption = -1;
 	private int previewMaxCorruption = -1;
@@ -220,7 +219,6 @@ public class RoomState : MonoBehaviour
 
 	public void DisplayHitbox(bool display)
 	{
-		showHitbox = display;
 	}
 
 	/// <summary>

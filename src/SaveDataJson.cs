@@ -23,9 +23,4 @@ public sealed class SaveDataJson
 	{
 		return !string.IsNullOrEmpty(json);
 	}
-
-	public override string ToString()
-	{
-		return json ?? string.Empty;
-	}
 }

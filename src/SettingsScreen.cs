@@ -54,15 +54,6 @@ public class SettingsScreen : UIScreen
 		Refresh();
 	}
 
-	public override void SetScreenActive(bool active)
-	{
-		base.SetScreenActive(active);
-		if (active && initialized)
-		{
-			Refresh();
-		}
-	}
-
 	private void Refresh()
 	{
 		soundToggle.isOn = !preferencesManager.GlobalAudioMuted;

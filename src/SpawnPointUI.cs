@@ -7,8 +7,6 @@ using UnityEngine;
 public class SpawnPointUI : MonoBehaviour
 {
 	private SpawnPoint parentSpawnPoint;
-	private bool highlightEnabled;
-	private Color highlightColor;
 
 	public SpawnPoint GetParentSpawnPoint()
 	{
@@ -22,7 +20,5 @@ public class SpawnPointUI : MonoBehaviour
 
 	public void SetHighlightEnabled(bool enabled, Color color)
 	{
-		highlightEnabled = enabled;
-		highlightColor = color;
 	}
 }

@@ -86,8 +86,6 @@ public sealed class SpellMergeRewardData : GrantableRewardData, IGrantableDataFr
 					forceExcludeCard = i > 0 ? cardsChosen[0] : null,
 					filterFunc = (CardState cardState) =>
 					{
-						// Hides any card sharing a card data ID with one already chosen, so two
-						// copies of the same card cannot be merged.
 						return cardsChosen.FindIndex(chosenCardState => cardState.GetCardDataID() == chosenCardState.GetCardDataID()) != -1;  // prevent from choosing same card twice
 					},
 					numDeckScreensNeededAfterThis = numCardsToMerge - i - 1,
@@ -100,7 +98,6 @@ public sealed class SpellMergeRewardData : GrantableRewardData, IGrantableDataFr
 					{
 						cardsChosen.Add(returnCardState);
 						cardChosen = true;
-						// The first pick decides the mask for the second screen.
 						if (i == 0)
 						{
 							currentMaskData = GetChosenMergeCardData().selectionMaskFilter;
@@ -121,8 +118,8 @@ public sealed class SpellMergeRewardData : GrantableRewardData, IGrantableDataFr
 		// cards in the deck.
 		if (cardsChosen.Count == numCardsToMerge)
 		{
-			grantParams.systemManagers.GetScreenManager().ShowScreen(ScreenName.Reward, (screen) => 
-			{ 
+			grantParams.systemManagers.GetScreenManager().ShowScreen(ScreenName.Reward, (screen) =>
+			{
 				var displayable = new CardDisplayedAsReward(CreateMergedCardStateForPreview(grantParams));
 				displayable.CanBeSkipped = true;
 				// The confirm button shows the displayed cost so the player sees the price before
@@ -132,8 +129,6 @@ public sealed class SpellMergeRewardData : GrantableRewardData, IGrantableDataFr
 				var displayableSpell = new List<IRewardDisplayable>() { displayable };
 				(screen as RewardScreen).ShowDisplayableRewards(displayableSpell, GrantableRewardData.Source.Merchant, null, true, (GrantResult) =>
 				{
-					// Runs only when the player collects, after which the reward is marked granted
-					// and claimed.
 					MergeCardsAndUpdateDeck(grantParams);
 					Analytics.Track(new AnalyticsEvent.CardsMergedEvent(saveManager.GetCommonAnalyticsRunProperties())
 					{
@@ -153,7 +148,7 @@ public sealed class SpellMergeRewardData : GrantableRewardData, IGrantableDataFr
 		}
 	}
 
-	private CardState CreateMergedCardStateForPreview(GrantParams grantParams) 
+	private CardState CreateMergedCardStateForPreview(GrantParams grantParams)
 	{
 		IGameRunManagers gameRunManagers = grantParams.coreGameManagers;
 		RelicManager relicManager = gameRunManagers.GetRelicManager();
@@ -162,12 +157,10 @@ public sealed class SpellMergeRewardData : GrantableRewardData, IGrantableDataFr
 
 		CardStateModifiers newModifiers = GetStartingModifiersForChosenCards(gameRunManagers);
 
-		// Builds a throwaway card state from the same modifiers the real merge uses, so the
-		// preview matches the result.
 		return CardStateHelper.CreateCardStateFromData(GetCardData(), newModifiers, true, true, relicManager, saveManager, allGameData);
 	}
 
-	private void MergeCardsAndUpdateDeck(GrantParams grantParams) 
+	private void MergeCardsAndUpdateDeck(GrantParams grantParams)
 	{
 		SaveManager saveManager = grantParams.coreGameManagers.GetSaveManager();
 
@@ -194,10 +187,7 @@ public sealed class SpellMergeRewardData : GrantableRewardData, IGrantableDataFr
 		foreach (CardState cardToMerge in cardsChosen)
 		{
 			newModifiers.AddSourceMergeCard(cardToMerge, saveManager);
-			// Each source card's cost is added on; for example, sources costing 1 and 2 add 3 to
-			// the merged card's cost.
 			newModifiers.IncrementAdditionalCost(cardToMerge.GetCost(cardStatistics));
-			// Upgrades from every source card are copied onto the merged card in pick order.
 			cardToMerge.GetCardStateModifiers().AppendUpgradesTo(newModifiers, allGameData);
 		}
 		return newModifiers;
@@ -233,7 +223,6 @@ public sealed class SpellMergeRewardData : GrantableRewardData, IGrantableDataFr
 
 	public bool LoadFromFile(AllGameData allGameData, SaveManager saveManager)
 	{
-		// Restores each merge card from its saved ID; load fails when one no longer resolves.
 		foreach (MergeCardData mergeCardData in mergeCardDatas)
 		{
 			mergeCardData.cardData = allGameData.FindCardData(mergeCardData.cardDataId);
@@ -253,7 +242,8 @@ public sealed class SpellMergeRewardData : GrantableRewardData, IGrantableDataFr
 		}
 	}
 
-	private CardData GetCardData() {
+	private CardData GetCardData()
+	{
 		return GetChosenMergeCardData().cardData;
 	}
 }

@@ -79,8 +79,6 @@ public struct StartingConditions : StartingConditions.IReadonly
 	public string PyreCharacterId => string.IsNullOrEmpty(pyreOverrideCharacterId) ? pyreCharacterId : pyreOverrideCharacterId;
 	public bool IsFtueRun => isFtueRun;
 	public bool IsRandomPyreHeart => isRandomPyreHeart;
-	public bool IsRandomClass => isRandomClass;
-	public bool IsRandomSubclass => isRandomSubclass;
 
 	public List<string> Covenants
 	{

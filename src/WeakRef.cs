@@ -11,14 +11,7 @@ public class WeakRef<T> where T : class, IHasWeakRef<T>
 
 	public T Ref
 	{
-		get
-		{
-			if (target is UnityEngine.Object engineObject && engineObject == null)
-			{
-				return null;
-			}
-			return target;
-		}
+		get { return target.OrNull(); }
 	}
 
 	public void Set(T value)

@@ -7,7 +7,7 @@ namespace LansaLix
 		/// </summary>
 		public static bool IsNullOrDestroyed(this IHasUnityObjectNullCheck value)
 		{
-			return value == null || (value is UnityEngine.Object engineObject && engineObject == null);
+			return value.OrNull() == null;
 		}
 	}
 }

@@ -68,7 +68,7 @@ namespace DG.Tweening
 					tween.Kill();
 					continue;
 				}
-				tween.Goto(tween.position + (tween.independentUpdate ? Time.unscaledDeltaTime : Time.deltaTime));
+				tween.Goto(tween.position + Time.deltaTime);
 				if (tween.isComplete)
 				{
 					tween.Kill();

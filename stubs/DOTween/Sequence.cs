@@ -44,7 +44,7 @@ namespace DG.Tweening
 			DOTween.Remove(t);
 			entries.Add(new Entry { at = atPosition, tween = t });
 			lastStart = atPosition;
-			duration = System.Math.Max(duration, atPosition + t.FullDuration);
+			duration = System.Math.Max(duration, atPosition + t.duration);
 			return this;
 		}
 
@@ -72,7 +72,7 @@ namespace DG.Tweening
 				{
 					if (entry.tween.active && !entry.tween.isComplete)
 					{
-						entry.tween.Goto(System.Math.Min(time - entry.at, entry.tween.FullDuration));
+						entry.tween.Goto(System.Math.Min(time - entry.at, entry.tween.duration));
 					}
 				}
 				else if (!entry.fired)

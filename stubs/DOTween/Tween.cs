@@ -8,13 +8,10 @@ namespace DG.Tweening
 	{
 		internal object target;
 		internal float duration;
-		internal float delay;
 		internal Ease ease = Ease.OutQuad;
-		internal bool independentUpdate;
-		internal TweenCallback onUpdate;
 		internal TweenCallback onComplete;
 		internal TweenCallback onKill;
-		// Time since the tween began, its delay included.
+		// Time since the tween began.
 		internal float position;
 		internal bool active = true;
 		internal bool isPlaying = true;
@@ -22,39 +19,28 @@ namespace DG.Tweening
 		internal bool isNested;
 		private bool started;
 
-		internal float FullDuration
-		{
-			get { return delay + duration; }
-		}
-
 		/// <summary>
-		/// Called once, when the delay has passed; a tweener reads its start value here.
+		/// Called once, as the tween begins; a tweener reads its start value here.
 		/// </summary>
 		protected virtual void Startup()
 		{
 		}
 
 		/// <summary>
-		/// Shows the state at <paramref name="time"/> seconds into the tween (0 to duration, delay excluded).
+		/// Shows the state at <paramref name="time"/> seconds into the tween (0 to duration).
 		/// </summary>
 		protected abstract void ApplyAt(float time);
 
 		internal void Goto(float to)
 		{
 			position = to;
-			float time = to - delay;
-			if (time < 0f)
-			{
-				return;
-			}
 			if (!started)
 			{
 				started = true;
 				Startup();
 			}
-			ApplyAt(Math.Min(time, duration));
-			onUpdate?.Invoke();
-			if (time >= duration && !isComplete)
+			ApplyAt(Math.Min(to, duration));
+			if (to >= duration && !isComplete)
 			{
 				isComplete = true;
 				onComplete?.Invoke();
@@ -69,7 +55,7 @@ namespace DG.Tweening
 			}
 			if (complete && !isComplete)
 			{
-				Goto(FullDuration);
+				Goto(duration);
 			}
 			active = false;
 			isPlaying = false;
@@ -85,11 +71,6 @@ namespace DG.Tweening
 		public bool IsActive()
 		{
 			return active;
-		}
-
-		public bool IsPlaying()
-		{
-			return active && isPlaying && !isComplete;
 		}
 
 		public CustomYieldInstruction WaitForCompletion()

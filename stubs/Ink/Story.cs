@@ -28,8 +28,8 @@ namespace Ink.Runtime
 	/// "variables" declares the variables with their first values. The story begins at the knot "start";
 	/// a knot is a list of steps run in order, and the story ends where a knot ends. A step with an "if"
 	/// that does not hold is skipped. Otherwise a step is one of: "text" (one line, with optional "tags");
-	/// "choices" (the story stops and offers the options whose "if" holds; choosing one goes on at its
-	/// "target" knot, or ends the story when it has none); "set" (assigns the variables given) and/or
+	/// "choices" (the story stops and offers the options whose "if" holds, each leading to its "target"
+	/// knot, or to the end when it has none); "set" (assigns the variables given) and/or
 	/// "divert" (goes on at the start of that knot). Within text, "{expression}" shows the expression's value.
 	/// An expression is a literal (10, 1.5, "text", true, false), a variable, a call Name(arg, ...) of a
 	/// bound external function, either of these after "!" (not), or two of them compared with ==, !=, &lt;,
@@ -108,20 +108,6 @@ namespace Ink.Runtime
 			return currentText;
 		}
 
-		public void ChooseChoiceIndex(int choiceIdx)
-		{
-			Goto(currentChoices[choiceIdx].pathStringOnChoice);
-		}
-
-		public void ChoosePathString(string path)
-		{
-			if (knots[path] == null)
-			{
-				throw new ArgumentException("The story has no knot named '" + path + "'.", nameof(path));
-			}
-			Goto(path);
-		}
-
 		/// <summary>
 		/// Throws when the name is already bound, as the library does.
 		/// </summary>
@@ -142,13 +128,6 @@ namespace Ink.Runtime
 		public void TryUnbindExternalFunction(string funcName)
 		{
 			externals.Remove(funcName);
-		}
-
-		private void Goto(string knot)
-		{
-			state.knot = knot;
-			state.index = 0;
-			settled = false;
 		}
 
 		internal void Unsettle()

@@ -168,10 +168,5 @@ namespace UnityEngine
 				CollectChildren(child.m_GameObject, into, includeInactive);
 			}
 		}
-
-		internal void ReplaceTransform(Transform t)
-		{
-			m_Transform = t;
-		}
 	}
 }

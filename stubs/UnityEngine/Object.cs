@@ -110,11 +110,6 @@ namespace UnityEngine
 			EngineRuntime.ScheduleDestroy(obj);
 		}
 
-		public static void DestroyImmediate(Object obj)
-		{
-			EngineRuntime.DestroyNow(obj);
-		}
-
 		// There is one scene here, never unloaded: every object outlives scene loads.
 		public static void DontDestroyOnLoad(Object target)
 		{

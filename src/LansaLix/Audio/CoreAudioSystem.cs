@@ -1,12 +1,14 @@
-// Stands in for the sound engine, which is not part of this project: it plays nothing and logs each
-// cue, music track and snapshot that the SoundManager asks for, with the volume it would play at (music
-// stingers play on the music's volume), keeping the state that it reads back.
 using System.Collections.Generic;
 using LansaLix.Logging;
 using UnityEngine;
 
 namespace LansaLix.Audio
 {
+	/// <summary>
+	/// Stands in for the sound engine: it plays nothing and logs each cue, music track and snapshot the
+	/// SoundManager asks for, with the volume it would play at (music stingers play on the music's
+	/// volume), keeping the state that it reads back.
+	/// </summary>
 	public class CoreAudioSystem : MonoBehaviour
 	{
 		private readonly HashSet<string> playingTags = new HashSet<string>();

@@ -15,19 +15,10 @@ namespace UnityEngine.UI
 		[SerializeField]
 		private AspectMode m_AspectMode = AspectMode.None;
 
-		[SerializeField]
-		private float m_AspectRatio = 1f;
-
 		public AspectMode aspectMode
 		{
 			get { return m_AspectMode; }
 			set { m_AspectMode = value; }
-		}
-
-		public float aspectRatio
-		{
-			get { return m_AspectRatio; }
-			set { m_AspectRatio = value; }
 		}
 	}
 }
