@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Ink.Runtime;
 using LansaLix;
@@ -7,9 +8,10 @@ using UnityEngine;
 
 /// <summary>
 /// Holds the Ink story of the game and its variables, and keeps its state on disk under the
-/// persistent data path between sessions.
+/// persistent data path between sessions. The story's external functions are the ink state
+/// inspector's, which reads the run once the save and relic managers are there.
 /// </summary>
-public sealed class StoryManager : MonoBehaviour, IProvider
+public sealed class StoryManager : MonoBehaviour, IProvider, IClient
 {
 	/// <summary>
 	/// Reads and writes the story's variables.
@@ -56,18 +58,32 @@ public sealed class StoryManager : MonoBehaviour, IProvider
 	[SerializeField]
 	private string storyJson;
 
+	[SerializeField]
+	private List<CardUpgradeMaskData> inkStateInspectorFilters = new List<CardUpgradeMaskData>();
+
+	[SerializeField]
+	private List<SpellMergeRewardData> spellMergeRewards = new List<SpellMergeRewardData>();
+
+	private InkStateInspector inkStateInspector;
+	private SaveManager saveManager;
+	private RelicManager relicManager;
+
 	private static string StatePath => Path.Combine(Application.persistentDataPath, "story_state.json");
 
 	public InkVariableWriter InkWriter { get; private set; }
 
+	public Story Story { get; private set; }
+
 	private void Awake()
 	{
-		Story story = new Story(string.IsNullOrEmpty(storyJson) ? EmptyStoryJson : storyJson);
+		Story = new Story(string.IsNullOrEmpty(storyJson) ? EmptyStoryJson : storyJson);
 		if (File.Exists(StatePath))
 		{
-			story.state.LoadJson(File.ReadAllText(StatePath));
+			Story.state.LoadJson(File.ReadAllText(StatePath));
 		}
-		InkWriter = new InkVariableWriter(story);
+		InkWriter = new InkVariableWriter(Story);
+		inkStateInspector = new InkStateInspector(inkStateInspectorFilters, spellMergeRewards);
+		inkStateInspector.BindInkMethods(Story);
 	}
 
 	private void Start()
@@ -78,5 +94,25 @@ public sealed class StoryManager : MonoBehaviour, IProvider
 	private void OnDestroy()
 	{
 		DepInjector.Remove<StoryManager>(this);
+	}
+
+	public void NewProviderAvailable(IProvider newProvider)
+	{
+		DepInjector.MapProvider(newProvider, ref saveManager);
+		DepInjector.MapProvider(newProvider, ref relicManager);
+		if (saveManager != null && relicManager != null)
+		{
+			inkStateInspector.Initialize(saveManager, relicManager);
+		}
+	}
+
+	public void NewProviderFullyInstalled(IProvider newProvider)
+	{
+	}
+
+	public void ProviderRemoved(IProvider removeProvider)
+	{
+		DepInjector.UnmapProvider(removeProvider, ref saveManager);
+		DepInjector.UnmapProvider(removeProvider, ref relicManager);
 	}
 }

@@ -25,11 +25,12 @@ namespace Ink.Runtime
 	///   }
 	/// }
 	/// </code>
-	/// "variables" declares the variables with their first values. The story begins at the knot "start";
-	/// a knot is a list of steps run in order, and the story ends where a knot ends. A step with an "if"
+	/// "variables" declares the variables with their first values. The story begins at the knot "start"
+	/// (ChoosePathString goes to another); a knot is a list of steps run in order, and the story ends where a
+	/// knot ends. A step with an "if"
 	/// that does not hold is skipped. Otherwise a step is one of: "text" (one line, with optional "tags");
 	/// "choices" (the story stops and offers the options whose "if" holds, each leading to its "target"
-	/// knot, or to the end when it has none); "set" (assigns the variables given) and/or
+	/// knot, or to the end when it has none, once ChooseChoiceIndex takes it); "set" (assigns the variables given) and/or
 	/// "divert" (goes on at the start of that knot). Within text, "{expression}" shows the expression's value.
 	/// An expression is a literal (10, 1.5, "text", true, false), a variable, a call Name(arg, ...) of a
 	/// bound external function, either of these after "!" (not), or two of them compared with ==, !=, &lt;,
@@ -106,6 +107,38 @@ namespace Ink.Runtime
 			state.index++;
 			settled = false;
 			return currentText;
+		}
+
+		/// <summary>
+		/// Goes on at the start of the knot.
+		/// </summary>
+		public void ChoosePathString(string path)
+		{
+			if (!(knots[path] is JArray))
+			{
+				throw new InvalidOperationException("Content at path not found: " + path);
+			}
+			GoTo(path);
+		}
+
+		/// <summary>
+		/// Follows one of the current choices, by its index; throws for an index not offered, as the library does.
+		/// </summary>
+		public void ChooseChoiceIndex(int choiceIdx)
+		{
+			List<Choice> offered = currentChoices;
+			if (choiceIdx < 0 || choiceIdx >= offered.Count)
+			{
+				throw new InvalidOperationException("Choice out of range: " + choiceIdx);
+			}
+			GoTo(offered[choiceIdx].pathStringOnChoice);
+		}
+
+		private void GoTo(string knot)
+		{
+			state.knot = knot;
+			state.index = 0;
+			settled = false;
 		}
 
 		/// <summary>
