@@ -72,6 +72,7 @@ public static class MainScene
 		typeof(Dialog),
 		typeof(LansaLix.CharacterDialogueScreen),
 		typeof(RewardScreen),
+		typeof(StoryEventScreen),
 		typeof(CardDetailsScreen),
 		typeof(RunSummaryScreen),
 		typeof(ChallengeDetailsScreen),

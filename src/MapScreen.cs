@@ -6,8 +6,8 @@ using UnityEngine;
 
 /// <summary>
 /// The run's map at the current distance: the player picks a branch where the path splits, takes
-/// the reward nodes on it (one button each, named after the node) and then goes to the battle that
-/// ends the section.
+/// the reward nodes on it (one button each, named after the node), plays the story events placed
+/// there (named after the event) and then goes to the battle that ends the section.
 /// </summary>
 public class MapScreen : UIScreen
 {
@@ -36,6 +36,7 @@ public class MapScreen : UIScreen
 	private GameUISelectableButton nodeButtonPrefab;
 
 	private readonly Dictionary<GameUISelectableButton, RewardNodeData> nodeButtons = new Dictionary<GameUISelectableButton, RewardNodeData>();
+	private readonly Dictionary<GameUISelectableButton, StoryEventState> storyEventButtons = new Dictionary<GameUISelectableButton, StoryEventState>();
 
 	public override ScreenName GetScreenName()
 	{
@@ -91,6 +92,32 @@ public class MapScreen : UIScreen
 			button.interactable = !takenNodeIds.Contains(node.GetID());
 			nodeButtons[button] = node;
 		}
+		ShowStoryEvents(saveManager, distance, branch);
+	}
+
+	/// <summary>
+	/// Each story event node shows the event placed on it until the event is played to its end.
+	/// </summary>
+	private void ShowStoryEvents(SaveManager saveManager, int distance, int branch)
+	{
+		foreach (GameUISelectableButton button in storyEventButtons.Keys)
+		{
+			Destroy(button.gameObject);
+		}
+		storyEventButtons.Clear();
+		foreach (StoryEventPoolData pool in saveManager.GetRunState().EventsAtDistance(distance, branch))
+		{
+			foreach (StoryEventData storyEventData in pool.GetStoryEvents())
+			{
+				if (saveManager.HasStoryEvent(new StoryEventState(storyEventData, distance, branch), out StoryEventState storyEvent) && !storyEvent.Completed)
+				{
+					GameUISelectableButton button = Instantiate(nodeButtonPrefab, nodeList);
+					button.name = storyEventData.name;
+					button.gameObject.SetActive(true);
+					storyEventButtons[button] = storyEvent;
+				}
+			}
+		}
 	}
 
 	/// <summary>
@@ -132,6 +159,17 @@ public class MapScreen : UIScreen
 			if (nodeButton.Key.TryTrigger(mapping, triggeredUI, triggeredMappingID))
 			{
 				TakeNode(saveManager, nodeButton.Key, nodeButton.Value);
+				return true;
+			}
+		}
+		foreach (KeyValuePair<GameUISelectableButton, StoryEventState> storyEventButton in storyEventButtons)
+		{
+			if (storyEventButton.Key.TryTrigger(mapping, triggeredUI, triggeredMappingID))
+			{
+				StoryEventState storyEvent = storyEventButton.Value;
+				Log.Info(LogGroups.Gameflow, $"MapScreen: take {storyEvent.StoryEventData.name}");
+				screenManager.OnScreenCompleted(ScreenName.StoryEvent, _ => Refresh());
+				screenManager.ShowScreen(ScreenName.StoryEvent, screen => ((StoryEventScreen)screen).ShowStoryEvent(storyEvent));
 				return true;
 			}
 		}

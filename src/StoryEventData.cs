@@ -46,6 +46,10 @@ public sealed class StoryEventData : GameData, IAddressableAssetOwner
 	private DLC dlc;
 
 	[SerializeField]
+	[Tooltip("The knot of the game's story that the event plays.")]
+	private string knotName;
+
+	[SerializeField]
 	[Tooltip("What the event shows, loaded while it is on screen.")]
 	private List<AssetReference> eventAssets = new List<AssetReference>();
 
@@ -56,6 +60,8 @@ public sealed class StoryEventData : GameData, IAddressableAssetOwner
 	public List<FollowupEventData> FollowupEvents => followupEvents;
 
 	public DLC DLC => dlc;
+
+	public string KnotName => knotName;
 
 	public string GetAssetKey()
 	{

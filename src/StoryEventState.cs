@@ -10,6 +10,7 @@ public sealed class StoryEventState
 	[SerializeField] private string storyEventDataId;
 	[SerializeField] private int distance;
 	[SerializeField] private int branch;
+	[SerializeField] private bool completed;
 
 	[NonSerialized] private StoryEventData storyEventData;
 
@@ -22,6 +23,18 @@ public sealed class StoryEventState
 	}
 
 	public string StoryEventDataId => storyEventDataId;
+
+	public StoryEventData StoryEventData => storyEventData;
+
+	/// <summary>
+	/// The player has played the event to its end; it no longer shows on the map.
+	/// </summary>
+	public bool Completed => completed;
+
+	public void MarkCompleted()
+	{
+		completed = true;
+	}
 
 	public bool IsSameEvent(StoryEventState other)
 	{

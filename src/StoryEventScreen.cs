@@ -1,0 +1,141 @@
+using System.Collections.Generic;
+using Ink.Runtime;
+using LansaLix;
+using LansaLix.Logging;
+using TMPro;
+using UnityEngine;
+
+/// <summary>
+/// A story event of the map: plays the event's knot of the game's story, showing its lines with
+/// their speaker up to the choices it offers, one button each (named after the choice's text). At
+/// the story's end the event is done in the run, and leaveButton goes back to the map.
+/// </summary>
+public class StoryEventScreen : UIScreen
+{
+	private const string SpeakerTagPrefix = CharacterDialogueScreen.CommandSpeaker + ":";
+
+	[SerializeField]
+	private TextMeshProUGUI speakerLabel;
+
+	[SerializeField]
+	private TextMeshProUGUI storyLabel;
+
+	[SerializeField]
+	private Transform choiceList;
+
+	[SerializeField]
+	private GameUISelectableButton choiceButtonPrefab;
+
+	[SerializeField]
+	private GameUISelectableButton leaveButton;
+
+	private readonly Dictionary<GameUISelectableButton, Choice> choiceButtons = new Dictionary<GameUISelectableButton, Choice>();
+	private StoryEventState storyEventState;
+
+	private Story Story => allGameManagers.GetStoryManager().Story;
+
+	public override ScreenName GetScreenName()
+	{
+		return ScreenName.StoryEvent;
+	}
+
+	public override Hud.State GetHudState()
+	{
+		return Hud.State.Visible;
+	}
+
+	/// <summary>
+	/// The event's assets are loaded first; its story starts once they are.
+	/// </summary>
+	public void ShowStoryEvent(StoryEventState eventState)
+	{
+		storyEventState = eventState;
+		speakerLabel.SetTextSafe(string.Empty);
+		storyLabel.SetTextSafe(string.Empty);
+		leaveButton.gameObject.SetActive(false);
+		ShowChoices(new List<Choice>());
+		assetLoadingManager.LoadStoryEvent(eventState.StoryEventData, delegate
+		{
+			Log.Info(LogGroups.Ink, $"StoryEventScreen: play {eventState.StoryEventData.name} from {eventState.StoryEventData.KnotName}");
+			Story.ChoosePathString(eventState.StoryEventData.KnotName);
+			ContinueStory();
+		});
+	}
+
+	/// <summary>
+	/// Shows the lines up to the next choices; where none come, the story has ended.
+	/// </summary>
+	private void ContinueStory()
+	{
+		List<string> lines = new List<string>();
+		string speaker = string.Empty;
+		while (Story.canContinue)
+		{
+			lines.Add(Story.Continue().Trim());
+			string speakerTag = Story.currentTags.Find(tag => tag.StartsWith(SpeakerTagPrefix));
+			speaker = speakerTag != null ? speakerTag.Substring(SpeakerTagPrefix.Length).Trim() : speaker;
+		}
+		storyLabel.SetTextSafe(string.Join("\n", lines));
+		speakerLabel.SetTextSafe(speaker);
+		ShowChoices(Story.currentChoices);
+		if (choiceButtons.Count == 0)
+		{
+			FinishStoryEvent();
+		}
+	}
+
+	private void ShowChoices(List<Choice> choices)
+	{
+		foreach (GameUISelectableButton button in choiceButtons.Keys)
+		{
+			Destroy(button.gameObject);
+		}
+		choiceButtons.Clear();
+		foreach (Choice choice in choices)
+		{
+			GameUISelectableButton button = Instantiate(choiceButtonPrefab, choiceList);
+			button.name = choice.text;
+			button.gameObject.SetActive(true);
+			choiceButtons[button] = choice;
+		}
+	}
+
+	private void FinishStoryEvent()
+	{
+		SaveManager saveManager = allGameManagers.GetSaveManager();
+		Log.Info(LogGroups.Ink, $"StoryEventScreen: {storyEventState.StoryEventData.name} done");
+		storyEventState.MarkCompleted();
+		saveManager.QueueFollowupEvents(storyEventState.StoryEventData);
+		allGameManagers.GetStoryManager().InkWriter.SaveCurrentStory();
+		saveManager.Save();
+		leaveButton.gameObject.SetActive(true);
+	}
+
+	public override bool ApplyScreenInput(CoreInputControlMapping mapping, IGameUIComponent triggeredUI, InputManager.Controls triggeredMappingID)
+	{
+		if (leaveButton.TryTrigger(mapping, triggeredUI, triggeredMappingID))
+		{
+			assetLoadingManager.UnloadStoryEvent();
+			Close();
+			return true;
+		}
+		foreach (KeyValuePair<GameUISelectableButton, Choice> choiceButton in choiceButtons)
+		{
+			if (choiceButton.Key.TryTrigger(mapping, triggeredUI, triggeredMappingID))
+			{
+				Choose(choiceButton.Value);
+				return true;
+			}
+		}
+		return false;
+	}
+
+	private void Choose(Choice choice)
+	{
+		Log.Info(LogGroups.Ink, $"StoryEventScreen: choose {choice.text}");
+		allGameManagers.GetSaveManager().GetMetagameSave().SetStoryChoiceSeen(choice);
+		allGameManagers.GetReplayManager().RecordEntry(new ReplayEntryStoryChoiceButton(choice.index));
+		Story.ChooseChoiceIndex(choice.index);
+		ContinueStory();
+	}
+}
