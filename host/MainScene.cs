@@ -77,6 +77,7 @@ public static class MainScene
 		typeof(ChallengeDetailsScreen),
 		typeof(DialogueFmvScreen),
 		typeof(SettingsScreen),
+		typeof(MerchantScreen),
 	};
 
 	/// <summary>

@@ -37,6 +37,8 @@ public class MapScreen : UIScreen
 
 	private readonly Dictionary<GameUISelectableButton, RewardNodeData> nodeButtons = new Dictionary<GameUISelectableButton, RewardNodeData>();
 
+	private readonly Dictionary<GameUISelectableButton, MerchantData> merchantButtons = new Dictionary<GameUISelectableButton, MerchantData>();
+
 	public override ScreenName GetScreenName()
 	{
 		return ScreenName.Map;
@@ -91,6 +93,27 @@ public class MapScreen : UIScreen
 			button.interactable = !takenNodeIds.Contains(node.GetID());
 			nodeButtons[button] = node;
 		}
+		RefreshMerchants(runState, distance, branch);
+	}
+
+	/// <summary>
+	/// One button for each merchant of the branch, named after it; a shop can be visited again
+	/// until the run moves on.
+	/// </summary>
+	private void RefreshMerchants(RunState runState, int distance, int branch)
+	{
+		foreach (GameUISelectableButton button in merchantButtons.Keys)
+		{
+			Destroy(button.gameObject);
+		}
+		merchantButtons.Clear();
+		foreach (MerchantData merchant in runState.MerchantsAtDistance(distance, branch, RunState.INVALID_INDEX))
+		{
+			GameUISelectableButton button = Instantiate(nodeButtonPrefab, nodeList);
+			button.name = merchant.name;
+			button.gameObject.SetActive(true);
+			merchantButtons[button] = merchant;
+		}
 	}
 
 	/// <summary>
@@ -135,6 +158,14 @@ public class MapScreen : UIScreen
 				return true;
 			}
 		}
+		foreach (KeyValuePair<GameUISelectableButton, MerchantData> merchantButton in merchantButtons)
+		{
+			if (merchantButton.Key.TryTrigger(mapping, triggeredUI, triggeredMappingID))
+			{
+				VisitMerchant(saveManager.GetRunState(), merchantButton.Value);
+				return true;
+			}
+		}
 		return false;
 	}
 
@@ -173,5 +204,14 @@ public class MapScreen : UIScreen
 			});
 		}
 		saveManager.Save();
+	}
+
+	private void VisitMerchant(RunState runState, MerchantData merchant)
+	{
+		Log.Info(LogGroups.Gameflow, $"MapScreen: visit {merchant.name}");
+		int distance = runState.GetCurrentDistance();
+		int branch = Mathf.Max(0, runState.GetChosenBranchAtDistance(distance));
+		RewardState.Location location = new RewardState.Location(distance, branch, runState.MerchantsAtDistance(distance, branch, RunState.INVALID_INDEX).IndexOf(merchant));
+		screenManager.ShowScreen(ScreenName.Merchant, screen => (screen as MerchantScreen).Setup(location));
 	}
 }

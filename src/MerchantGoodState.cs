@@ -34,11 +34,18 @@ public sealed class MerchantGoodState
 
 	public string RewardDataId => rewardDataId;
 
+	public bool OncePerVisit => oncePerVisit;
+
 	public void SetActive(int setDistance, int setBranch, int setIndex)
 	{
 		distance = setDistance;
 		branch = setBranch;
 		index = setIndex;
+	}
+
+	public bool IsOnSaleAt(RewardState.Location location)
+	{
+		return distance == location.distance && branch == location.branch && index == location.index;
 	}
 
 	public bool IsSameGood(MerchantGoodState other)

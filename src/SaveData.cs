@@ -478,6 +478,11 @@ public sealed class SaveData : BaseSaveData
 		return existing != null;
 	}
 
+	public List<MerchantGoodState> GetMerchantGoods(RewardState.Location location)
+	{
+		return merchantGoods.FindAll(good => good.IsOnSaleAt(location));
+	}
+
 	public void AddMerchantGood(MerchantGoodState good)
 	{
 		merchantGoods.Add(good);

@@ -305,14 +305,27 @@ public sealed partial class SaveManager
 	}
 
 	/// <summary>
-	/// Places the run's trials and bosses on the map just built (giving a new run what it starts
-	/// with first).
+	/// Places the run's trials, bosses and first merchants' goods on the map just built (giving a
+	/// new run what it starts with first).
 	/// </summary>
 	private void SetupNodes()
 	{
 		InitializeNewRunState();
 		GenerateTrials();
 		GenerateBosses();
+		GenerateMerchantGoodsAtCurrentDistance();
+	}
+
+	/// <summary>
+	/// Stocks the merchants of every branch at the distance the run has reached.
+	/// </summary>
+	private void GenerateMerchantGoodsAtCurrentDistance()
+	{
+		int distance = GetCurrentDistance();
+		for (int branch = 0; branch < GetRunState().GetNumBranchesAtDistance(distance); branch++)
+		{
+			GenerateMerchantGoodsAtDistance(distance, branch);
+		}
 	}
 
 	/// <summary>
@@ -435,6 +448,7 @@ public sealed partial class SaveManager
 		ActiveSaveData.GetRunState().IncrementDistance();
 		SetCurrentBranch(0);
 		RandomManager.AdvanceToNextNode();
+		GenerateMerchantGoodsAtCurrentDistance();
 		SetGameSequence(SaveData.GameSequence.DestinationReached);
 		Save();
 	}
