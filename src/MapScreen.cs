@@ -206,10 +206,18 @@ public class MapScreen : UIScreen
 		saveManager.Save();
 	}
 
+	/// <summary>
+	/// A visited merchant counts as a taken node, so the branch whose goods were on sale stays chosen.
+	/// </summary>
 	private void VisitMerchant(RunState runState, MerchantData merchant)
 	{
 		Log.Info(LogGroups.Gameflow, $"MapScreen: visit {merchant.name}");
 		int distance = runState.GetCurrentDistance();
+		List<string> takenNodeIds = runState.GetNodeStateAtDistance(distance)?.takenNodeIds;
+		if (takenNodeIds?.Contains(merchant.GetID()) == false)
+		{
+			takenNodeIds.Add(merchant.GetID());
+		}
 		int branch = Mathf.Max(0, runState.GetChosenBranchAtDistance(distance));
 		RewardState.Location location = new RewardState.Location(distance, branch, runState.MerchantsAtDistance(distance, branch, RunState.INVALID_INDEX).IndexOf(merchant));
 		screenManager.ShowScreen(ScreenName.Merchant, screen => (screen as MerchantScreen).Setup(location));

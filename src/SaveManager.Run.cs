@@ -255,6 +255,10 @@ public sealed partial class SaveManager
 		return ActiveSaveData != null && ActiveSaveData.IsTrueFinalBossDistance(GetBalanceData(), runLength - 1) ? runLength - 1 : runLength;
 	}
 
+	/// <summary>
+	/// The run reaches a branch of its distance as it starts, moves on or switches branch: the
+	/// merchants there are stocked.
+	/// </summary>
 	public void SetCurrentBranch(int branch)
 	{
 		if (ActiveSaveData == null)
@@ -263,6 +267,7 @@ public sealed partial class SaveManager
 		}
 		ActiveSaveData.SetCurrentBranch(branch);
 		ActiveSaveData.GetRunState().SetChosenBranchAtCurrentDistance(branch);
+		GenerateMerchantGoodsAtDistance(GetCurrentDistance(), branch);
 	}
 
 	public ScenarioData GetScenarioData(int distance)
@@ -305,27 +310,14 @@ public sealed partial class SaveManager
 	}
 
 	/// <summary>
-	/// Places the run's trials, bosses and first merchants' goods on the map just built (giving a
-	/// new run what it starts with first).
+	/// Places the run's trials and bosses on the map just built (giving a new run what it starts
+	/// with first).
 	/// </summary>
 	private void SetupNodes()
 	{
 		InitializeNewRunState();
 		GenerateTrials();
 		GenerateBosses();
-		GenerateMerchantGoodsAtCurrentDistance();
-	}
-
-	/// <summary>
-	/// Stocks the merchants of every branch at the distance the run has reached.
-	/// </summary>
-	private void GenerateMerchantGoodsAtCurrentDistance()
-	{
-		int distance = GetCurrentDistance();
-		for (int branch = 0; branch < GetRunState().GetNumBranchesAtDistance(distance); branch++)
-		{
-			GenerateMerchantGoodsAtDistance(distance, branch);
-		}
 	}
 
 	/// <summary>
@@ -446,9 +438,8 @@ public sealed partial class SaveManager
 			return;
 		}
 		ActiveSaveData.GetRunState().IncrementDistance();
-		SetCurrentBranch(0);
 		RandomManager.AdvanceToNextNode();
-		GenerateMerchantGoodsAtCurrentDistance();
+		SetCurrentBranch(0);
 		SetGameSequence(SaveData.GameSequence.DestinationReached);
 		Save();
 	}
