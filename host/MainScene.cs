@@ -78,6 +78,7 @@ public static class MainScene
 		typeof(ChallengeDetailsScreen),
 		typeof(DialogueFmvScreen),
 		typeof(SettingsScreen),
+		typeof(MerchantScreen),
 	};
 
 	/// <summary>

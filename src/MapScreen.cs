@@ -38,6 +38,8 @@ public class MapScreen : UIScreen
 	private readonly Dictionary<GameUISelectableButton, RewardNodeData> nodeButtons = new Dictionary<GameUISelectableButton, RewardNodeData>();
 	private readonly Dictionary<GameUISelectableButton, StoryEventState> storyEventButtons = new Dictionary<GameUISelectableButton, StoryEventState>();
 
+	private readonly Dictionary<GameUISelectableButton, MerchantData> merchantButtons = new Dictionary<GameUISelectableButton, MerchantData>();
+
 	public override ScreenName GetScreenName()
 	{
 		return ScreenName.Map;
@@ -93,6 +95,7 @@ public class MapScreen : UIScreen
 			nodeButtons[button] = node;
 		}
 		ShowStoryEvents(saveManager, distance, branch);
+		RefreshMerchants(runState, distance, branch);
 	}
 
 	/// <summary>
@@ -117,6 +120,26 @@ public class MapScreen : UIScreen
 					storyEventButtons[button] = storyEvent;
 				}
 			}
+		}
+	}
+
+	/// <summary>
+	/// One button for each merchant of the branch, named after it; a shop can be visited again
+	/// until the run moves on.
+	/// </summary>
+	private void RefreshMerchants(RunState runState, int distance, int branch)
+	{
+		foreach (GameUISelectableButton button in merchantButtons.Keys)
+		{
+			Destroy(button.gameObject);
+		}
+		merchantButtons.Clear();
+		foreach (MerchantData merchant in runState.MerchantsAtDistance(distance, branch, RunState.INVALID_INDEX))
+		{
+			GameUISelectableButton button = Instantiate(nodeButtonPrefab, nodeList);
+			button.name = merchant.name;
+			button.gameObject.SetActive(true);
+			merchantButtons[button] = merchant;
 		}
 	}
 
@@ -173,6 +196,14 @@ public class MapScreen : UIScreen
 				return true;
 			}
 		}
+		foreach (KeyValuePair<GameUISelectableButton, MerchantData> merchantButton in merchantButtons)
+		{
+			if (merchantButton.Key.TryTrigger(mapping, triggeredUI, triggeredMappingID))
+			{
+				VisitMerchant(saveManager.GetRunState(), merchantButton.Value);
+				return true;
+			}
+		}
 		return false;
 	}
 
@@ -211,5 +242,22 @@ public class MapScreen : UIScreen
 			});
 		}
 		saveManager.Save();
+	}
+
+	/// <summary>
+	/// A visited merchant counts as a taken node, so the branch whose goods were on sale stays chosen.
+	/// </summary>
+	private void VisitMerchant(RunState runState, MerchantData merchant)
+	{
+		Log.Info(LogGroups.Gameflow, $"MapScreen: visit {merchant.name}");
+		int distance = runState.GetCurrentDistance();
+		List<string> takenNodeIds = runState.GetNodeStateAtDistance(distance)?.takenNodeIds;
+		if (takenNodeIds?.Contains(merchant.GetID()) == false)
+		{
+			takenNodeIds.Add(merchant.GetID());
+		}
+		int branch = Mathf.Max(0, runState.GetChosenBranchAtDistance(distance));
+		RewardState.Location location = new RewardState.Location(distance, branch, runState.MerchantsAtDistance(distance, branch, RunState.INVALID_INDEX).IndexOf(merchant));
+		screenManager.ShowScreen(ScreenName.Merchant, screen => (screen as MerchantScreen).Setup(location));
 	}
 }

@@ -255,6 +255,10 @@ public sealed partial class SaveManager
 		return ActiveSaveData != null && ActiveSaveData.IsTrueFinalBossDistance(GetBalanceData(), runLength - 1) ? runLength - 1 : runLength;
 	}
 
+	/// <summary>
+	/// The run reaches a branch of its distance as it starts, moves on or switches branch: the
+	/// merchants there are stocked.
+	/// </summary>
 	public void SetCurrentBranch(int branch)
 	{
 		if (ActiveSaveData == null)
@@ -263,6 +267,7 @@ public sealed partial class SaveManager
 		}
 		ActiveSaveData.SetCurrentBranch(branch);
 		ActiveSaveData.GetRunState().SetChosenBranchAtCurrentDistance(branch);
+		GenerateMerchantGoodsAtDistance(GetCurrentDistance(), branch);
 	}
 
 	public ScenarioData GetScenarioData(int distance)
@@ -433,8 +438,8 @@ public sealed partial class SaveManager
 			return;
 		}
 		ActiveSaveData.GetRunState().IncrementDistance();
-		SetCurrentBranch(0);
 		RandomManager.AdvanceToNextNode();
+		SetCurrentBranch(0);
 		SetGameSequence(SaveData.GameSequence.DestinationReached);
 		Save();
 	}
