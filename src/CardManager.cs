@@ -2577,7 +2577,8 @@ public sealed class CardManager : MonoBehaviour, ICharacterNotifications, IRoomS
             case CardPile.DeckPileTop:
             case CardPile.DeckPileRandom:
                 cardPile = this.pileDeck;
-                cardDestination = this.gameScreen.GetDrawPileLocation(true);
+                // Out of battle (a draft's bonus card) there may be no battle screen to fly toward.
+                cardDestination = this.gameScreen.OrNull()?.GetDrawPileLocation(true) ?? Vector3.zero;
                 break;
             case CardPile.DiscardPile:
                 cardPile = this.pileDiscard;

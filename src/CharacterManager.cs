@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using LansaLix;
 using LansaLix.Logging;
 using UnityEngine;
@@ -257,11 +258,33 @@ public abstract class CharacterManager : MonoBehaviour, IProvider, IClient, ICha
 		return notifications.ToArray();
 	}
 
+	/// <summary>
+	/// The modifiers of the room left and of the room entered hear of the move, the unit's own among
+	/// them even when it left the train.
+	/// </summary>
 	public void OnSpawnPointChanged(CharacterState characterState, SpawnPoint prevPoint, SpawnPoint newPoint)
 	{
 		foreach (ICharacterNotifications notification in notifications.ToArray())
 		{
 			notification.CharacterSpawnPointChanged(characterState, prevPoint, newPoint);
+		}
+
+		List<IRoomStateSpawnPointsChangedModifier> modifiers = new List<IRoomStateSpawnPointsChangedModifier>(characterState.GetRoomStateModifiers<IRoomStateSpawnPointsChangedModifier>());
+		foreach (SpawnPoint point in new[] { prevPoint, newPoint })
+		{
+			RoomState room = point != null ? point.GetRoomOwner() : null;
+			if (room != null)
+			{
+				modifiers.AddRange(room.GetRoomModifiers<IRoomStateSpawnPointsChangedModifier>().Except(modifiers));
+			}
+		}
+		bool previewMode = saveManager != null && saveManager.PreviewMode;
+		foreach (IRoomStateSpawnPointsChangedModifier modifier in modifiers)
+		{
+			if (!previewMode || modifier.CanApplyInPreviewMode)
+			{
+				modifier.SpawnPointChanged(characterState, prevPoint, newPoint, allGameManagers.GetCoreManagers());
+			}
 		}
 	}
 

@@ -42,7 +42,10 @@ public sealed partial class RelicManager
 		DepInjector.MapProvider(newProvider, ref allGameManagers);
 		DepInjector.MapProvider(newProvider, ref playerManager);
 		DepInjector.MapProvider(newProvider, ref cardStatistics);
-		DepInjector.MapProvider(newProvider, ref combatManager);
+		if (DepInjector.MapProvider(newProvider, ref combatManager))
+		{
+			combatManager.combatPhaseSignal.AddListener(HandleCombatPhase);
+		}
 		DepInjector.MapProvider(newProvider, ref roomManager);
 		DepInjector.MapProvider(newProvider, ref cardManager);
 		if (DepInjector.MapProvider(newProvider, ref saveManager))
@@ -68,6 +71,10 @@ public sealed partial class RelicManager
 		DepInjector.UnmapProvider(removeProvider, ref allGameManagers);
 		DepInjector.UnmapProvider(removeProvider, ref playerManager);
 		DepInjector.UnmapProvider(removeProvider, ref cardStatistics);
+		if (removeProvider is CombatManager removedCombatManager && removedCombatManager == combatManager)
+		{
+			combatManager.combatPhaseSignal.RemoveListener(HandleCombatPhase);
+		}
 		DepInjector.UnmapProvider(removeProvider, ref combatManager);
 		DepInjector.UnmapProvider(removeProvider, ref roomManager);
 		DepInjector.UnmapProvider(removeProvider, ref cardManager);
@@ -354,6 +361,22 @@ public sealed partial class RelicManager
 	public IEnumerator ApplyEndOfCombatRelicEffects()
 	{
 		yield return OnEndOfTurnPhaseTriggered();
+	}
+
+	/// <summary>
+	/// When a battle ends, its scenario goes to the end-of-battle effects.
+	/// </summary>
+	private void HandleCombatPhase(CombatManager.Phase phase)
+	{
+		if (phase != CombatManager.Phase.EndOfCombat)
+		{
+			return;
+		}
+		ScenarioData completedScenario = saveManager.GetCurrentScenarioData();
+		foreach ((RelicState relic, ITurnPhaseEndOfBattleRelicEffect effect) in GetApplicable<ITurnPhaseEndOfBattleRelicEffect>())
+		{
+			effect.ApplyEffectEndOfBattle(completedScenario, relicEffectParams, CoreManagers);
+		}
 	}
 
 	public IEnumerator ApplyAdjustedGoldRelicEffects()

@@ -77,6 +77,9 @@ public sealed class StatusEffectData : GameData
 	[SerializeField]
 	private bool hidden;
 
+	[SerializeField]
+	private bool removeStackAtEndOfTurn;
+
 	public string GetStatusEffectStateName()
 	{
 		return statusEffectStateName;
@@ -105,5 +108,10 @@ public sealed class StatusEffectData : GameData
 	public bool IsHidden()
 	{
 		return hidden;
+	}
+
+	public bool GetRemoveStackAtEndOfTurn()
+	{
+		return removeStackAtEndOfTurn;
 	}
 }

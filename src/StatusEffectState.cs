@@ -157,7 +157,7 @@ public class StatusEffectState
 	/// </summary>
 	public virtual bool GetRemoveStackAtEndOfTurn()
 	{
-		return false;
+		return sourceStatusEffectData != null && sourceStatusEffectData.GetRemoveStackAtEndOfTurn();
 	}
 
 	public virtual bool GetRemoveAtEndOfTurnAfterPostCombat()

@@ -136,7 +136,7 @@ public class RelicEffectTestsBattle
 		System.Collections.Generic.List<StatusEffectData> statusEffects = (System.Collections.Generic.List<StatusEffectData>)typeof(StatusEffectManager).GetField("statusEffectDatas", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(battle.Managers.GetStatusEffectManager());
 		foreach (string id in new[] { "test_kept", "test_decaying" })
 		{
-			statusEffects.Add(RelicTestKit.Make<StatusEffectData>("StatusEffect_" + id, "{\"id\":\"" + id + "\",\"statusEffectStateName\":\"DecayingTestStatusState, Game.Tests\"}"));
+			statusEffects.Add(RelicTestKit.Make<StatusEffectData>("StatusEffect_" + id, "{\"id\":\"" + id + "\",\"removeStackAtEndOfTurn\":true}"));
 		}
 		battle.PlayEffect("{\"effectStateName\":\"CardEffectSpawnMonster\",\"targetTeamType\":\"Monsters\",\"paramCharacterData\":{\"id\":\"char-test-wall\",\"attackDamage\":1,\"health\":100,\"size\":1,\"canAttack\":true}}", 0, "Monster");
 		CharacterState footman = battle.Units(Team.Type.Monsters)[^1];
