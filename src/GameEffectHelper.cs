@@ -20,7 +20,7 @@ public static class GameEffectHelper
 		{
 			return false;
 		}
-		TargetHelper.CollectTargets(cardEffectState, cardEffectParams, coreGameManagers, true);
+		CollectTargets(cardEffectState, cardEffectParams, coreGameManagers, true);
 		if (previewMode && !cardEffect.CanApplyInPreviewMode)
 		{
 			return true;
@@ -45,7 +45,7 @@ public static class GameEffectHelper
 		{
 			cardEffectParams.targets.Clear();
 			cardEffectParams.targetCards.Clear();
-			TargetHelper.CollectTargets(cardEffectState, cardEffectParams, coreGameManagers);
+			CollectTargets(cardEffectState, cardEffectParams, coreGameManagers, false);
 		}
 		onPreEffectsFiredVfx?.Invoke(cardEffectState, cardEffectParams);
 		int count = cardEffect.GetEffectApplicationCount(cardEffectState, cardEffectParams, coreGameManagers, sysManagers);
@@ -53,6 +53,16 @@ public static class GameEffectHelper
 		{
 			yield return cardEffect.ApplyEffect(cardEffectState, cardEffectParams, coreGameManagers, sysManagers);
 		}
+	}
+
+	/// <summary>
+	/// An effect that aims at the unit the card was dropped on keeps that unit alone (none when it
+	/// is of a team or subtype the effect doesn't target).
+	/// </summary>
+	private static void CollectTargets(CardEffectState cardEffectState, CardEffectParams cardEffectParams, ICoreGameManagers coreGameManagers, bool isTesting)
+	{
+		TargetHelper.CollectTargets(cardEffectState, cardEffectParams, coreGameManagers, isTesting);
+		TargetHelper.CheckTargetsOverride(cardEffectState, cardEffectParams.targets, cardEffectParams.dropLocation, cardEffectState.GetTargetCharacterSubtype());
 	}
 
 	/// <summary>
