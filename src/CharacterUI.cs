@@ -7,7 +7,8 @@ using UnityEngine;
 
 /// <summary>
 /// A unit on the train: its name, attack, health and status effects. Its object is named after the
-/// unit, so the player can click it as a target. Nothing is drawn, but each animation's callback runs
+/// unit, so the player can click it as a target, and its ability button after the unit with an
+/// "Ability_" in front. Nothing is drawn, but each animation's callback runs
 /// when the animation would end, after its duration, as its callers expect.
 /// </summary>
 [RequireComponent(typeof(GameUISelectableButton))]
@@ -46,6 +47,9 @@ public class CharacterUI : MonoBehaviour
 	[SerializeField]
 	private PrimaryAbilityDisplay primaryAbilityDisplay;
 
+	[SerializeField]
+	private GameUISelectableButton abilityButton;
+
 	private CharacterState character;
 
 	public void Setup(CharacterState setCharacter, AllGameManagers allGameManagers, Camera mainCamera)
@@ -53,6 +57,8 @@ public class CharacterUI : MonoBehaviour
 		character = setCharacter;
 		name = setCharacter.GetName();
 		nameLabel.SetTextSafe(setCharacter.GetName());
+		abilityButton.name = "Ability_" + name;
+		RefreshUnitAbilityUI(setCharacter);
 		ApplyStateToUI(setCharacter, null);
 	}
 
@@ -99,16 +105,27 @@ public class CharacterUI : MonoBehaviour
 		ApplyStateToUI(state, null);
 	}
 
+	/// <summary>
+	/// The button that activates the unit's ability; shown while the unit has one.
+	/// </summary>
+	public GameUISelectableButton GetAbilityButton()
+	{
+		return abilityButton;
+	}
+
 	public void RefreshUnitAbilityUI(CharacterState state)
 	{
+		abilityButton.gameObject.SetActive(state.HasUnitAbility());
 	}
 
 	public void AddAbility(CharacterState state)
 	{
+		RefreshUnitAbilityUI(state);
 	}
 
 	public void RemoveAbility(CharacterState state)
 	{
+		RefreshUnitAbilityUI(state);
 	}
 
 	public void AddEquipment(CharacterState state, CardUpgradeData equipmentData)

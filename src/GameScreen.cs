@@ -11,7 +11,7 @@ using UnityEngine;
 /// player's turn, and the room buttons move the selected room. Opening it starts the battle; a won
 /// battle is recorded, its rewards are given one after the other, and the map opens again.
 /// </summary>
-public class GameScreen : UIScreen
+public class GameScreen : UIScreen, IProvider
 {
 	[SerializeField]
 	private GameUISelectableButton endTurnButton;
@@ -28,6 +28,12 @@ public class GameScreen : UIScreen
 	public override ScreenName GetScreenName()
 	{
 		return ScreenName.Game;
+	}
+
+	protected override void Start()
+	{
+		base.Start();
+		DepInjector.AddProvider(this);
 	}
 
 	public override Hud.State GetHudState()
@@ -190,8 +196,18 @@ public class GameScreen : UIScreen
 		}
 
 		CharacterUI characterUI = triggeredUI.GetUISubComponent<CharacterUI>();
-		if (characterUI != null && selection.GetFocusedCard() != null && selection.FocusedCardNeedsTarget())
+		if (characterUI != null && triggeredUI.IsGameUIComponent(characterUI.GetAbilityButton()))
 		{
+			if (!selection.TryFocusAbility(characterUI.GetCharacterState(), allGameManagers.GetCardManager(), out CommonSelectionBehavior.SelectionError selectionError))
+			{
+				messageLabel.SetTextSafe(selectionError.ToString());
+			}
+			return true;
+		}
+		if (characterUI != null && selection.FocusedCardNeedsTarget())
+		{
+			// A unit aimed at selects its room, where the card is played.
+			allGameManagers.GetRoomManager().SetSelectedRoom(characterUI.GetCharacterState().GetCurrentRoomIndex());
 			Play(selection, characterUI.GetCharacterState().GetSpawnPoint());
 			return true;
 		}

@@ -542,6 +542,20 @@ public sealed partial class RelicManager
 		}
 	}
 
+	/// <summary>
+	/// While a card is selected: the place it is aimed at, null when none.
+	/// </summary>
+	public void ApplySelectedCardUpdateRelicEffects(CardState selectedCardState, SpawnPoint focusSpawnPoint)
+	{
+		foreach ((RelicState _, ISelectedCardUpdateRelicEffect effect) in GetApplicable<ISelectedCardUpdateRelicEffect>())
+		{
+			if (effect.TestEffectSelectedCardUpdate(relicEffectParams, selectedCardState, CoreManagers))
+			{
+				effect.ApplyEffectSelectedCardUpdate(relicEffectParams, selectedCardState, focusSpawnPoint, CoreManagers);
+			}
+		}
+	}
+
 	public void ApplyOnCardTraitAddedRelicEffects(CardState cardState, CardTraitData cardTraitData)
 	{
 		OnCardTraitAddedRelicEffectParams effectParams = new OnCardTraitAddedRelicEffectParams(relicEffectParams)
@@ -559,24 +573,12 @@ public sealed partial class RelicManager
 	}
 
 	/// <summary>
-	/// Discard effects that run at once, as the card leaves the hand (before the full discard).
+	/// Discard effects that run at once, as a played card leaves the hand; no relic has one. Those
+	/// that run on every discard wait for the full discard (ApplyOnDiscardRelicEffects), after the
+	/// played card's effects, which they may depend on.
 	/// </summary>
 	public void InstantApplyOnDiscardRandomRelicEffects(CardManager.DiscardCardParams discardCardParams)
 	{
-		CardDiscardedRelicEffectParams effectParams = new CardDiscardedRelicEffectParams(relicEffectParams)
-		{
-			discardCardParams = discardCardParams
-		};
-		foreach ((RelicState relic, IOnDiscardNoConditionsRelicEffect effect) in GetApplicable<IOnDiscardNoConditionsRelicEffect>(false))
-		{
-			if (effect.TestEffectOnCardDiscarded(effectParams, CoreManagers))
-			{
-				IEnumerator apply = effect.ApplyEffectOnCardDiscarded(effectParams, CoreManagers);
-				while (apply.MoveNext())
-				{
-				}
-			}
-		}
 	}
 
 	public IEnumerator ApplyOnDiscardRelicEffects(CardManager.DiscardCardParams discardCardParams)
@@ -593,6 +595,13 @@ public sealed partial class RelicManager
 				yield return effect.ApplyEffectOnCardDiscarded(effectParams, CoreManagers);
 				yield return CoreUtil.WaitForSecondsOrBreak(ActiveTiming.RelicEffectPostFire);
 				NotifyRelicTriggered(relic, effect);
+			}
+		}
+		foreach ((RelicState _, IOnDiscardNoConditionsRelicEffect effect) in GetApplicable<IOnDiscardNoConditionsRelicEffect>(false))
+		{
+			if (effect.TestEffectOnCardDiscarded(effectParams, CoreManagers))
+			{
+				yield return effect.ApplyEffectOnCardDiscarded(effectParams, CoreManagers);
 			}
 		}
 	}

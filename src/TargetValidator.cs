@@ -49,7 +49,7 @@ public abstract class TargetValidator
 	}
 
 	/// <summary>
-	/// A card aims only at enabled rooms; a unit's ability only at the unit's own room.
+	/// A card aims only at enabled rooms; a unit's ability only at the rooms it can reach.
 	/// </summary>
 	protected bool IsValidTargetRoom(int roomIndex)
 	{
@@ -58,6 +58,6 @@ public abstract class TargetValidator
 		{
 			return false;
 		}
-		return characterCastingAbility == null || characterCastingAbility.GetCurrentRoomIndex() == roomIndex;
+		return characterCastingAbility == null || characterCastingAbility.CanTargetUnitAbilityInRoom(roomIndex);
 	}
 }
