@@ -110,6 +110,20 @@ public class AimingTests
 	}
 
 	[Fact]
+	public void AnAbilitysCooldownWearsOffAStackATurn()
+	{
+		using BattleFixture battle = new BattleFixture();
+		CharacterState adept = Adept(battle, Effect("CardEffectAddStatusEffect", "Room", "Monsters", "\"paramStatusEffects\":[{\"statusId\":\"armor\",\"count\":2}]"), true);
+		battle.PlayEffect(Effect("CardEffectAddStatusEffect", "Room", "Monsters", "\"paramStatusEffects\":[{\"statusId\":\"cooldown\",\"count\":1}]"));
+		Assert.False(adept.CanActivateUnitAbility());
+
+		RelicTestKit.EndTurn(battle);
+		Click(battle, adept.GetCharacterUI().GetAbilityButton());
+
+		Assert.Equal(2, adept.GetStatusEffectStacks("armor"));
+	}
+
+	[Fact]
 	public void ACardAddedToTheDiscardPileInBattleLandsThere()
 	{
 		using BattleFixture battle = new BattleFixture();
