@@ -144,6 +144,7 @@ public static class MainScene
 		}
 		ApplySceneSettings(scene, dataDirectory);
 		BuildTrain((RoomManager)scene[typeof(RoomManager)]);
+		AddClanVictoryRows(scene[typeof(CompendiumScreen)], (BalanceData)assets[nameof(BalanceData)]);
 		foreach (GameObject go in objects)
 		{
 			go.SetActive(true);
@@ -219,6 +220,24 @@ public static class MainScene
 			rooms.Add(room);
 		}
 		typeof(RoomManager).GetField("rooms", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(roomManager, rooms);
+	}
+
+	/// <summary>
+	/// The fixed rows of a clan's logbook page (ClanChecklistSection): its victories with each other clan.
+	/// </summary>
+	private static void AddClanVictoryRows(Component compendium, BalanceData balanceData)
+	{
+		Transform layout = compendium.transform;
+		foreach (string name in new[] { "checklistSection", "mainChecklistPage", "firstClanSection", "subclanVictoryLayout" })
+		{
+			layout = layout.Cast<Transform>().First(t => t.name == name);
+		}
+		for (int i = 1; i < balanceData.GetClassDatas().Count; i++)
+		{
+			GameObject row = new GameObject(nameof(SubclanVictoryItem));
+			row.transform.SetParent(layout, false);
+			EngineRuntime.FillSerializedFields(row.AddComponent<SubclanVictoryItem>());
+		}
 	}
 
 	private const int TrainRoomCount = 4;

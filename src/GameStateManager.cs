@@ -145,8 +145,10 @@ public sealed class GameStateManager : MonoBehaviour, IProvider, IClient
 		Log.Info(LogGroups.Gameflow, $"GameStateManager: run ends ({reason})");
 		saveManager.AnalyticsTrackRunEnd(reason == EndGameReason.Victory, saveManager.IsInBattle());
 		saveManager.SetGameSequence(SaveData.GameSequence.GameOver);
+		saveManager.CacheDeckState();
+		saveManager.TrackRunResults();
 		LeaveGame();
-		screenManager.ShowScreen(ScreenName.GameOver, null);
+		screenManager.ShowScreen(ScreenName.GameOver, screen => (screen as GameOverScreen)?.AddFinishCallback(saveManager.FinishRun));
 	}
 
 	/// <summary>

@@ -16,8 +16,7 @@ public class GameOverTests
 
 		Assert.True(game.IsOpen(ScreenName.GameOver), game.Output);
 		Assert.False(game.IsOpen(ScreenName.Game));
-		Assert.Equal(SaveData.GameSequence.GameOver, save.GetGameSequence());
-		Assert.False(save.GetBattleRecords()[0].WonBattle());
+		Assert.False(save.HasRun(RunType.Class));
 
 		game.Do("click backButton");
 		game.DismissMessages();
@@ -50,7 +49,7 @@ public class GameOverTests
 		}
 
 		Assert.True(game.IsOpen(ScreenName.GameOver), $"pyre {save.GetTowerHP()}, open: {string.Join(",", game.Session.OpenScreens().Select(screen => screen.GetScreenName()))}");
-		Assert.Equal(SaveManager.VictoryType.Victory, save.GetVictoryTypeAfterGameOver());
+		Assert.Equal(1, save.GetClassWinCount("class-hearthkin"));
 	}
 
 	[Fact]
@@ -61,10 +60,11 @@ public class GameOverTests
 		SaveManager save = game.Managers.GetSaveManager();
 		save.AdvanceToNextDistance();
 		game.EnterBattle();
+		int runLength = save.GetRunLength();
 
 		game.Managers.GetCoreManagers().GetPlayerManager().AdjustTowerHP(-save.GetTowerHP(), true);
 		game.Do("wait 60", "look");
 
-		Assert.Contains($"Distance 1/{save.GetRunLength()}", game.Output);
+		Assert.Contains($"Distance 1/{runLength}", game.Output);
 	}
 }

@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+public class RunEndTests
+{
+	[Fact]
+	public void AWonRunGivesTheClansTheirXpAndTheWinAndIsNotOfferedAgain()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		TestGame first = new TestGame(folder);
+		Distances(first).RemoveRange(1, Distances(first).Count - 1);
+		Set(Distances(first)[0], "battleReward", null);
+		first.StartRun();
+		WinTheBattle(first);
+		Assert.True(first.IsOpen(ScreenName.GameOver), first.Output);
+		first.Do("click backButton");
+		OutpostSteps.QuitOnceSaved(first);
+
+		using TestGame second = new TestGame(folder);
+		SaveManager save = second.Managers.GetSaveManager();
+		Assert.True(save.GetClassLevelInMetagame("class-hearthkin") > 1);
+		Assert.Equal(1, save.GetClassWinCount("class-hearthkin"));
+		second.Do("click compendiumButton");
+		string[] logbook = second.Session.OpenScreens().OfType<CompendiumScreen>().Single().GetComponentsInChildren<TMP_Text>().Select(label => label.text).ToArray();
+		Assert.Contains(save.GetClassLevelInMetagame("class-hearthkin").ToString(), logbook);
+		Assert.Contains("Stonebound 0/-1", logbook);
+		second.Do("press Cancel", "click startRunButton");
+		Assert.False(second.Session.Click("continueButton"));
+	}
+
+	private static List<NodeDistanceData> Distances(TestGame game)
+	{
+		RunData runData = game.Managers.GetSaveManager().GetAllGameData().GetBalanceData().GetRunData();
+		return (List<NodeDistanceData>)typeof(RunData).GetField("distances", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(runData);
+	}
+
+	private static void Set(object target, string field, object value)
+	{
+		target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+	}
+
+	/// <summary>
+	/// From the map, or the battle's first turn, the champion alone holds the front room until the
+	/// battle is over.
+	/// </summary>
+	private static void WinTheBattle(TestGame game)
+	{
+		if (game.IsOpen(ScreenName.Map))
+		{
+			game.EnterBattle();
+		}
+		for (int i = 0; i < 10 && !game.Hand().Contains("Warden"); i++)
+		{
+			game.Session.RunFrames(30);
+		}
+		game.Do("click Warden");
+		game.DismissMessages();
+		for (int turn = 0; turn < 20 && game.IsOpen(ScreenName.Game); turn++)
+		{
+			game.EndTurn();
+		}
+	}
+}
