@@ -266,7 +266,7 @@ public sealed class BattleIntroScreen : UIScreen
 			TextMeshProHelper.SetTextSafe(offLabel, offKey.Localize());
 			trialEnabled = saveManager.GetTrialEnabled() || triggerTrialFromRelicEffect;
 
-			trialData = saveManager.GetTrialData();
+			trialData = saveManager.GetTrialData(false);
 			// The lock indicator appears only when the trial is forced and there is a trial to
 			// show.
 			trialLockedRoot.SetActive(triggerTrialFromRelicEffect && trialData != null);

@@ -89,13 +89,18 @@ public class GameScreen : UIScreen
 	}
 
 	/// <summary>
-	/// Each reward may open its own screen; the next waits until the player is done with it. The
-	/// last battle's rewards end the run in victory.
+	/// Each reward may open its own screen; the next waits until the player is done with it; a trial
+	/// taken on adds its reward. The last battle's rewards end the run in victory.
 	/// </summary>
 	private IEnumerator GrantBattleRewardsThenShowMap(SaveManager saveManager)
 	{
 		int distance = saveManager.GetCurrentDistance();
 		List<GrantableRewardData> rewards = saveManager.GetRunData().GetDistanceData(distance)?.GetBattleRewards(saveManager, saveManager.IsEndlessRun, saveManager.GetSubClass() != null);
+		if (saveManager.GetTrialReward(rewards) is GrantableRewardData trialReward)
+		{
+			rewards ??= new List<GrantableRewardData>();
+			rewards.Add(trialReward);
+		}
 		if (rewards != null)
 		{
 			for (int i = 0; i < rewards.Count; i++)

@@ -34,10 +34,41 @@ public class RunEndTests
 		Assert.False(second.Session.Click("continueButton"));
 	}
 
+	[Fact]
+	public void ATrialTakenAtTheBattleIntroPutsItsSinInPlayAndGivesItsRewardAfterTheWin()
+	{
+		using TestGame game = new TestGame();
+		AllGameData allGameData = game.Managers.GetAllGameData();
+		TrialData trial = RelicTestKit.Make<TrialData>("Trial_Test", """{"id":"trial-test"}""");
+		Set(trial, "sin", RelicTestKit.Relic<SinsData>("Sin_Test", """{"effectClassName":"RelicEffectAddCardsStartOfBattle","paramCardPool":{"cards":["Insight"]},"paramBool":true,"paramBool3":true}"""));
+		trial.RewardList.Add(allGameData.FindGrantableRewardData("Reward_Relic_FrayedRope"));
+		TrialDataList trials = RelicTestKit.Make<TrialDataList>("TrialList_Test", "{}");
+		Set(trials, "trialDatas", new List<TrialData> { trial });
+		Set(Distances(game)[0].GetScenarioData(0), "trialDataList", trials);
+		Set(Distances(game)[0], "battleReward", null);
+		AddToGameData(game, "trialDatas", trial);
+		game.StartRun();
+
+		game.Do("click fightButton");
+		game.DismissMessages();
+		game.Do("click trialToggleButton", "click fightButton");
+		game.WaitForThePlayersTurn();
+		Assert.Contains("Insight", game.Hand());
+		WinTheBattle(game);
+
+		Assert.True(game.IsOpen(ScreenName.Map), game.Output);
+		Assert.Contains(game.Managers.GetSaveManager().GetAllRelics(), relic => relic.GetRelicDataID() == "relic-frayed-rope");
+	}
+
 	private static List<NodeDistanceData> Distances(TestGame game)
 	{
 		RunData runData = game.Managers.GetSaveManager().GetAllGameData().GetBalanceData().GetRunData();
 		return (List<NodeDistanceData>)typeof(RunData).GetField("distances", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(runData);
+	}
+
+	private static void AddToGameData<T>(TestGame game, string list, T asset)
+	{
+		((List<T>)typeof(AllGameData).GetField(list, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.Managers.GetAllGameData())).Add(asset);
 	}
 
 	private static void Set(object target, string field, object value)
