@@ -52,7 +52,8 @@ public class BossState
 	private void DecideAction(RoomManager roomManager)
 	{
 		int currentRoomIndex = boss.GetCurrentRoomIndex();
-		if (roomManager == null || currentRoomIndex < 0)
+		// The true final boss already stands outside every floor (HeroManager).
+		if (roomManager == null || currentRoomIndex < 0 || boss.IsTrueFinalBoss())
 		{
 			nextAction = null;
 			return;

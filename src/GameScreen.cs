@@ -90,7 +90,8 @@ public class GameScreen : UIScreen
 
 	/// <summary>
 	/// Each reward may open its own screen; the next waits until the player is done with it; a trial
-	/// taken on adds its reward. The last battle's rewards end the run in victory.
+	/// taken on adds its reward. After the last boss's rewards the run ends in victory, unless the
+	/// true final boss is still to be faced (SaveManager.GetVictorySectionState).
 	/// </summary>
 	private IEnumerator GrantBattleRewardsThenShowMap(SaveManager saveManager)
 	{
@@ -121,12 +122,14 @@ public class GameScreen : UIScreen
 				}
 			}
 		}
-		if (distance >= saveManager.GetRunLength() - 1)
+		if (distance >= saveManager.GetRunLengthWithoutTrueFinalBoss() - 1)
 		{
-			// Past the last distance, as the victory section expects (SaveManager.GetVictorySectionState).
 			saveManager.AdvanceToNextDistance();
-			allGameManagers.GetGameStateManager().EndGame(GameStateManager.EndGameReason.Victory);
-			yield break;
+			if (saveManager.GetVictorySectionState() == VictorySectionState.Victory)
+			{
+				allGameManagers.GetGameStateManager().EndGame(GameStateManager.EndGameReason.Victory);
+				yield break;
+			}
 		}
 		screenManager.ShowScreen(ScreenName.Map, null);
 	}

@@ -36,6 +36,7 @@ public sealed class HeroManager : CharacterManager
 		nextWaveIndex = 0;
 		trueFinalBossIndex = 0;
 		outerTrainBoss = null;
+		combatManager.AllScenarioBossesDead = false;
 	}
 
 	public void StopCombat()
@@ -161,6 +162,16 @@ public sealed class HeroManager : CharacterManager
 		if (trueFinalBoss)
 		{
 			boss.MarkTrueFinalBoss();
+			// The true final boss stands outside each floor below the pyre: a part of it in every room
+			// above this one, sharing this part's state.
+			for (int roomIndex = room.GetRoomIndex() + 1; roomIndex < roomManager.GetNumRooms() - 1; roomIndex++)
+			{
+				yield return CreateCharacter(bossData, null, roomManager.GetRoom(roomIndex).GetOuterTrainSpawnPoint(), part =>
+				{
+					part.MarkTrueFinalBoss();
+					part.SetLinkedCharacterState(boss);
+				});
+			}
 		}
 		outerTrainBoss = boss;
 		boss.DecideInitialAction(roomManager);
@@ -305,7 +316,7 @@ public sealed class HeroManager : CharacterManager
 			RoomState nextRoom = roomManager.GetRoom(roomIndex + 1);
 			foreach (CharacterState hero in CharactersInRoom(roomIndex))
 			{
-				if (hero == GetOuterTrainBossCharacter() || !hero.GetAscendsTrainAutomatically() || nextRoom == null || !nextRoom.IsRoomEnabled())
+				if (hero == GetOuterTrainBossCharacter() || hero.IsTrueFinalBoss() || !hero.GetAscendsTrainAutomatically() || nextRoom == null || !nextRoom.IsRoomEnabled())
 				{
 					continue;
 				}
@@ -342,7 +353,7 @@ public sealed class HeroManager : CharacterManager
 
 	/// <summary>
 	/// The next wave boards, after the deployment turn; with none left and every hero and boss
-	/// beaten, the battle is won.
+	/// beaten, or once the true final boss is beaten, the battle is won.
 	/// </summary>
 	public IEnumerator DoEndOfTurn(BalanceData.TimingData timing)
 	{
@@ -357,14 +368,20 @@ public sealed class HeroManager : CharacterManager
 
 	private IEnumerator CheckForVictory()
 	{
-		if (!combatActive || HasMoreWaves() || HasNextBoss())
+		if (!combatActive || HasNextBoss())
+		{
+			yield break;
+		}
+
+		bool trueFinalBossBeaten = IsTrueFinalBoss && combatManager.AllScenarioBossesDead;
+		if (HasMoreWaves() && !trueFinalBossBeaten)
 		{
 			yield break;
 		}
 
 		foreach (CharacterState hero in characters)
 		{
-			if (hero.IsAlive && !hero.IsBeingRemoved())
+			if (hero.IsAlive && !hero.IsBeingRemoved() && !trueFinalBossBeaten)
 			{
 				yield break;
 			}

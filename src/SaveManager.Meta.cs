@@ -187,6 +187,12 @@ public sealed partial class SaveManager
 			startingConditions.SetSeed(RandomManager.Range(1, int.MaxValue, RngId.NonDeterministic));
 		}
 		ActiveSaveData.Init(startingConditions, runType);
+		if (!runType.DoesConsiderAllClansUnlocked())
+		{
+			// The run starts from the player's progress in the metagame.
+			ActiveSaveData.SetClassLevelsAndUnlocks(CreateStartingConditionClassLevels(classData => GetClassLevelInMetagame(classData.GetID()),
+				classData => IsClassUnlockedInMetagame(classData), metagameSaveData.IsFeatureUnlocked(MetagameSaveData.UnlockedFeature.TrueFinalBoss)));
+		}
 		if (platformServices != null)
 		{
 			ActiveSaveData.SetPlayerIdentity(platformServices.GetPlayerUniquePlatformID(), platformServices.GetPlayerDisplayName(), AppManager.BuildVersion);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using LansaLix;
 using LansaLix.Logging;
@@ -193,18 +194,26 @@ public sealed partial class SaveManager
 	/// </summary>
 	public StartingConditions.UnlockInfo CreateStartingConditionClassLevelsForMalickaChallenge()
 	{
+		return CreateStartingConditionClassLevels(_ => GetBalanceData().GetMaximumClassLevel(), _ => true, false);
+	}
+
+	private StartingConditions.UnlockInfo CreateStartingConditionClassLevels(Func<ClassData, int> classLevel, Func<ClassData, bool> classUnlocked, bool trueFinalBossUnlocked)
+	{
 		StartingConditions.UnlockInfo unlockInfo = new StartingConditions.UnlockInfo
 		{
 			classIds = new List<string>(),
 			classLevels = new List<int>(),
 			unlockedClassIds = new List<string>(),
-			trueFinalBossUnlocked = false
+			trueFinalBossUnlocked = trueFinalBossUnlocked
 		};
 		foreach (ClassData classData in GetBalanceData().GetClassDatas())
 		{
 			unlockInfo.classIds.Add(classData.GetID());
-			unlockInfo.classLevels.Add(GetBalanceData().GetMaximumClassLevel());
-			unlockInfo.unlockedClassIds.Add(classData.GetID());
+			unlockInfo.classLevels.Add(classLevel(classData));
+			if (classUnlocked(classData))
+			{
+				unlockInfo.unlockedClassIds.Add(classData.GetID());
+			}
 		}
 		return unlockInfo;
 	}

@@ -60,6 +60,31 @@ public class RunEndTests
 		Assert.Contains(game.Managers.GetSaveManager().GetAllRelics(), relic => relic.GetRelicDataID() == "relic-frayed-rope");
 	}
 
+	[Fact]
+	public void WithTheTrueFinalBossUnlockedTheRunGoesOnToItAfterTheLastBossAndItsDeathEndsTheRun()
+	{
+		using TestGame game = new TestGame();
+		Distances(game)[1] = JsonUtility.FromJson<NodeDistanceData>("""
+			{"battleReward":"RewardNode_Final","battleDatas":[{"id":"scenario-titan","difficulty":"Boss",
+				"spawnPattern":{"bossType":"TrueFinalBoss","spawnGroups":[{"characterDataContainerList":{"array":[{"characterData":"Character_Raider"}]}}]},
+				"bosses":[{"id":"char-titan","nameKey":"Titan","attackDamage":1,"health":10,"isOuterTrainBoss":true,"bossActionData":"BossAction_Overseer"}]}]}
+			""");
+		AddToGameData(game, "characterDatas", Distances(game)[1].GetScenarioData(0).GetBossAtIndex(0));
+		Set(Distances(game)[0], "battleReward", null);
+		game.Managers.GetSaveManager().GetMetagameSave().UnlockFeature(MetagameSaveData.UnlockedFeature.TrueFinalBoss);
+		game.StartRun();
+		SaveManager save = game.Managers.GetSaveManager();
+		save.SetChosenToFightTfb();
+
+		WinTheBattle(game);
+		Assert.True(game.IsOpen(ScreenName.Map), game.Output);
+		Assert.Equal(1, save.GetCurrentDistance());
+		WinTheBattle(game);
+
+		Assert.True(game.IsOpen(ScreenName.GameOver), game.Output);
+		Assert.True(save.GetTrackedValue(MetagameSaveData.TrackedValue.DefeatedTrueFinalBoss) > 0);
+	}
+
 	private static List<NodeDistanceData> Distances(TestGame game)
 	{
 		RunData runData = game.Managers.GetSaveManager().GetAllGameData().GetBalanceData().GetRunData();
