@@ -95,13 +95,19 @@ public class GameScreen : UIScreen, IProvider
 	}
 
 	/// <summary>
-	/// Each reward may open its own screen; the next waits until the player is done with it. The
-	/// last battle's rewards end the run in victory.
+	/// Each reward may open its own screen; the next waits until the player is done with it; a trial
+	/// taken on adds its reward. After the last boss's rewards the run ends in victory, unless the
+	/// true final boss is still to be faced (SaveManager.GetVictorySectionState).
 	/// </summary>
 	private IEnumerator GrantBattleRewardsThenShowMap(SaveManager saveManager)
 	{
 		int distance = saveManager.GetCurrentDistance();
 		List<GrantableRewardData> rewards = saveManager.GetRunData().GetDistanceData(distance)?.GetBattleRewards(saveManager, saveManager.IsEndlessRun, saveManager.GetSubClass() != null);
+		if (saveManager.GetTrialReward(rewards) is GrantableRewardData trialReward)
+		{
+			rewards ??= new List<GrantableRewardData>();
+			rewards.Add(trialReward);
+		}
 		if (rewards != null)
 		{
 			for (int i = 0; i < rewards.Count; i++)
@@ -122,12 +128,14 @@ public class GameScreen : UIScreen, IProvider
 				}
 			}
 		}
-		if (distance >= saveManager.GetRunLength() - 1)
+		if (distance >= saveManager.GetRunLengthWithoutTrueFinalBoss() - 1)
 		{
-			// Past the last distance, as the victory section expects (SaveManager.GetVictorySectionState).
 			saveManager.AdvanceToNextDistance();
-			allGameManagers.GetGameStateManager().EndGame(GameStateManager.EndGameReason.Victory);
-			yield break;
+			if (saveManager.GetVictorySectionState() == VictorySectionState.Victory)
+			{
+				allGameManagers.GetGameStateManager().EndGame(GameStateManager.EndGameReason.Victory);
+				yield break;
+			}
 		}
 		screenManager.ShowScreen(ScreenName.Map, null);
 	}
