@@ -93,7 +93,14 @@ public class CompendiumScreen : UIScreen
 		}
 		if (closeButton.TryTrigger(mapping, triggeredUI, triggeredMappingID) || InputHelper.IsCloseInput(triggeredMappingID))
 		{
-			Close();
+			if (screenManager.GetScreenActive(ScreenName.MainMenu))
+			{
+				screenManager.ReturnToMainMenu();
+			}
+			else
+			{
+				Close();
+			}
 			return true;
 		}
 		return false;

@@ -233,7 +233,7 @@ public sealed class ScreenManager : MonoBehaviour, IProvider, IClient
 	}
 
 	/// <summary>
-	/// Closes every screen, top first, and opens the main menu.
+	/// Closes every screen, top first, the main menu too, and opens the main menu anew.
 	/// </summary>
 	public void ReturnToMainMenu()
 	{
@@ -241,7 +241,7 @@ public sealed class ScreenManager : MonoBehaviour, IProvider, IClient
 		pendingActivations.Clear();
 		for (int i = activeScreens.Count - 1; i >= 0; --i)
 		{
-			if (i < activeScreens.Count && activeScreens[i].GetScreenName() != ScreenName.MainMenu)
+			if (i < activeScreens.Count)
 			{
 				Deactivate(activeScreens[i]);
 			}

@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using System.Linq;
+using LansaLix.Audio;
+using TMPro;
+using Xunit;
+
+public class MenuScreensTests
+{
+	private static string Label(TestGame game, string parent, string name)
+	{
+		return game.Session.OpenScreens().SelectMany(screen => screen.GetComponentsInChildren<TMP_Text>()).Single(label => label.transform.parent.name == parent && label.name == name).text;
+	}
+
+	[Fact]
+	public void TheEnemyFilterShowsTheEnemysStatsAtTheChosenCovenantRank()
+	{
+		using TestGame game = new TestGame();
+		OutpostSteps.FinishStoryDialogues(game);
+		SaveManager saveManager = game.Managers.GetSaveManager();
+		saveManager.GetMetagameSave().MarkCharacterDiscovered(saveManager.GetAllGameData().FindCharacterData("char-raider"));
+
+		game.Do("click compendiumButton", "click enemiesButton", "click dropdown");
+		Assert.Equal("10", Label(game, "characterDataUI", "healthLabel"));
+		Assert.Equal("5", Label(game, "characterDataUI", "attackDamageLabel"));
+
+		game.Do("click dropdown", "click dropdown", "click dropdown");
+		Assert.Equal("16", Label(game, "characterDataUI", "healthLabel"));
+		Assert.Equal("8", Label(game, "characterDataUI", "attackDamageLabel"));
+	}
+
+	[Fact]
+	public void BackFromTheLogbookOrTheChallengesTheMenuPlaysItsOwnMixAndAmbience()
+	{
+		using TestGame game = new TestGame();
+		OutpostSteps.FinishStoryDialogues(game);
+		CoreAudioSystem audio = game.Managers.GetSoundManager().GetComponent<CoreAudioSystem>();
+		List<string> playing = new List<string>();
+		foreach (string[] visit in new[] { new[] { "click compendiumButton", "click closeButton" }, new[] { "click expertChallengesButton", "click backButton" } })
+		{
+			game.Do(visit[0]);
+			using LogCapture log = new LogCapture();
+			game.Do(visit[1]);
+			playing.Clear();
+			audio.DebugFillListOfPlayingSfx(playing);
+
+			Assert.Contains("[audio] snapshot Base", log.Text);
+			Assert.Contains("OutpostLoop", playing);
+		}
+	}
+}
