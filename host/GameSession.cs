@@ -120,8 +120,8 @@ public sealed class GameSession
 	}
 
 	/// <summary>
-	/// The open screens, top last, each with its visible labels and the names of what can be
-	/// clicked on it.
+	/// The open screens, top last, each with its visible labels, the titles of the tooltips its parts
+	/// give, and the names of what can be clicked on it.
 	/// </summary>
 	public void Look()
 	{
@@ -134,6 +134,10 @@ public sealed class GameSession
 				{
 					output.WriteLine($"  {label.name}: {label.text}");
 				}
+			}
+			foreach (ITooltipProvider provider in screen.GetComponentsInChildren<Component>().OfType<ITooltipProvider>().Where(p => p.TooltipsEnabled && p.Tooltips.Count > 0))
+			{
+				output.WriteLine($"  {((Component)provider).name} (tooltip): {string.Join(" / ", provider.Tooltips.Select(tooltip => tooltip.title))}");
 			}
 			string[] clickable = screen.GetComponentsInChildren<GameUISelectable>().Where(s => s.IsInteractable()).Select(s => s.name).ToArray();
 			if (clickable.Length > 0)

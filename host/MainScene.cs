@@ -80,12 +80,14 @@ public static class MainScene
 	};
 
 	/// <summary>
-	/// Components that sit on the same object as a scene component, as the scene puts them there.
+	/// Components that sit on the same object as a scene component or one of its parts, as the scene
+	/// puts them there.
 	/// </summary>
 	private static readonly Dictionary<Type, Type> Companions = new Dictionary<Type, Type>
 	{
 		{ typeof(SoundManager), typeof(LansaLix.Audio.CoreAudioSystem) },
 		{ typeof(BattleIntroScreen), typeof(Animator) },
+		{ typeof(BossTargetUI), typeof(TooltipProviderComponent) },
 	};
 
 	/// <summary>
@@ -139,6 +141,10 @@ public static class MainScene
 			EngineRuntime.FillSerializedFields(component);
 			foreach (Component part in component.GetComponentsInChildren<Component>(true))
 			{
+				if (part != component && Companions.TryGetValue(part.GetType(), out Type companion))
+				{
+					part.gameObject.AddComponent(companion);
+				}
 				SetReferences(part, scene, assets);
 			}
 		}

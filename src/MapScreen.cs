@@ -35,6 +35,9 @@ public class MapScreen : UIScreen
 	[SerializeField]
 	private GameUISelectableButton nodeButtonPrefab;
 
+	[SerializeField]
+	private BossTargetUI bossTargetUI;
+
 	private readonly Dictionary<GameUISelectableButton, RewardNodeData> nodeButtons = new Dictionary<GameUISelectableButton, RewardNodeData>();
 
 	public override ScreenName GetScreenName()
@@ -73,6 +76,7 @@ public class MapScreen : UIScreen
 		int branches = runState.GetNumBranchesAtDistance(distance);
 		int branch = Mathf.Max(0, runState.GetChosenBranchAtDistance(distance));
 		distanceLabel.SetTextSafe($"{distance + 1}/{saveManager.GetRunLength()} branch {branch + 1}/{branches}");
+		bossTargetUI.Set(saveManager.GetScenarioData(saveManager.GetRunLengthWithoutTrueFinalBoss() - 1));
 		leftBranchButton.gameObject.SetActive(branches > 1);
 		rightBranchButton.gameObject.SetActive(branches > 1);
 		leftBranchButton.SetState(branch == (int)BranchSelection.Left ? GameUISelectableButton.State.Activated : GameUISelectableButton.State.Enabled);

@@ -28,6 +28,7 @@ public sealed class PreferencesManager : MonoBehaviour, IProvider
 		public SaveManager.GameSpeed gameSpeed = SaveManager.GameSpeed.Normal;
 		public DialogueSpeed dialogueSpeed = DialogueSpeed.Normal;
 		public bool cameraShakeEnabled = true;
+		public int scrollSensitivity = 60;
 		public GraphicsQualitySettings graphicsQuality = new GraphicsQualitySettings();
 	}
 
@@ -48,6 +49,16 @@ public sealed class PreferencesManager : MonoBehaviour, IProvider
 			settings.audio.globalMuted = value;
 			Save();
 			audioPreferencesChanged.Dispatch(settings.audio);
+		}
+	}
+
+	public int ScrollSensitivity
+	{
+		get => settings.scrollSensitivity;
+		set
+		{
+			settings.scrollSensitivity = value;
+			Save();
 		}
 	}
 

@@ -3,8 +3,9 @@ using TMPro;
 using UnityEngine;
 
 /// <summary>
-/// The settings, opened from the main menu or with the settings control: the sound on or off and
-/// the game's speed, which the preferences manager keeps. Closing returns to the screen below.
+/// The settings, opened from the main menu or with the settings control: the sound on or off, the
+/// game's speed and the scroll sensitivity, which the preferences manager keeps. Closing returns to
+/// the screen below.
 /// </summary>
 public class SettingsScreen : UIScreen
 {
@@ -16,6 +17,9 @@ public class SettingsScreen : UIScreen
 
 	[SerializeField]
 	private TextMeshProUGUI gameSpeedLabel;
+
+	[SerializeField]
+	private ScrollSensitivityControl scrollSensitivityControl;
 
 	[SerializeField]
 	private GameUISelectableButton closeButton;
@@ -30,6 +34,18 @@ public class SettingsScreen : UIScreen
 	public override ScreenManager.ScreenPriority GetScreenPriority()
 	{
 		return ScreenManager.ScreenPriority.AboveHud;
+	}
+
+	protected override void Start()
+	{
+		base.Start();
+		scrollSensitivityControl.scrollSensitivitySetSignal.AddListener(HandleScrollSensitivitySet);
+	}
+
+	protected override void OnDestroy()
+	{
+		base.OnDestroy();
+		scrollSensitivityControl.scrollSensitivitySetSignal.RemoveListener(HandleScrollSensitivitySet);
 	}
 
 	public override void NewProviderAvailable(IProvider newProvider)
@@ -58,6 +74,12 @@ public class SettingsScreen : UIScreen
 	{
 		soundToggle.isOn = !preferencesManager.GlobalAudioMuted;
 		gameSpeedLabel.SetTextSafe(preferencesManager.GetGameSpeed().ToString());
+		scrollSensitivityControl.Set(preferencesManager.ScrollSensitivity);
+	}
+
+	private void HandleScrollSensitivitySet(int scrollSensitivity)
+	{
+		preferencesManager.ScrollSensitivity = scrollSensitivity;
 	}
 
 	public override IGameUIComponent GetDefaultGameUISelectable()
@@ -77,6 +99,10 @@ public class SettingsScreen : UIScreen
 			SaveManager.GameSpeed next = (SaveManager.GameSpeed)(((int)preferencesManager.GetGameSpeed() + 1) % System.Enum.GetValues(typeof(SaveManager.GameSpeed)).Length);
 			preferencesManager.SetGameSpeed(next);
 			Refresh();
+			return true;
+		}
+		if (scrollSensitivityControl.ApplyScreenInput(mapping, triggeredUI, triggeredMappingID))
+		{
 			return true;
 		}
 		if (closeButton.TryTrigger(mapping, triggeredUI, triggeredMappingID) || InputHelper.IsCloseInput(triggeredMappingID) || triggeredMappingID == InputManager.Controls.Settings)

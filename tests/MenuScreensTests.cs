@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using LansaLix.Audio;
 using TMPro;
@@ -46,5 +48,32 @@ public class MenuScreensTests
 			Assert.Contains("[audio] snapshot Base", log.Text);
 			Assert.Contains("OutpostLoop", playing);
 		}
+	}
+
+	[Fact]
+	public void TheScrollSensitivitySetInTheSettingsIsKeptAfterARestart()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		TestGame first = new TestGame(folder);
+		OutpostSteps.FinishStoryDialogues(first);
+		first.Do("click settingsButton", "click decreaseButton", "click decreaseButton", "click closeButton");
+		first.Session.End();
+
+		using TestGame second = new TestGame(folder);
+		second.Do("click settingsButton");
+
+		Assert.Equal(58, second.Managers.GetPreferencesManager().ScrollSensitivity);
+		Assert.Equal("58", Label(second, "slider", "valueLabel"));
+	}
+
+	[Fact]
+	public void TheMapNamesTheBossTheRunIsHeadingTo()
+	{
+		using TestGame game = new TestGame();
+		game.StartRun();
+
+		game.Do("look");
+
+		Assert.Contains("bossTargetUI (tooltip): The Overseer", game.Output);
 	}
 }
