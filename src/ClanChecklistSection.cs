@@ -52,6 +52,9 @@ public class ClanChecklistSection : MonoBehaviour, IDataView<ClassData, SaveMana
     private CardMasteryMeter cardMasteryMeter;
 
     [SerializeField]
+    private ClassCardMasteryMeterUI classCardMasteryMeter;
+
+    [SerializeField]
     private List<ClanChecklistChampionUI> championPortraits = new List<ClanChecklistChampionUI>();
 
     [SerializeField]
@@ -109,7 +112,9 @@ public class ClanChecklistSection : MonoBehaviour, IDataView<ClassData, SaveMana
         }
         SetUpSubclanVictories(saveManager, classData);
         // A null DLC filter takes every card; DLC.None limits mastery to base-game cards.
-        cardMasteryMeter.Set(saveManager.GetClassCardCollectionData(classData.GetID(), includeDlcContent ? null : (DLC?)DLC.None));
+        MetagameSaveData.CardCollectionData cardCollectionData = saveManager.GetClassCardCollectionData(classData.GetID(), includeDlcContent ? null : (DLC?)DLC.None);
+        cardMasteryMeter.Set(cardCollectionData);
+        classCardMasteryMeter.Set(new ClassCardMasteryMeterUI.Data(classData, cardCollectionData), index);
         RefreshClassMastery();
         levelIndicatorsToChange.Clear();
         hasChangesToShow = false;

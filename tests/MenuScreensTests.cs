@@ -76,4 +76,16 @@ public class MenuScreensTests
 
 		Assert.Contains("bossTargetUI (tooltip): The Overseer", game.Output);
 	}
+
+	[Fact]
+	public void TheLogbooksClanRowsShowTheirCardMastery()
+	{
+		using TestGame game = new TestGame();
+		OutpostSteps.FinishStoryDialogues(game);
+
+		game.Do("click compendiumButton");
+
+		ClassCardMasteryMeterUI[] meters = game.Session.OpenScreens().OfType<CompendiumScreen>().Single().GetComponentsInChildren<ClassCardMasteryMeterUI>();
+		Assert.Equal(new[] { "0/8", "0/4" }, meters.Select(meter => meter.GetComponentInChildren<TMP_Text>().text));
+	}
 }
