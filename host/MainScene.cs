@@ -68,6 +68,7 @@ public static class MainScene
 		typeof(GameOverScreen),
 		typeof(ChallengeProgressScreen),
 		typeof(CompendiumScreen),
+		typeof(TrainCosmeticsScreen),
 		typeof(UnlockScreen),
 		typeof(Dialog),
 		typeof(LansaLix.CharacterDialogueScreen),

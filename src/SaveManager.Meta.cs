@@ -11,7 +11,7 @@ public sealed partial class SaveManager
 	/// <summary>
 	/// The train's floors below the pyre room, each of which can wear a room cosmetic.
 	/// </summary>
-	private const int NumTrainFloors = 3;
+	public const int NumTrainFloors = 3;
 
 	public int GetTrackedValue(MetagameSaveData.TrackedValue trackedValue)
 	{

@@ -88,4 +88,22 @@ public class MenuScreensTests
 		ClassCardMasteryMeterUI[] meters = game.Session.OpenScreens().OfType<CompendiumScreen>().Single().GetComponentsInChildren<ClassCardMasteryMeterUI>();
 		Assert.Equal(new[] { "0/8", "0/4" }, meters.Select(meter => meter.GetComponentInChildren<TMP_Text>().text));
 	}
+
+	[Fact]
+	public void TheTrainScreenEquipsARoomOnAFloorAndKeepsItAfterARestart()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		TestGame first = new TestGame(folder);
+		OutpostSteps.FinishStoryDialogues(first);
+		first.Do("click trainCustomizationButton", "click floor2", "click Room_Lantern");
+		Assert.Equal("Lantern Car", Label(first, "floorRoot", "floor2"));
+		OutpostSteps.QuitOnceSaved(first);
+
+		using TestGame second = new TestGame(folder);
+		second.Do("click trainCustomizationButton");
+
+		Assert.Equal("room-lantern", second.Managers.GetSaveManager().GetMetagameSave().GetEquippedRoomCosmetic(1));
+		Assert.Equal("Lantern Car", Label(second, "floorRoot", "floor2"));
+		Assert.Equal("Plain Car", Label(second, "floorRoot", "floor1"));
+	}
 }

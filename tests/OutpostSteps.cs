@@ -3,7 +3,8 @@ using LansaLix.Loading;
 
 /// <summary>
 /// What a player does at the outpost before the menus answer: reading the story's dialogue to its
-/// end, then waiting for the tutorial note on the challenges it unlocked and dismissing it. And
+/// end, then waiting for the tutorial notes on the train's rooms and on the challenges it unlocked
+/// and dismissing them. And
 /// quitting once the saving is done. These waits run frames until what they wait for has happened.
 /// </summary>
 public static class OutpostSteps
@@ -15,8 +16,11 @@ public static class OutpostSteps
 			game.Do("press AdvanceDialogue");
 		}
 		SaveManager saveManager = game.Managers.GetSaveManager();
-		RunUntil(game, () => saveManager.HasSeenOneTimeMessage(OneTimeMessage.UnlockedPortalRuns) && game.IsOpen(ScreenName.Dialog));
-		game.Do("press Clicked");
+		foreach (OneTimeMessage note in new[] { OneTimeMessage.UnlockedFirstCosmetic, OneTimeMessage.UnlockedPortalRuns })
+		{
+			RunUntil(game, () => saveManager.HasSeenOneTimeMessage(note) && game.IsOpen(ScreenName.Dialog));
+			game.Do("press Clicked");
+		}
 	}
 
 	public static void QuitOnceSaved(TestGame game)
