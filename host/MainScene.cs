@@ -92,6 +92,15 @@ public static class MainScene
 	};
 
 	/// <summary>
+	/// The first view of a list that a part of a scene object shows (the part's field that holds the
+	/// list, and the view's type), as the scene puts it there; the list's items are shown in copies of it.
+	/// </summary>
+	private static readonly Dictionary<Type, (string list, Type view)> ListViews = new Dictionary<Type, (string, Type)>
+	{
+		{ typeof(ChallengeRewardsUI), ("itemsParent", typeof(ChallengeRewardsItemUI)) },
+	};
+
+	/// <summary>
 	/// The clips of the animators the scene puts on its objects: for each trigger, its length and the
 	/// animation events sent to the object's scripts when it ends.
 	/// </summary>
@@ -145,6 +154,12 @@ public static class MainScene
 				if (part != component && Companions.TryGetValue(part.GetType(), out Type companion))
 				{
 					part.gameObject.AddComponent(companion);
+				}
+				if (ListViews.TryGetValue(part.GetType(), out (string list, Type view) listView))
+				{
+					GameObject view = new GameObject(listView.view.Name);
+					view.transform.SetParent(((Component)part.GetType().GetField(listView.list, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(part)).transform, false);
+					EngineRuntime.FillSerializedFields(view.AddComponent(listView.view));
 				}
 				SetReferences(part, scene, assets);
 			}

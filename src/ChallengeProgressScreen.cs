@@ -28,6 +28,18 @@ public sealed class ChallengeProgressScreen : UIScreen
 
     [SerializeField]
     [AssertNotNull]
+    private ChallengeRewardProgressUI challengeRewardProgressUI;
+
+    [SerializeField]
+    [AssertNotNull]
+    private GameUISelectableButton rewardsButton;
+
+    [SerializeField]
+    [AssertNotNull]
+    private ChallengeRewardsUI challengeRewardsUI;
+
+    [SerializeField]
+    [AssertNotNull]
     private FocusableNavigationLayer defaultNavLayer;
 
     [SerializeField]
@@ -51,6 +63,8 @@ public sealed class ChallengeProgressScreen : UIScreen
     {
         // The details panel gets first claim on the default selectable, and whether the sidebar is
         // focused decides what it offers; when it offers none, the challenge list supplies one.
+        if(challengeRewardsUI.gameObject.activeSelf)
+            return challengeRewardsUI.GetDefaultGameUISelectable();
         IGameUIComponent defaultSelectable = challengeDetailsAndLaunchUI.GetDefaultGameUISelectable(sidebarNavLayer.Focused);
         return defaultSelectable != null ? defaultSelectable : challengeSelectionUI.GetDefaultGameUISelectable();
     }
@@ -85,6 +99,10 @@ public sealed class ChallengeProgressScreen : UIScreen
         // Listeners are added before the first SetChallenge so that the details panel starts out
         // showing the list's current challenge, not an empty one.
         challengeDetailsAndLaunchUI.SetChallenge(challengeSelectionUI.CurrentChallenge);
+        challengeRewardProgressUI.Set(saveManager);
+        challengeRewardsUI.Initialize(saveManager);
+        challengeRewardsUI.ChallengeRewardsClosedSignal.AddListener(HandleChallengeRewardsClosedSignal);
+        challengeRewardsUI.gameObject.SetActive(false);
     }
 
     public void Update()
@@ -128,6 +146,11 @@ public sealed class ChallengeProgressScreen : UIScreen
     void HandleNavInputChallengeSelectedSignal(ChallengeNode selectedChallenge)
     {
         sidebarNavLayer.SetFocused(true);
+    }
+
+    void HandleChallengeRewardsClosedSignal()
+    {
+        screenManager.SelectDefaultGameObject();
     }
 
     void HandleChallengeStartedSignal(SpChallengeData challengeData)
@@ -209,8 +232,14 @@ public sealed class ChallengeProgressScreen : UIScreen
     {
         // Input goes first to the sub-panels, then to the sidebar, and only then to back or close
         // handling, so a close press that a panel consumes never leaves the screen.
-        if(challengeSelectionUI.ApplyScreenInput(mapping, triggeredUI, triggeredMappingID) || challengeDetailsAndLaunchUI.ApplyScreenInput(mapping, triggeredUI, triggeredMappingID))
+        if(challengeRewardsUI.ApplyScreenInput(mapping, triggeredUI, triggeredMappingID) || challengeSelectionUI.ApplyScreenInput(mapping, triggeredUI, triggeredMappingID) || challengeDetailsAndLaunchUI.ApplyScreenInput(mapping, triggeredUI, triggeredMappingID))
             return true;
+        if(rewardsButton.TryTrigger(mapping, triggeredUI, triggeredMappingID))
+        {
+            challengeRewardsUI.Open();
+            screenManager.SelectDefaultGameObject();
+            return true;
+        }
         if(sidebarNavLayer.ApplyScreenInput(triggeredMappingID))
             return true;
         if(backButton.TryTrigger(mapping, triggeredUI, triggeredMappingID) || InputHelper.IsCloseInput(triggeredMappingID))

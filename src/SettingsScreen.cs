@@ -36,18 +36,6 @@ public class SettingsScreen : UIScreen
 		return ScreenManager.ScreenPriority.AboveHud;
 	}
 
-	protected override void Start()
-	{
-		base.Start();
-		scrollSensitivityControl.scrollSensitivitySetSignal.AddListener(HandleScrollSensitivitySet);
-	}
-
-	protected override void OnDestroy()
-	{
-		base.OnDestroy();
-		scrollSensitivityControl.scrollSensitivitySetSignal.RemoveListener(HandleScrollSensitivitySet);
-	}
-
 	public override void NewProviderAvailable(IProvider newProvider)
 	{
 		base.NewProviderAvailable(newProvider);
@@ -67,6 +55,7 @@ public class SettingsScreen : UIScreen
 
 	protected override void Initialize()
 	{
+		scrollSensitivityControl.scrollSensitivitySetSignal.AddListener(HandleScrollSensitivitySet);
 		Refresh();
 	}
 

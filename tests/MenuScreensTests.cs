@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using LansaLix.Audio;
 using TMPro;
+using UnityEngine;
 using Xunit;
 
 public class MenuScreensTests
@@ -105,5 +106,24 @@ public class MenuScreensTests
 		Assert.Equal("room-lantern", second.Managers.GetSaveManager().GetMetagameSave().GetEquippedRoomCosmetic(1));
 		Assert.Equal("Lantern Car", Label(second, "floorRoot", "floor2"));
 		Assert.Equal("Plain Car", Label(second, "floorRoot", "floor1"));
+	}
+
+	[Fact]
+	public void TheChallengesShowTheirRewardProgressAndOpenAndCloseTheRewards()
+	{
+		using TestGame game = new TestGame();
+		OutpostSteps.FinishStoryDialogues(game);
+
+		game.Do("click expertChallengesButton");
+		Assert.Equal("Win all challenges", Label(game, "challengeCountMeter", "valueLabel"));
+
+		game.Do("click rewardsButton");
+		ChallengeRewardsItemUI reward = EngineRuntime.FindActive<ChallengeRewardsItemUI>().Single();
+		Assert.Equal("Forge Car", reward.GetComponentInChildren<TMP_Text>().text);
+		Assert.True(reward.transform.Cast<Transform>().Single(child => child.name == "lockedRoot").gameObject.activeSelf);
+
+		game.Do("click closeButton");
+		Assert.Empty(EngineRuntime.FindActive<ChallengeRewardsItemUI>());
+		Assert.True(game.IsOpen(ScreenName.ChallengeProgress));
 	}
 }
