@@ -68,6 +68,7 @@ public static class MainScene
 		typeof(GameOverScreen),
 		typeof(ChallengeProgressScreen),
 		typeof(CompendiumScreen),
+		typeof(TrainCosmeticsScreen),
 		typeof(UnlockScreen),
 		typeof(Dialog),
 		typeof(LansaLix.CharacterDialogueScreen),
@@ -82,12 +83,23 @@ public static class MainScene
 	};
 
 	/// <summary>
-	/// Components that sit on the same object as a scene component, as the scene puts them there.
+	/// Components that sit on the same object as a scene component or one of its parts, as the scene
+	/// puts them there.
 	/// </summary>
 	private static readonly Dictionary<Type, Type> Companions = new Dictionary<Type, Type>
 	{
 		{ typeof(SoundManager), typeof(LansaLix.Audio.CoreAudioSystem) },
 		{ typeof(BattleIntroScreen), typeof(Animator) },
+		{ typeof(BossTargetUI), typeof(TooltipProviderComponent) },
+	};
+
+	/// <summary>
+	/// The first view of a list that a part of a scene object shows (the part's field that holds the
+	/// list, and the view's type), as the scene puts it there; the list's items are shown in copies of it.
+	/// </summary>
+	private static readonly Dictionary<Type, (string list, Type view)> ListViews = new Dictionary<Type, (string, Type)>
+	{
+		{ typeof(ChallengeRewardsUI), ("itemsParent", typeof(ChallengeRewardsItemUI)) },
 	};
 
 	/// <summary>
@@ -141,6 +153,16 @@ public static class MainScene
 			EngineRuntime.FillSerializedFields(component);
 			foreach (Component part in component.GetComponentsInChildren<Component>(true))
 			{
+				if (part != component && Companions.TryGetValue(part.GetType(), out Type companion))
+				{
+					part.gameObject.AddComponent(companion);
+				}
+				if (ListViews.TryGetValue(part.GetType(), out (string list, Type view) listView))
+				{
+					GameObject view = new GameObject(listView.view.Name);
+					view.transform.SetParent(((Component)part.GetType().GetField(listView.list, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(part)).transform, false);
+					EngineRuntime.FillSerializedFields(view.AddComponent(listView.view));
+				}
 				SetReferences(part, scene, assets);
 			}
 		}
