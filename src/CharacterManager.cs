@@ -494,6 +494,21 @@ public abstract class CharacterManager : MonoBehaviour, IProvider, IClient, ICha
 		removeList.Clear();
 	}
 
+	/// <summary>
+	/// Takes every character of the team off the train at once, with no death or trigger, and
+	/// destroys it with those already on their way out.
+	/// </summary>
+	public void RemoveAllCharacters()
+	{
+		foreach (CharacterState character in characters)
+		{
+			character.RemoveFromSpawnPoint();
+			character.HideUnit(removeList);
+		}
+		characters.Clear();
+		ProcessRemovals();
+	}
+
 	public Ediface GetEdiface()
 	{
 		return roomManager != null ? roomManager.GetEdiface() : null;

@@ -128,11 +128,13 @@ public sealed class RoomManager : MonoBehaviour, IProvider, IClient
 	}
 
 	/// <summary>
-	/// Makes the rooms ready for a new battle: the bottom floor selected, nothing spawning, no
-	/// relentless room.
+	/// Makes the rooms ready for a new battle: the last battle's units gone (the pyre heart too, the
+	/// battle creates its own), the bottom floor selected, nothing spawning, no relentless room.
 	/// </summary>
 	public void ResetRooms()
 	{
+		heroManager?.RemoveAllCharacters();
+		monsterManager?.RemoveAllCharacters();
 		foreach (RoomState room in rooms)
 		{
 			room.ResetRoom();

@@ -33,6 +33,24 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void TheNextBattleBeginsWithNoneOfTheLastBattlesUnits()
+	{
+		using TestGame game = new TestGame();
+		game.StartRun();
+		game.EnterBattle();
+		game.DeployChampion();
+		game.EndTurnsUntilTheBattleIsOver();
+		game.Do("click skipButton", "click noUpgradesButton");
+
+		game.EnterBattle();
+
+		CharacterState pyreHeart = Assert.Single(game.Managers.GetMonsterManager().GetCharactersReadOnly());
+		Assert.True(pyreHeart.IsPyreHeart());
+		Assert.Equal(game.Managers.GetSaveManager().GetTowerHP(), pyreHeart.GetHP());
+		Assert.Empty(game.Managers.GetHeroManager().GetCharactersReadOnly());
+	}
+
+	[Fact]
 	public void ACardCostingMoreEmberThanThePlayerHasStaysInHand()
 	{
 		using TestGame game = new TestGame();
@@ -99,10 +117,7 @@ public class BattleTests
 		Assert.Contains("energyLabel: " + game.Managers.GetCoreManagers().GetPlayerManager().GetEnergy(), game.Output);
 
 		game.DeployChampion();
-		for (int turn = 0; turn < 15 && game.IsOpen(ScreenName.Game); turn++)
-		{
-			game.EndTurn();
-		}
+		game.EndTurnsUntilTheBattleIsOver();
 		int looked = game.Output.Length;
 		game.Do("look");
 

@@ -10,10 +10,7 @@ public class RewardTests
 		game.StartRun();
 		game.EnterBattle();
 		game.DeployChampion();
-		for (int turn = 0; turn < 15 && game.IsOpen(ScreenName.Game); turn++)
-		{
-			game.EndTurn();
-		}
+		game.EndTurnsUntilTheBattleIsOver();
 		SaveManager save = game.Managers.GetSaveManager();
 		Assert.True(save.GetBattleRecords().Single().WonBattle(), $"pyre {save.GetTowerHP()}, {save.GetBattleRecords().Count} records, open: {string.Join(",", game.Session.OpenScreens().Select(screen => screen.GetScreenName()))}");
 		Assert.Contains(save.GetDeckState(), card => card.GetAssetName() == "Insight");

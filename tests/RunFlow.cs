@@ -72,6 +72,14 @@ public static class RunFlow
 		game.WaitForThePlayersTurn();
 	}
 
+	public static void EndTurnsUntilTheBattleIsOver(this TestGame game)
+	{
+		for (int turn = 0; turn < 15 && game.IsOpen(ScreenName.Game); turn++)
+		{
+			game.EndTurn();
+		}
+	}
+
 	/// <summary>
 	/// Until the player's hand is drawn and the messages that come with it are read, or the battle
 	/// is over.

@@ -27,10 +27,7 @@ public class StatusAndModifierTests
 	{
 		game.EnterBattle();
 		game.DeployChampion();
-		for (int turn = 0; turn < 15 && game.IsOpen(ScreenName.Game); turn++)
-		{
-			game.EndTurn();
-		}
+		game.EndTurnsUntilTheBattleIsOver();
 		Assert.True(game.IsOpen(ScreenName.Draft), game.Output);
 	}
 
