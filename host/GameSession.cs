@@ -8,8 +8,9 @@ using UnityEngine;
 
 /// <summary>
 /// A running game: the scene, the engine's frames, and the player's actions.
-/// Actions: `click NAME` (the active selectable object of that name), `press CONTROL` (an
-/// InputManager.Controls value), `look` (the open screens and what they show), `wait N` (N frames).
+/// Actions: `click NAME` (the active selectable object of that name), `press CONTROL [NAME]` (an
+/// InputManager.Controls value, on the object of that name if given: `PointerEnter` points at it),
+/// `look` (the open screens and what they show), `wait N` (N frames).
 /// </summary>
 public sealed class GameSession
 {
@@ -90,7 +91,7 @@ public sealed class GameSession
 			RunFrames(int.TryParse(argument, out int frames) ? frames : 1);
 			return;
 		default:
-			output.WriteLine($"? unknown action: {line} (click NAME, press CONTROL, look, wait N)");
+			output.WriteLine($"? unknown action: {line} (click NAME, press CONTROL [NAME], look, wait N)");
 			return;
 		}
 		RunFrames(FramesPerAction);
@@ -108,15 +109,22 @@ public sealed class GameSession
 		return InputManager.Inst.TriggerInput(InputManager.Controls.Clicked, target);
 	}
 
-	public bool Press(string control)
+	public bool Press(string argument)
 	{
-		if (!Enum.TryParse(control, true, out InputManager.Controls parsed))
+		string[] words = argument.Split(' ', 2);
+		if (!Enum.TryParse(words[0], true, out InputManager.Controls parsed))
 		{
-			output.WriteLine($"? no control named {control}: {string.Join(", ", Enum.GetNames(typeof(InputManager.Controls)))}");
+			output.WriteLine($"? no control named {words[0]}: {string.Join(", ", Enum.GetNames(typeof(InputManager.Controls)))}");
 			return false;
 		}
-		output.WriteLine($"> press {parsed}");
-		return InputManager.Inst.TriggerInput(parsed);
+		IGameUIComponent target = words.Length > 1 ? FindSelectable(words[1]) : null;
+		if (words.Length > 1 && target == null)
+		{
+			output.WriteLine($"? nothing named {words[1]}");
+			return false;
+		}
+		output.WriteLine($"> press {argument}");
+		return InputManager.Inst.TriggerInput(parsed, target);
 	}
 
 	/// <summary>
@@ -157,15 +165,13 @@ public sealed class GameSession
 		return EngineRuntime.FindActive<UIScreen>().Where(s => s.IsScreenActive() && s.isActiveAndEnabled);
 	}
 
+	/// <summary>
+	/// One on an open screen goes before one outside the screens (a card in hand, a unit), which
+	/// the screen covers.
+	/// </summary>
 	private IGameUIComponent FindSelectable(string name)
 	{
-		foreach (GameUISelectable selectable in EngineRuntime.FindActive<GameUISelectable>())
-		{
-			if (selectable.name == name && selectable.IsInteractable())
-			{
-				return selectable;
-			}
-		}
-		return null;
+		List<GameUISelectable> found = EngineRuntime.FindActive<GameUISelectable>().Where(s => s.name == name && s.IsInteractable()).ToList();
+		return found.FirstOrDefault(s => s.GetComponentInParent<UIScreen>() != null) ?? found.FirstOrDefault();
 	}
 }

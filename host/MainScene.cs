@@ -154,8 +154,8 @@ public static class MainScene
 	/// <summary>
 	/// The values the scene file gives its objects' serialized fields: data/scene.json holds, for each
 	/// scene component by type name, its fields as JSON (assets by name). A name of the form
-	/// "Type/child/.../ComponentType" sets a component on one of that object's children. The story is
-	/// read from data/stories.
+	/// "Type/child/.../ComponentType" sets a component on one of that object's children, or of the
+	/// prefab a serialized field of that name holds. The story is read from data/stories.
 	/// </summary>
 	private static void ApplySceneSettings(Dictionary<Type, Component> scene, string dataDirectory)
 	{
@@ -171,7 +171,7 @@ public static class MainScene
 					Transform child = component.transform;
 					for (int i = 1; i < names.Length - 1; i++)
 					{
-						child = child.Cast<Transform>().First(t => t.name == names[i]);
+						child = child.Cast<Transform>().FirstOrDefault(t => t.name == names[i]) ?? Prefab(child, names[i]);
 					}
 					component = child.gameObject.GetComponents<Component>().First(c => c.GetType().Name == names[names.Length - 1]);
 				}
@@ -179,6 +179,18 @@ public static class MainScene
 			}
 		}
 		typeof(StoryManager).GetField("storyJson", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(scene[typeof(StoryManager)], GameDataLoader.ReadStory(dataDirectory));
+	}
+
+	private static Transform Prefab(Transform owner, string fieldName)
+	{
+		foreach (Component component in owner.gameObject.GetComponents<Component>())
+		{
+			if (SerializedFields(component.GetType()).FirstOrDefault(f => f.Name == fieldName)?.GetValue(component) is Component prefab)
+			{
+				return prefab.transform;
+			}
+		}
+		return null;
 	}
 
 	/// <summary>

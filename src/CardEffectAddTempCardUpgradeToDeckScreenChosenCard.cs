@@ -50,6 +50,11 @@ public sealed class CardEffectAddTempCardUpgradeToDeckScreenChosenCard : CardEff
 		}
 		deckScreen.AddDeckScreenCardStateChosenDelegate(delegate (CardState chosenCardState)
 		{
+			// A cancelled deck screen hands null: no card is upgraded.
+			if (chosenCardState == null)
+			{
+				return;
+			}
 			// A fresh upgrade state is built for each choice so chosen cards never share one
 			// instance.
 			CardUpgradeState cardUpgradeState = new CardUpgradeState();

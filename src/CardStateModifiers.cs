@@ -233,12 +233,11 @@ public sealed class CardStateModifiers
 	}
 
 	/// <summary>
-	/// Makes the destination a copy of these modifiers: the upgrades (except those whose id is
-	/// ignored), merged, grafted and boxed cards, trait replacements and stat increments.
+	/// Adds these upgrades (except those whose id is ignored) to the destination's own, and gives it
+	/// these merged, grafted and boxed cards, trait replacements and stat increments.
 	/// </summary>
 	public void CopyUpgradesTo(CardStateModifiers destination, AllGameData allGameData, List<string> ignoreUpgrades = null)
 	{
-		destination.cardUpgrades.Clear();
 		AppendUpgradesTo(destination, allGameData, ignoreUpgrades);
 		destination.mergedCardIndices = new List<int>(mergedCardIndices);
 		destination.mergedCardStates = new List<CardState>(mergedCardStates);

@@ -7,7 +7,8 @@ using UnityEngine;
 
 /// <summary>
 /// A unit on the train: its name, attack, health and status effects. Its object is named after the
-/// unit, so the player can click it as a target. Nothing is drawn, but each animation's callback runs
+/// unit, so the player can click it as a target; pointing at its attack or health ("NAME attack",
+/// "NAME health") shows their maximum. Nothing is drawn, but each animation's callback runs
 /// when the animation would end, after its duration, as its callers expect.
 /// </summary>
 [RequireComponent(typeof(GameUISelectableButton))]
@@ -46,12 +47,20 @@ public class CharacterUI : MonoBehaviour
 	[SerializeField]
 	private PrimaryAbilityDisplay primaryAbilityDisplay;
 
+	[SerializeField]
+	private CharacterStatUISelectable attackStat;
+
+	[SerializeField]
+	private CharacterStatUISelectable healthStat;
+
 	private CharacterState character;
 
 	public void Setup(CharacterState setCharacter, AllGameManagers allGameManagers, Camera mainCamera)
 	{
 		character = setCharacter;
 		name = setCharacter.GetName();
+		attackStat.name = name + " attack";
+		healthStat.name = name + " health";
 		nameLabel.SetTextSafe(setCharacter.GetName());
 		ApplyStateToUI(setCharacter, null);
 	}
@@ -78,7 +87,7 @@ public class CharacterUI : MonoBehaviour
 	public void ApplyStateToUI(CharacterState state, PopupNotificationManager popupNotificationManager, int amount = int.MaxValue, bool isDamage = true, bool showNotification = true, RelicState sourceRelicState = null)
 	{
 		healthBarUI.SetHealth(state.GetHP(), state.GetStatusEffectStacks("armor"), state.GetMaxHP(), state.GetStatusEffectStacks("armor") != 0);
-		primaryAbilityDisplay.Set(state.GetAttackDamage() > 0, state.GetAttackDamage(), 1, state.GetAttackDamage(), PrimaryAbilityDisplay.AttackColor.Normal);
+		primaryAbilityDisplay.Set(state.GetAttackDamage() > 0, state.GetAttackDamage(), 1, state.GetAttackDamageWithoutStatusEffectBuffs(), PrimaryAbilityDisplay.AttackColor.Normal);
 		RefreshIcons(state);
 	}
 
@@ -152,6 +161,7 @@ public class CharacterUI : MonoBehaviour
 	public void SetShowMaxAttack(CharacterState state, bool show)
 	{
 		primaryAbilityDisplay.SetShowMaxAttack(show);
+		ApplyStateToUI(state, null);
 	}
 
 	public void ToggleCharacterHover(bool showMaxHp, CharacterState state)

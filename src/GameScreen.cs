@@ -168,6 +168,11 @@ public class GameScreen : UIScreen
 			selection.UnFocusCard();
 			return true;
 		}
+		if (triggeredUI is CharacterStatUISelectable stat && (triggeredMappingID == InputManager.Controls.PointerEnter || triggeredMappingID == InputManager.Controls.PointerExit))
+		{
+			stat.SetHovered(triggeredMappingID == InputManager.Controls.PointerEnter);
+			return true;
+		}
 		if (triggeredUI == null || !InputHelper.IsClickInput(triggeredMappingID, mapping))
 		{
 			return false;

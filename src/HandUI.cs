@@ -117,7 +117,7 @@ public class HandUI : MonoBehaviour, IProvider, IClient
 	}
 
 	/// <summary>
-	/// A new card at the end of the hand.
+	/// A new card at the start of the hand, as CardManager puts it into pileHand.
 	/// </summary>
 	public CardUI DrawCard(CardState cardState, float delay, bool instant = false, bool updateHand = true, DrawSource drawSource = DrawSource.Deck, CardState playedSourceCard = null, int cardDrawIndex = 1, int totalCardsDrawn = 1)
 	{
@@ -125,7 +125,7 @@ public class HandUI : MonoBehaviour, IProvider, IClient
 		cardUI.SetUIState(CardUI.CardUIState.Hand);
 		cardUI.gameObject.SetActive(true);
 		UpdateCardUI(cardUI, cardState, true, true);
-		cardUIs.Add(cardUI);
+		cardUIs.Insert(0, cardUI);
 		return cardUI;
 	}
 
@@ -212,9 +212,12 @@ public class HandUI : MonoBehaviour, IProvider, IClient
 	{
 	}
 
+	/// <summary>
+	/// The units' stats can be pointed at unless a card waits for the unit it aims at.
+	/// </summary>
 	public bool ShouldCharacterStatsBeInteractable()
 	{
-		return selectionBehaviour.GetFocusedCard() == null;
+		return !selectionBehaviour.FocusedCardNeedsTarget();
 	}
 
 	public void ShowCardsDrawnErrorMessage(CommonSelectionBehavior.SelectionError selectionError)

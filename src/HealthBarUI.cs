@@ -33,6 +33,10 @@ public class HealthBarUI : MonoBehaviour
 
 	private bool modifiable = true;
 	private bool showMaxHp;
+	private int shownHp;
+	private int shownArmor;
+	private int shownMaxHp;
+	private bool shownArmorVisible;
 
 	/// <summary>
 	/// The numbers change at once, so the bar never is.
@@ -47,9 +51,13 @@ public class HealthBarUI : MonoBehaviour
 		modifiable = setModifiable;
 	}
 
+	/// <summary>
+	/// The health shown changes at once to or from current/max.
+	/// </summary>
 	public void SetShowMaxHp(bool show)
 	{
 		showMaxHp = show;
+		SetHealth(shownHp, shownArmor, shownMaxHp, shownArmorVisible);
 	}
 
 	public void SetHealth(int hp, int armor, int maxHp, bool showArmor)
@@ -58,6 +66,7 @@ public class HealthBarUI : MonoBehaviour
 		{
 			return;
 		}
+		(shownHp, shownArmor, shownMaxHp, shownArmorVisible) = (hp, armor, maxHp, showArmor);
 		string health = showMaxHp ? $"{hp}/{maxHp}" : hp.ToString();
 		healthLabel.SetTextSafe(showArmor ? $"{health} [{armor}]" : health);
 	}

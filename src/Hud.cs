@@ -3,8 +3,9 @@ using TMPro;
 using UnityEngine;
 
 /// <summary>
-/// The run's heads-up display: gold, pyre health, ember (energy) and the covenant and hoard panels
-/// that some runs turn on. It shows or hides itself as the screen on top asks.
+/// The run's heads-up display: gold, pyre health, ember (energy), the deck button that opens the deck
+/// screen, and the covenant and hoard panels that some runs turn on. It shows or hides itself as the
+/// screen on top asks.
 /// </summary>
 public class Hud : UIScreen
 {
@@ -23,6 +24,9 @@ public class Hud : UIScreen
 
 	[SerializeField]
 	private TextMeshProUGUI energyLabel;
+
+	[SerializeField]
+	private GameUISelectableButton deckButton;
 
 	[SerializeField]
 	private GameObject lunaCovenUI;
@@ -46,6 +50,16 @@ public class Hud : UIScreen
 
 	public override bool DoesBlockInteractions()
 	{
+		return false;
+	}
+
+	public override bool ApplyScreenInput(CoreInputControlMapping mapping, IGameUIComponent triggeredUI, InputManager.Controls triggeredMappingID)
+	{
+		if (deckButton.TryTrigger(mapping, triggeredUI, triggeredMappingID))
+		{
+			screenManager.ShowScreen(ScreenName.Deck, null);
+			return true;
+		}
 		return false;
 	}
 

@@ -148,15 +148,11 @@ public sealed class MonsterManager : CharacterManager
 		yield break;
 	}
 
+	/// <summary>
+	/// A unit's own OnTurnBegin fires in its combat turn (CombatManager.RunUnitTurn), not here.
+	/// </summary>
 	public IEnumerator DoOnTeamTurnBeginEffects()
 	{
-		foreach (CharacterState character in characters.ToArray())
-		{
-			if (character.IsAlive && character.HasEffectTrigger(CharacterTriggerData.Trigger.OnTurnBegin))
-			{
-				combatManager.QueueTrigger(character, CharacterTriggerData.Trigger.OnTurnBegin);
-			}
-		}
 		yield return combatManager.RunTriggerQueue();
 	}
 

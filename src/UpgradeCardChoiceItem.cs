@@ -3,8 +3,9 @@ using LansaLix;
 using UnityEngine;
 
 /// <summary>
-/// One upgrade offered for a champion: the champion's card as the upgrade leaves it, clicked to
-/// choose the upgrade. A choice made for the list at run time shows its card on its own object.
+/// One upgrade offered for a champion: the champion's card as the upgrade leaves it, named after the
+/// upgrade and clicked to choose it. A choice made for the list at run time shows its card on its own
+/// object.
 /// </summary>
 [RequireComponent(typeof(CardUI))]
 public class UpgradeCardChoiceItem : MonoBehaviour, IDataView<ChampionUpgradeScreen.UpgradeData>
@@ -42,6 +43,7 @@ public class UpgradeCardChoiceItem : MonoBehaviour, IDataView<ChampionUpgradeScr
 			cardState = data.postCardState,
 			saveManager = data.saveManager,
 		}, index);
+		cardUI.name = data.upgradeState.GetAssetName();
 		cardUI.EnableInteractivity(true);
 	}
 

@@ -92,16 +92,7 @@ public class RelicEffectTestsRun
 		using TestGame game = new TestGame();
 		RelicTestKit.StartRun(game);
 		game.Managers.GetSaveManager().AddRelic(RelicTestKit.Relic<CollectableRelicData>("Relic_Banner", """{"effectClassName":"RelicEffectExtraChampionUpgrades","paramInt":1}"""));
-		GrantableRewardData reward = game.Managers.GetAllGameData().FindGrantableRewardData("Reward_ChampionUpgrade");
-		reward.SetSaveManager(game.Managers.GetSaveManager());
-		reward.GrantReward(new GrantableRewardData.GrantParams
-		{
-			coreGameManagers = game.Managers.GetCoreManagers(),
-			systemManagers = game.Managers.GetSystemManagers(),
-			source = GrantableRewardData.Source.Battle,
-			correspondingReward = new RewardState(reward, new RewardState.Location(0, 0, 0))
-		});
-		game.Do("wait 60");
+		game.GrantBattleReward("Reward_ChampionUpgrade");
 
 		PickFirstChampionUpgrade(game);
 		Assert.True(game.IsOpen(ScreenName.ChampionUpgrade));

@@ -124,6 +124,23 @@ public static class RunFlow
 		Assert.Empty(game.Hand());
 	}
 
+	/// <summary>
+	/// Gives the named reward as a won battle gives it (GameScreen), and lets the screen it opens come up.
+	/// </summary>
+	public static void GrantBattleReward(this TestGame game, string rewardName)
+	{
+		GrantableRewardData reward = game.Managers.GetAllGameData().FindGrantableRewardData(rewardName);
+		reward.SetSaveManager(game.Managers.GetSaveManager());
+		reward.GrantReward(new GrantableRewardData.GrantParams
+		{
+			coreGameManagers = game.Managers.GetCoreManagers(),
+			systemManagers = game.Managers.GetSystemManagers(),
+			source = GrantableRewardData.Source.Battle,
+			correspondingReward = new RewardState(reward, new RewardState.Location(0, 0, 0))
+		});
+		game.Do("wait 60");
+	}
+
 	public static List<string> Hand(this TestGame game)
 	{
 		return game.Managers.GetCardManager().GetHand().Select(card => card.GetAssetName()).ToList();
