@@ -157,17 +157,10 @@ public sealed class MonsterManager : CharacterManager
 	}
 
 	/// <summary>
-	/// Counts down each unit's ability cooldown.
+	/// The ability buttons show the units' cooldowns (the "cooldown" status) as the turn ends.
 	/// </summary>
 	public void EndTurn()
 	{
-		foreach (CharacterState character in characters)
-		{
-			if (character.IsAlive && character.GetUnitAbilityCooldown() > 0)
-			{
-				character.SetUnitAbilityCooldown(character.GetUnitAbilityCooldown() - 1);
-			}
-		}
 		RefreshCharacterAbilityUI();
 	}
 

@@ -71,16 +71,7 @@ public class DraftTests
 	private static void GrantDraft(TestGame game)
 	{
 		SaveManager save = game.Managers.GetSaveManager();
-		GrantableRewardData reward = save.GetRunData().GetDistanceData(0).GetBattleRewards(save, false, true).OfType<CardDraftRewardData>().Single();
-		reward.SetSaveManager(save);
-		reward.GrantReward(new GrantableRewardData.GrantParams
-		{
-			coreGameManagers = game.Managers.GetCoreManagers(),
-			systemManagers = game.Managers.GetSystemManagers(),
-			source = GrantableRewardData.Source.Battle,
-			correspondingReward = new RewardState(reward, new RewardState.Location(0, 0, 1))
-		});
-		game.Do("wait 60");
+		game.GrantBattleReward(save.GetRunData().GetDistanceData(0).GetBattleRewards(save, false, true).OfType<CardDraftRewardData>().Single(), 1);
 		Assert.True(game.IsOpen(ScreenName.Draft), game.Output);
 	}
 

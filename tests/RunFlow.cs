@@ -137,14 +137,18 @@ public static class RunFlow
 	/// </summary>
 	public static void GrantBattleReward(this TestGame game, string rewardName)
 	{
-		GrantableRewardData reward = game.Managers.GetAllGameData().FindGrantableRewardData(rewardName);
+		game.GrantBattleReward(game.Managers.GetAllGameData().FindGrantableRewardData(rewardName));
+	}
+
+	public static void GrantBattleReward(this TestGame game, GrantableRewardData reward, int index = 0)
+	{
 		reward.SetSaveManager(game.Managers.GetSaveManager());
 		reward.GrantReward(new GrantableRewardData.GrantParams
 		{
 			coreGameManagers = game.Managers.GetCoreManagers(),
 			systemManagers = game.Managers.GetSystemManagers(),
 			source = GrantableRewardData.Source.Battle,
-			correspondingReward = new RewardState(reward, new RewardState.Location(0, 0, 0))
+			correspondingReward = new RewardState(reward, new RewardState.Location(0, 0, index))
 		});
 		game.Do("wait 60");
 	}
