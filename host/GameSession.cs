@@ -171,11 +171,13 @@ public sealed class GameSession
 
 	/// <summary>
 	/// One on an open screen goes before one outside the screens (a card in hand, a unit), which
-	/// the screen covers.
+	/// the screen covers. A card in hand goes before a unit of its name, unless a card or an ability
+	/// waits for a unit to aim at.
 	/// </summary>
 	private IGameUIComponent FindSelectable(string name)
 	{
-		List<GameUISelectable> found = EngineRuntime.FindActive<GameUISelectable>().Where(s => s.name == name && s.IsInteractable()).ToList();
+		bool aiming = Managers.GetHandUI()?.GetSelectionBehaviour()?.FocusedCardNeedsTarget() ?? false;
+		List<GameUISelectable> found = EngineRuntime.FindActive<GameUISelectable>().Where(s => s.name == name && s.IsInteractable()).OrderBy(s => (s.GetComponent<CharacterUI>() != null) != aiming).ToList();
 		return found.FirstOrDefault(s => s.GetComponentInParent<UIScreen>() != null) ?? found.FirstOrDefault();
 	}
 }

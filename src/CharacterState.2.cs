@@ -1108,6 +1108,11 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
         if (PrimaryStateInformation.isUnitAbilityResolving != isResolving)
         {
             PrimaryStateInformation.isUnitAbilityResolving = isResolving;
+            // A resolved ability waits out its after-activation cooldown.
+            if (!isResolving)
+            {
+                AddStatusEffect("cooldown", GetUnitAbilityCooldown(), new CharacterState.AddStatusEffectParams { overrideImmunity = true }, null, true, false, true);
+            }
             this.charUI.RefreshUnitAbilityUI(this);
         }
     }

@@ -1009,6 +1009,11 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
                 statusId = "unit_ability",
                 count = 1
             });
+            allStartingStatusEffects.Add(new StatusEffectStackData()
+            {
+                statusId = "cooldown",
+                count = GetUnitAbilityCooldownAtSpawn()
+            });
         }
         foreach (StatusEffectStackData seStackDatum in setupCharacterData.GetStartingStatusEffects())
         {

@@ -115,7 +115,7 @@ public class CharacterUI : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The button that activates the unit's ability; shown while the unit has one.
+	/// The button that activates the unit's ability; shown while a unit of the player's has one.
 	/// </summary>
 	public GameUISelectableButton GetAbilityButton()
 	{
@@ -124,7 +124,7 @@ public class CharacterUI : MonoBehaviour
 
 	public void RefreshUnitAbilityUI(CharacterState state)
 	{
-		abilityButton.gameObject.SetActive(state.HasUnitAbility());
+		abilityButton.gameObject.SetActive(state.HasUnitAbility() && state.GetTeamType() == Team.Type.Monsters);
 	}
 
 	public void AddAbility(CharacterState state)

@@ -83,13 +83,13 @@ public sealed class SlotTargetValidator : TargetValidator
     public override bool IsValidTarget(CombatManager combatManager, MonsterManager monsterManager, RoomState selectedRoom, SpawnPointUI selectedSpawnPointUI,
         bool roomInFocus, System.Func<CharacterState, bool> characterValidator = null)
     {
-        if ((activeCard == null) || (selectedSpawnPointUI == null) || (selectedRoom == null) || (selectedRoom.IsRoomEnabled())) // if its a spawner card, and we are hovering it over a monster, that means we want the HeroBuffPad target validator, not this.
+        if ((activeCard == null) || (selectedSpawnPointUI == null) || (selectedRoom == null) || (!selectedRoom.IsRoomEnabled())) // if its a spawner card, and we are hovering it over a monster, that means we want the HeroBuffPad target validator, not this.
         {
             return false;
         }
 
         var spawnPoint = selectedSpawnPointUI.GetParentSpawnPoint();
-        var requiredTeam = activeCard.GetTargetedTeamType(Team.Type.Monsters);
+        var requiredTeam = activeCard.GetTargetedTeamType(Team.Type.None);
         // Team.Type is a flag set, so a point matches if it belongs to any team the card targets.
         var isOnTeamSpawnPoint = (requiredTeam.HasFlag(Team.Type.Heroes) && selectedRoom.IsHeroPoint(spawnPoint)) || (requiredTeam.HasFlag(Team.Type.Monsters) && selectedRoom.IsMonsterPoint(spawnPoint));
         var validPoint = spawnPoint != null;

@@ -29,11 +29,11 @@ public class AimingTests
 	/// A unit of the player's whose ability (a targetless one or not) has the effect given, past the
 	/// deployment turn, when abilities can't be used.
 	/// </summary>
-	private static CharacterState Adept(BattleFixture battle, string abilityEffect, bool targetless)
+	private static CharacterState Adept(BattleFixture battle, string abilityEffect, bool targetless, string cooldowns = "", string team = "Monsters")
 	{
-		string ability = "{\"cost\":0,\"cardType\":\"Spell\",\"isUnitAbility\":true,\"targetsRoom\":true,\"targetless\":" + targetless.ToString().ToLower() + ",\"effects\":[" + abilityEffect + "]}";
-		battle.PlayEffect("{\"effectStateName\":\"CardEffectSpawnMonster\",\"targetTeamType\":\"Monsters\",\"paramCharacterData\":{\"id\":\"char-test-adept\",\"attackDamage\":1,\"health\":50,\"size\":1,\"unitAbility\":" + ability + "}}", 0, "Monster");
-		CharacterState adept = battle.Units(Team.Type.Monsters)[^1];
+		string ability = "{\"cost\":0,\"cardType\":\"Spell\",\"isUnitAbility\":true,\"targetsRoom\":true,\"targetless\":" + targetless.ToString().ToLower() + cooldowns + ",\"effects\":[" + abilityEffect + "]}";
+		battle.PlayEffect("{\"effectStateName\":\"CardEffectSpawn" + (team == "Monsters" ? "Monster" : "Hero") + "\",\"targetTeamType\":\"" + team + "\",\"paramCharacterData\":{\"id\":\"char-test-adept\",\"nameKey\":\"Adept\",\"attackDamage\":1,\"health\":50,\"size\":1,\"unitAbility\":" + ability + "}}", 0, team == "Monsters" ? "Monster" : "Spell");
+		CharacterState adept = battle.Units(System.Enum.Parse<Team.Type>(team))[^1];
 		RelicTestKit.EndTurn(battle);
 		return adept;
 	}
@@ -110,17 +110,74 @@ public class AimingTests
 	}
 
 	[Fact]
-	public void AnAbilitysCooldownWearsOffAStackATurn()
+	public void AnAbilityWaitsOutItsCooldownAfterEachActivation()
 	{
 		using BattleFixture battle = new BattleFixture();
-		CharacterState adept = Adept(battle, Effect("CardEffectAddStatusEffect", "Room", "Monsters", "\"paramStatusEffects\":[{\"statusId\":\"armor\",\"count\":2}]"), true);
-		battle.PlayEffect(Effect("CardEffectAddStatusEffect", "Room", "Monsters", "\"paramStatusEffects\":[{\"statusId\":\"cooldown\",\"count\":1}]"));
-		Assert.False(adept.CanActivateUnitAbility());
+		CharacterState adept = Adept(battle, Effect("CardEffectAddStatusEffect", "Room", "Monsters", "\"paramStatusEffects\":[{\"statusId\":\"lifelink\",\"count\":2}]"), true, ",\"cooldownAfterActivated\":2");
+		Click(battle, adept.GetCharacterUI().GetAbilityButton());
+		Click(battle, adept.GetCharacterUI().GetAbilityButton());
+		RelicTestKit.EndTurn(battle);
+		Click(battle, adept.GetCharacterUI().GetAbilityButton());
+		Assert.Equal(2, adept.GetStatusEffectStacks("lifelink"));
 
 		RelicTestKit.EndTurn(battle);
 		Click(battle, adept.GetCharacterUI().GetAbilityButton());
 
-		Assert.Equal(2, adept.GetStatusEffectStacks("armor"));
+		Assert.Equal(4, adept.GetStatusEffectStacks("lifelink"));
+	}
+
+	[Fact]
+	public void AnAbilityFromTheUnitsDataWaitsOutItsSpawnCooldown()
+	{
+		using BattleFixture battle = new BattleFixture();
+		CharacterState adept = Adept(battle, Effect("CardEffectAddStatusEffect", "Room", "Monsters", "\"paramStatusEffects\":[{\"statusId\":\"lifelink\",\"count\":2}]"), true, ",\"cooldownAtSpawn\":2");
+		Click(battle, adept.GetCharacterUI().GetAbilityButton());
+		RelicTestKit.EndTurn(battle);
+		Click(battle, adept.GetCharacterUI().GetAbilityButton());
+		Assert.Equal(0, adept.GetStatusEffectStacks("lifelink"));
+
+		RelicTestKit.EndTurn(battle);
+		Click(battle, adept.GetCharacterUI().GetAbilityButton());
+
+		Assert.Equal(2, adept.GetStatusEffectStacks("lifelink"));
+	}
+
+	[Fact]
+	public void AnEnemysAbilityIsNotOfferedToThePlayer()
+	{
+		using BattleFixture battle = new BattleFixture();
+		CharacterState enemy = Adept(battle, Effect("CardEffectAddStatusEffect", "Room", "Heroes", "\"paramStatusEffects\":[{\"statusId\":\"armor\",\"count\":2}]"), true, "", "Heroes");
+
+		Assert.False(battle.Game.Session.Click("Ability_" + enemy.GetName()));
+		Assert.Equal(0, enemy.GetStatusEffectStacks("armor"));
+	}
+
+	[Fact]
+	public void ACardWhoseFirstEffectDoesntAimIsAimedAtAUnitOfItsTargetTeam()
+	{
+		using BattleFixture battle = new BattleFixture();
+		CharacterState raider = battle.Hero();
+		CharacterState footman = battle.Monster();
+		CardState spell = Card(battle, "Spell", Effect("CardEffectDamage", "Room", "Heroes", "\"paramInt\":1") + "," + Effect("CardEffectDamage", "DropTargetCharacter", "Heroes", "\"paramInt\":2"));
+
+		Aim(battle, spell, footman);
+		Assert.Contains(spell, battle.Cards.GetHand());
+		Aim(battle, spell, raider);
+
+		Assert.Equal(raider.GetMaxHP() - 3, raider.GetHP());
+	}
+
+	[Fact]
+	public void ACardIsClickedByItsNameWhileAUnitOfThatNameStands()
+	{
+		using BattleFixture battle = new BattleFixture();
+		battle.Monster();
+		CardState footmanCard = battle.Cards.AddCard(battle.Managers.GetAllGameData().FindCardData("card-footman"), CardPile.HandPile);
+
+		battle.Game.Do("click Footman");
+
+		Assert.DoesNotContain(footmanCard, battle.Cards.GetHand());
+		Assert.Equal(2, battle.Units(Team.Type.Monsters).Count(unit => unit.GetName() == "Footman"));
 	}
 
 	[Fact]
