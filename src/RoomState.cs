@@ -490,9 +490,8 @@ public class RoomState : MonoBehaviour
 	#region Characters
 
 	/// <summary>
-	/// Adds the room's units of the given teams, front to back, heroes first. The boss outside the
-	/// train is not among them (GetOuterTrainBoss). inCombatOnly leaves out the dead; readyOnly the
-	/// units still spawning.
+	/// Adds the room's units of the given teams, front to back, heroes first, the boss outside the
+	/// train behind the heroes. inCombatOnly leaves out the dead; readyOnly the units still spawning.
 	/// </summary>
 	public void AddCharactersToList(List<CharacterState> characters, Team.Type team, bool inCombatOnly = true, bool readyOnly = false)
 	{
@@ -500,6 +499,7 @@ public class RoomState : MonoBehaviour
 		if ((team & Team.Type.Heroes) != 0)
 		{
 			AddTeamCharacters(characters, heroPoints, inCombatOnly, readyOnly);
+			AddTeamCharacters(characters, new List<SpawnPoint> { outerTrainSpawnPoint }, inCombatOnly, readyOnly);
 		}
 		if ((team & Team.Type.Monsters) != 0)
 		{
@@ -527,11 +527,6 @@ public class RoomState : MonoBehaviour
 	{
 		List<CharacterState> characters = new List<CharacterState>();
 		AddCharactersToList(characters, team);
-		CharacterState boss = GetOuterTrainBoss();
-		if ((team & Team.Type.Heroes) != 0 && boss != null && !boss.IsDead)
-		{
-			characters.Add(boss);
-		}
 		return characters;
 	}
 

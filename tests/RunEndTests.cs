@@ -61,13 +61,14 @@ public class RunEndTests
 	}
 
 	[Fact]
-	public void WithTheTrueFinalBossUnlockedTheRunGoesOnToItAfterTheLastBossAndItsDeathEndsTheRun()
+	public void WithTheTrueFinalBossUnlockedTheRunGoesOnToItAfterTheLastBossWhoseKillPreviewSparesItAndWhoseDeathEndsTheRun()
 	{
 		using TestGame game = new TestGame();
-		Distances(game)[1] = JsonUtility.FromJson<NodeDistanceData>("""
+		string wave = """{"characterDataContainerList":{"array":[{"characterData":"Character_Raider"}]}}""";
+		Distances(game)[1] = JsonUtility.FromJson<NodeDistanceData>($$"""
 			{"battleReward":"RewardNode_Final","battleDatas":[{"id":"scenario-titan","difficulty":"Boss",
-				"spawnPattern":{"bossType":"TrueFinalBoss","spawnGroups":[{"characterDataContainerList":{"array":[{"characterData":"Character_Raider"}]}}]},
-				"bosses":[{"id":"char-titan","nameKey":"Titan","attackDamage":1,"health":10,"isOuterTrainBoss":true,"bossActionData":"BossAction_Overseer"}]}]}
+				"spawnPattern":{"bossType":"TrueFinalBoss","spawnGroups":[{{wave}},{{wave}},{{wave}},{{wave}}]},
+				"bosses":[{"id":"char-titan","nameKey":"Titan","attackDamage":1,"health":20,"isOuterTrainBoss":true,"bossActionData":"BossAction_Overseer"}]}]}
 			""");
 		AddToGameData(game, "characterDatas", Distances(game)[1].GetScenarioData(0).GetBossAtIndex(0));
 		Set(Distances(game)[0], "battleReward", null);
@@ -79,7 +80,16 @@ public class RunEndTests
 		WinTheBattle(game);
 		Assert.True(game.IsOpen(ScreenName.Map), game.Output);
 		Assert.Equal(1, save.GetCurrentDistance());
-		WinTheBattle(game);
+		// The deployment turn, then one strike of each champion on the board (8) at the boss, and no
+		// more: each floor's part shows it. The turn the boss dies ends the battle, waves still to come.
+		WinTheBattle(game, turns: 2);
+		int strikes = game.Managers.GetMonsterManager().GetCharactersReadOnly().Count(unit => !unit.IsPyreHeart());
+		Assert.Equal(Enumerable.Repeat(20 - 8 * strikes, 3), Enumerable.Range(0, 3).Select(room => game.Managers.GetRoomManager().GetRoom(room).GetOuterTrainBoss().GetHP()));
+		CharacterState boss = game.Managers.GetHeroManager().GetOuterTrainBossCharacter();
+		for (int turn = 0; turn < 3 && boss.GetHP() > 0; turn++)
+		{
+			game.EndTurn();
+		}
 
 		Assert.True(game.IsOpen(ScreenName.GameOver), game.Output);
 		Assert.True(save.GetTrackedValue(MetagameSaveData.TrackedValue.DefeatedTrueFinalBoss) > 0);
@@ -103,9 +113,9 @@ public class RunEndTests
 
 	/// <summary>
 	/// From the map, or the battle's first turn, the champion alone holds the front room until the
-	/// battle is over.
+	/// battle is over (or for the given turns).
 	/// </summary>
-	private static void WinTheBattle(TestGame game)
+	private static void WinTheBattle(TestGame game, int turns = 20)
 	{
 		if (game.IsOpen(ScreenName.Map))
 		{
@@ -117,7 +127,7 @@ public class RunEndTests
 		}
 		game.Do("click Warden");
 		game.DismissMessages();
-		for (int turn = 0; turn < 20 && game.IsOpen(ScreenName.Game); turn++)
+		for (int turn = 0; turn < turns && game.IsOpen(ScreenName.Game); turn++)
 		{
 			game.EndTurn();
 		}
