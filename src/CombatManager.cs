@@ -437,6 +437,8 @@ public sealed partial class CombatManager : MonoBehaviour, IProvider, IClient, I
         this.delayedActionsQueue.Clear();
         this.everyTurnActionsList.Clear();
 
+        this.cardManager.OnCardPlayedCallback -= this.QueueEffect;
+
         if (this.heroManager != null)
         {
             this.heroManager.StopCombat();

@@ -33,7 +33,7 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void TheNextBattleBeginsWithNoneOfTheLastBattlesUnits()
+	public void TheNextBattleBeginsWithNoneOfTheLastBattlesUnitsAndPlaysACardOnce()
 	{
 		using TestGame game = new TestGame();
 		game.StartRun();
@@ -48,6 +48,8 @@ public class BattleTests
 		Assert.True(pyreHeart.IsPyreHeart());
 		Assert.Equal(game.Managers.GetSaveManager().GetTowerHP(), pyreHeart.GetHP());
 		Assert.Empty(game.Managers.GetHeroManager().GetCharactersReadOnly());
+		game.DeployChampion();
+		Assert.Equal(2, game.Managers.GetMonsterManager().GetCharactersReadOnly().Count);
 	}
 
 	[Fact]

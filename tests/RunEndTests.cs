@@ -80,11 +80,10 @@ public class RunEndTests
 		WinTheBattle(game);
 		Assert.True(game.IsOpen(ScreenName.Map), game.Output);
 		Assert.Equal(1, save.GetCurrentDistance());
-		// The deployment turn, then one strike of each champion on the board (8) at the boss, and no
-		// more: each floor's part shows it. The turn the boss dies ends the battle, waves still to come.
+		// The deployment turn, then one strike of the champion (8) at the boss, and no more: each
+		// floor's part shows it. The turn the boss dies ends the battle, waves still to come.
 		WinTheBattle(game, turns: 2);
-		int strikes = game.Managers.GetMonsterManager().GetCharactersReadOnly().Count(unit => !unit.IsPyreHeart());
-		Assert.Equal(Enumerable.Repeat(20 - 8 * strikes, 3), Enumerable.Range(0, 3).Select(room => game.Managers.GetRoomManager().GetRoom(room).GetOuterTrainBoss().GetHP()));
+		Assert.Equal(Enumerable.Repeat(12, 3), Enumerable.Range(0, 3).Select(room => game.Managers.GetRoomManager().GetRoom(room).GetOuterTrainBoss().GetHP()));
 		CharacterState boss = game.Managers.GetHeroManager().GetOuterTrainBossCharacter();
 		for (int turn = 0; turn < 3 && boss.GetHP() > 0; turn++)
 		{
