@@ -103,7 +103,8 @@ public class MapScreen : UIScreen
 	}
 
 	/// <summary>
-	/// Each story event node shows the event placed on it until the event is played to its end.
+	/// Each story event node shows the event placed on it until the event is played to its end, and
+	/// the next queued follow-up that can show is offered beside them.
 	/// </summary>
 	private void ShowStoryEvents(SaveManager saveManager, int distance, int branch)
 	{
@@ -118,13 +119,22 @@ public class MapScreen : UIScreen
 			{
 				if (saveManager.HasStoryEvent(new StoryEventState(storyEventData, distance, branch), out StoryEventState storyEvent) && !storyEvent.Completed)
 				{
-					GameUISelectableButton button = Instantiate(nodeButtonPrefab, nodeList);
-					button.name = storyEventData.name;
-					button.gameObject.SetActive(true);
-					storyEventButtons[button] = storyEvent;
+					AddStoryEventButton(storyEvent);
 				}
 			}
 		}
+		if (saveManager.TryGetNextQueuedEvent(out FollowupEventState followupEvent))
+		{
+			AddStoryEventButton(new StoryEventState(followupEvent.StoryEvent, distance, branch));
+		}
+	}
+
+	private void AddStoryEventButton(StoryEventState storyEvent)
+	{
+		GameUISelectableButton button = Instantiate(nodeButtonPrefab, nodeList);
+		button.name = storyEvent.StoryEventData.name;
+		button.gameObject.SetActive(true);
+		storyEventButtons[button] = storyEvent;
 	}
 
 	/// <summary>

@@ -529,6 +529,11 @@ public sealed class SaveData : BaseSaveData
 		followupEvents.Add(eventState);
 	}
 
+	public void RemoveFollowupEvent(StoryEventData eventData)
+	{
+		followupEvents.RemoveAll(eventState => eventState.StoryEventDataId == eventData.GetID());
+	}
+
 	/// <summary>
 	/// The follow-ups queued in this run, in the order they were queued.
 	/// </summary>

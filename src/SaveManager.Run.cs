@@ -438,7 +438,8 @@ public sealed partial class SaveManager
 	}
 
 	/// <summary>
-	/// Moves the run on to the next distance, on branch 0, and saves it.
+	/// Moves the run on to the next distance, on branch 0, queues the true final boss's story event
+	/// of that distance, and saves it.
 	/// </summary>
 	public void AdvanceToNextDistance()
 	{
@@ -449,6 +450,7 @@ public sealed partial class SaveManager
 		ActiveSaveData.GetRunState().IncrementDistance();
 		RandomManager.AdvanceToNextNode();
 		SetCurrentBranch(0);
+		QueueTrueFinalBossStoryEvent();
 		SetGameSequence(SaveData.GameSequence.DestinationReached);
 		Save();
 	}

@@ -8,11 +8,15 @@ using UnityEngine;
 /// <summary>
 /// A story event of the map: plays the event's knot of the game's story, showing its lines with
 /// their speaker up to the choices it offers, one button each (named after the choice's text). At
-/// the story's end the event is done in the run, and leaveButton goes back to the map.
+/// the story's end the event is done in the run (a follow-up leaves the run's queue), and
+/// leaveButton goes back to the map. A line's tags act on the run: "fight_true_final_boss" is the
+/// choice to face the true final boss, "reward:NAME" grants the reward of that name.
 /// </summary>
 public class StoryEventScreen : UIScreen
 {
 	private const string SpeakerTagPrefix = CharacterDialogueScreen.CommandSpeaker + ":";
+	private const string RewardTagPrefix = "reward:";
+	private const string FightTrueFinalBossTag = "fight_true_final_boss";
 
 	[SerializeField]
 	private TextMeshProUGUI speakerLabel;
@@ -74,6 +78,7 @@ public class StoryEventScreen : UIScreen
 			lines.Add(Story.Continue().Trim());
 			string speakerTag = Story.currentTags.Find(tag => tag.StartsWith(SpeakerTagPrefix));
 			speaker = speakerTag != null ? speakerTag.Substring(SpeakerTagPrefix.Length).Trim() : speaker;
+			ApplyTags();
 		}
 		storyLabel.SetTextSafe(string.Join("\n", lines));
 		speakerLabel.SetTextSafe(speaker);
@@ -82,6 +87,37 @@ public class StoryEventScreen : UIScreen
 		{
 			FinishStoryEvent();
 		}
+	}
+
+	private void ApplyTags()
+	{
+		SaveManager saveManager = allGameManagers.GetSaveManager();
+		foreach (string tag in Story.currentTags)
+		{
+			if (tag == FightTrueFinalBossTag)
+			{
+				Log.Info(LogGroups.Ink, "StoryEventScreen: chosen to fight the true final boss");
+				saveManager.SetChosenToFightTfb();
+			}
+			else if (tag.StartsWith(RewardTagPrefix))
+			{
+				GrantReward(saveManager, saveManager.GetAllGameData().FindGrantableRewardData(tag.Substring(RewardTagPrefix.Length).Trim()));
+			}
+		}
+	}
+
+	private void GrantReward(SaveManager saveManager, GrantableRewardData reward)
+	{
+		Log.Info(LogGroups.Ink, $"StoryEventScreen: grant {reward.name}");
+		int distance = saveManager.GetCurrentDistance();
+		reward.SetSaveManager(saveManager);
+		reward.GrantReward(new GrantableRewardData.GrantParams
+		{
+			coreGameManagers = allGameManagers.GetCoreManagers(),
+			systemManagers = allGameManagers.GetSystemManagers(),
+			source = GrantableRewardData.Source.Event,
+			correspondingReward = new RewardState(reward, new RewardState.Location(distance, Mathf.Max(0, saveManager.GetRunState().GetChosenBranchAtDistance(distance)), 0)),
+		});
 	}
 
 	private void ShowChoices(List<Choice> choices)
@@ -105,6 +141,7 @@ public class StoryEventScreen : UIScreen
 		SaveManager saveManager = allGameManagers.GetSaveManager();
 		Log.Info(LogGroups.Ink, $"StoryEventScreen: {storyEventState.StoryEventData.name} done");
 		storyEventState.MarkCompleted();
+		saveManager.ActiveSaveData.RemoveFollowupEvent(storyEventState.StoryEventData);
 		saveManager.QueueFollowupEvents(storyEventState.StoryEventData);
 		allGameManagers.GetStoryManager().InkWriter.SaveCurrentStory();
 		saveManager.Save();

@@ -27,7 +27,7 @@ public class DialogueTests
 		Assert.Equal(new[] { "Dialogue_Intro_1".Localize(), "Dialogue_Intro_2".Localize(), "Dialogue_Intro_3".Localize() }, shown.Where(text => text != string.Empty));
 		SaveManager saveManager = game.Managers.GetSaveManager();
 		Assert.True(saveManager.GetMetagameSave().IsDialogueCompleted("dialogue-intro"));
-		Assert.Equal(1, saveManager.GetStoryProgression());
+		Assert.Equal("Story_TrueFinalBoss", saveManager.GetNextStoryProgressionData().name);
 		Assert.True(saveManager.GetMetagameSave().IsFeatureUnlocked(MetagameSaveData.UnlockedFeature.SpChallenges));
 	}
 

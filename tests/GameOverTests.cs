@@ -60,7 +60,7 @@ public class GameOverTests
 		SaveManager save = game.Managers.GetSaveManager();
 		save.AdvanceToNextDistance();
 		game.EnterBattle();
-		int runLength = save.GetRunLength();
+		int runLength = save.GetRunLengthWithoutTrueFinalBoss();
 
 		game.Managers.GetCoreManagers().GetPlayerManager().AdjustTowerHP(-save.GetTowerHP(), true);
 		game.Do("wait 60", "look");

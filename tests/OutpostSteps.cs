@@ -3,8 +3,8 @@ using LansaLix.Loading;
 
 /// <summary>
 /// What a player does at the outpost before the menus answer: reading the story's dialogue to its
-/// end, then waiting for the tutorial notes on the train's rooms and on the challenges it unlocked
-/// and dismissing them. And
+/// end, then waiting for the tutorial notes on the train's rooms, on the challenges it unlocked and
+/// on the next story step's criteria, and dismissing them. And
 /// quitting once the saving is done. These waits run frames until what they wait for has happened.
 /// </summary>
 public static class OutpostSteps
@@ -16,7 +16,7 @@ public static class OutpostSteps
 			game.Do("press AdvanceDialogue");
 		}
 		SaveManager saveManager = game.Managers.GetSaveManager();
-		foreach (OneTimeMessage note in new[] { OneTimeMessage.UnlockedFirstCosmetic, OneTimeMessage.UnlockedPortalRuns })
+		foreach (OneTimeMessage note in new[] { OneTimeMessage.UnlockedFirstCosmetic, OneTimeMessage.UnlockedPortalRuns, OneTimeMessage.StoryProgressCriteria })
 		{
 			RunUntil(game, () => saveManager.HasSeenOneTimeMessage(note) && game.IsOpen(ScreenName.Dialog));
 			game.Do("press Clicked");

@@ -23,6 +23,7 @@ public class RunEndTests
 		OutpostSteps.QuitOnceSaved(first);
 
 		using TestGame second = new TestGame(folder);
+		second.DismissMessages();
 		SaveManager save = second.Managers.GetSaveManager();
 		Assert.True(save.GetClassLevelInMetagame("class-hearthkin") > 1);
 		Assert.Equal(1, save.GetClassWinCount("class-hearthkin"));
@@ -69,6 +70,7 @@ public class RunEndTests
 				"spawnPattern":{"bossType":"TrueFinalBoss","spawnGroups":[{"characterDataContainerList":{"array":[{"characterData":"Character_Raider"}]}}]},
 				"bosses":[{"id":"char-titan","nameKey":"Titan","attackDamage":1,"health":10,"isOuterTrainBoss":true,"bossActionData":"BossAction_Overseer"}]}]}
 			""");
+		Distances(game).RemoveAt(2);
 		AddToGameData(game, "characterDatas", Distances(game)[1].GetScenarioData(0).GetBossAtIndex(0));
 		Set(Distances(game)[0], "battleReward", null);
 		game.Managers.GetSaveManager().GetMetagameSave().UnlockFeature(MetagameSaveData.UnlockedFeature.TrueFinalBoss);

@@ -78,4 +78,79 @@ public class StoryEventTests
 		Assert.Contains("The embers remember 1 of your offerings.", second.Output);
 		Assert.Contains("clickable: Feed the embers, Count your gold", second.Output);
 	}
+
+	[Fact]
+	public void AChoiceGrantsTheRewardItsStoryNames()
+	{
+		using TestGame game = new TestGame();
+		game.StartRun();
+		game.Managers.GetStoryManager().InkWriter.SetVariable("offerings", 1);
+		SaveManager save = game.Managers.GetSaveManager();
+		int torches = save.GetCardCount("Torch");
+
+		game.Do("click StoryEvent_PyreShrine", "click Feed the embers");
+
+		Assert.Equal(torches + 1, save.GetCardCount("Torch"));
+	}
+
+	[Fact]
+	public void AnEventsFollowUpIsOfferedFromTheNextDistanceAndLeavesTheQueueOncePlayed()
+	{
+		using TestGame game = new TestGame();
+		game.StartRun();
+		game.Do("click StoryEvent_PyreShrine", "click Count your gold", "click leaveButton");
+		Assert.False(game.Session.Click("StoryEvent_ShrineEmbers"));
+		WinTheFirstBattle(game);
+
+		game.Do("click StoryEvent_ShrineEmbers", "look");
+		Assert.Contains("storyLabel: Embers from the shrine have followed the train.", game.Output);
+		game.Do("click Let them fade", "click leaveButton");
+
+		Assert.True(game.IsOpen(ScreenName.Map));
+		Assert.False(game.Session.Click("StoryEvent_ShrineEmbers"));
+		Assert.Empty(game.Managers.GetSaveManager().ActiveSaveData.GetActiveFollowupEvents());
+	}
+
+	[Fact]
+	public void AfterAFirstRunTheStorysNextStepUnlocksTheTrueFinalBoss()
+	{
+		using TestGame game = new TestGame();
+		game.StartRun();
+		game.EnterBattle();
+		SaveManager save = game.Managers.GetSaveManager();
+		game.Managers.GetCoreManagers().GetPlayerManager().AdjustTowerHP(-save.GetTowerHP(), true);
+		game.Do("wait 60", "click backButton");
+
+		Assert.True(game.IsOpen(ScreenName.CharacterDialogue));
+		for (int i = 0; i < 10 && game.IsOpen(ScreenName.CharacterDialogue); i++)
+		{
+			game.Do("press AdvanceDialogue");
+		}
+		Assert.True(save.GetMetagameSave().IsFeatureUnlocked(MetagameSaveData.UnlockedFeature.TrueFinalBoss));
+	}
+
+	[Fact]
+	public void TheTrueFinalBossEventComesAtItsDistanceAndChoosingToFightLeadsToItAfterTheFinalBoss()
+	{
+		using TestGame game = new TestGame();
+		SaveManager save = game.Managers.GetSaveManager();
+		save.GetMetagameSave().UnlockFeature(MetagameSaveData.UnlockedFeature.TrueFinalBoss);
+		game.StartRun();
+		Assert.False(game.Session.Click("StoryEvent_TrueFinalBoss"));
+		WinTheFirstBattle(game);
+
+		game.Do("click StoryEvent_TrueFinalBoss", "click Ride on to face it", "click leaveButton");
+		save.AdvanceToNextDistance();
+
+		Assert.Equal(VictorySectionState.TrueFinalBoss, save.GetVictorySectionState());
+	}
+
+	private static void WinTheFirstBattle(TestGame game)
+	{
+		game.EnterBattle();
+		game.DeployChampion();
+		game.EndTurnsUntilTheBattleIsOver();
+		game.Do("click skipButton", "click noUpgradesButton");
+		Assert.True(game.IsOpen(ScreenName.Map), game.Output);
+	}
 }
