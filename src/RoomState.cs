@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using LansaLix;
 using LansaLix.Logging;
 using UnityEngine;
@@ -498,8 +499,7 @@ public class RoomState : MonoBehaviour
 		EnsureSpawnPoints();
 		if ((team & Team.Type.Heroes) != 0)
 		{
-			AddTeamCharacters(characters, heroPoints, inCombatOnly, readyOnly);
-			AddTeamCharacters(characters, new List<SpawnPoint> { outerTrainSpawnPoint }, inCombatOnly, readyOnly);
+			AddTeamCharacters(characters, heroPoints.Append(outerTrainSpawnPoint), inCombatOnly, readyOnly);
 		}
 		if ((team & Team.Type.Monsters) != 0)
 		{
@@ -507,7 +507,7 @@ public class RoomState : MonoBehaviour
 		}
 	}
 
-	private static void AddTeamCharacters(List<CharacterState> characters, List<SpawnPoint> points, bool inCombatOnly, bool readyOnly)
+	private static void AddTeamCharacters(List<CharacterState> characters, IEnumerable<SpawnPoint> points, bool inCombatOnly, bool readyOnly)
 	{
 		foreach (SpawnPoint point in points)
 		{
@@ -520,10 +520,7 @@ public class RoomState : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// The room's units and the boss outside the train when it is at this room.
-	/// </summary>
-	private List<CharacterState> GetCharactersAndOuterTrainBoss(Team.Type team)
+	private List<CharacterState> GetCharacters(Team.Type team)
 	{
 		List<CharacterState> characters = new List<CharacterState>();
 		AddCharactersToList(characters, team);
@@ -544,7 +541,7 @@ public class RoomState : MonoBehaviour
 
 	public void GetCharactersWithStatus(Team.Type team, string statusId, out List<CharacterState> result)
 	{
-		result = GetCharactersAndOuterTrainBoss(team);
+		result = GetCharacters(team);
 		result.RemoveAll(character => !character.HasStatusEffect(statusId));
 	}
 
@@ -587,7 +584,7 @@ public class RoomState : MonoBehaviour
 
 	public bool HasBoss()
 	{
-		return GetCharactersAndOuterTrainBoss(Team.Type.Heroes | Team.Type.Monsters).Exists(character => character.IsBoss());
+		return GetCharacters(Team.Type.Heroes | Team.Type.Monsters).Exists(character => character.IsBoss());
 	}
 
 	#endregion
@@ -689,7 +686,7 @@ public class RoomState : MonoBehaviour
 	public List<T> GetRoomModifiers<T>()
 	{
 		List<T> modifiers = new List<T>();
-		foreach (CharacterState character in GetCharactersAndOuterTrainBoss(Team.Type.Heroes | Team.Type.Monsters))
+		foreach (CharacterState character in GetCharacters(Team.Type.Heroes | Team.Type.Monsters))
 		{
 			foreach (T modifier in character.GetRoomStateModifiers<T>())
 			{
@@ -748,7 +745,7 @@ public class RoomState : MonoBehaviour
 	public int GetRoomStateModifiedMagicPower(Team.Type team, ICoreGameManagers coreGameManagers)
 	{
 		int magicPower = 0;
-		foreach (CharacterState character in GetCharactersAndOuterTrainBoss(team))
+		foreach (CharacterState character in GetCharacters(team))
 		{
 			foreach (IRoomStateDamageModifier modifier in character.GetRoomStateModifiers<IRoomStateDamageModifier>())
 			{

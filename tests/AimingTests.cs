@@ -26,14 +26,15 @@ public class AimingTests
 	}
 
 	/// <summary>
-	/// A unit of the player's whose ability (a targetless one or not) has the effect given, past the
-	/// deployment turn, when abilities can't be used.
+	/// A unit of the given team (the player's by default) whose ability (a targetless one or not) has
+	/// the effect given and the cooldown fields given, past the deployment turn, when abilities can't be used.
 	/// </summary>
-	private static CharacterState Adept(BattleFixture battle, string abilityEffect, bool targetless, string cooldowns = "", string team = "Monsters")
+	private static CharacterState Adept(BattleFixture battle, string abilityEffect, bool targetless, string cooldowns = "", Team.Type team = Team.Type.Monsters)
 	{
 		string ability = "{\"cost\":0,\"cardType\":\"Spell\",\"isUnitAbility\":true,\"targetsRoom\":true,\"targetless\":" + targetless.ToString().ToLower() + cooldowns + ",\"effects\":[" + abilityEffect + "]}";
-		battle.PlayEffect("{\"effectStateName\":\"CardEffectSpawn" + (team == "Monsters" ? "Monster" : "Hero") + "\",\"targetTeamType\":\"" + team + "\",\"paramCharacterData\":{\"id\":\"char-test-adept\",\"nameKey\":\"Adept\",\"attackDamage\":1,\"health\":50,\"size\":1,\"unitAbility\":" + ability + "}}", 0, team == "Monsters" ? "Monster" : "Spell");
-		CharacterState adept = battle.Units(System.Enum.Parse<Team.Type>(team))[^1];
+		string spawn = team == Team.Type.Monsters ? "Monster" : "Hero";
+		battle.PlayEffect("{\"effectStateName\":\"CardEffectSpawn" + spawn + "\",\"targetTeamType\":\"" + team + "\",\"paramCharacterData\":{\"id\":\"char-test-adept\",\"nameKey\":\"Adept\",\"attackDamage\":1,\"health\":50,\"size\":1,\"unitAbility\":" + ability + "}}", 0, team == Team.Type.Monsters ? "Monster" : "Spell");
+		CharacterState adept = battle.Units(team)[^1];
 		RelicTestKit.EndTurn(battle);
 		return adept;
 	}
@@ -146,7 +147,7 @@ public class AimingTests
 	public void AnEnemysAbilityIsNotOfferedToThePlayer()
 	{
 		using BattleFixture battle = new BattleFixture();
-		CharacterState enemy = Adept(battle, Effect("CardEffectAddStatusEffect", "Room", "Heroes", "\"paramStatusEffects\":[{\"statusId\":\"armor\",\"count\":2}]"), true, "", "Heroes");
+		CharacterState enemy = Adept(battle, Effect("CardEffectAddStatusEffect", "Room", "Heroes", "\"paramStatusEffects\":[{\"statusId\":\"armor\",\"count\":2}]"), true, "", Team.Type.Heroes);
 
 		Assert.False(battle.Game.Session.Click("Ability_" + enemy.GetName()));
 		Assert.Equal(0, enemy.GetStatusEffectStacks("armor"));
