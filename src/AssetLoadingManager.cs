@@ -697,7 +697,10 @@ public class AssetLoadingManager : MonoBehaviour, IProvider, IClient
             List<AssetReference> assetRefList = pair.Value;
             foreach (AssetReference assetRef in assetRefList)
             {
-                AssetInfo info = _assetsLoaded[assetRef.RuntimeKey];
+                if (!_assetsLoaded.TryGetValue(assetRef.RuntimeKey, out AssetInfo info))
+                {
+                    continue;
+                }
                 Log.Assert(!info.Failed || (info.ownerCount == 0), LogGroups.AssetLoading, $"AssetLoadingManger: StartLoad: if the entry failed to load, we keep it around with an ownerCount of zero");
             }
         }
