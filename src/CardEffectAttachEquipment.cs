@@ -84,8 +84,13 @@ public class CardEffectAttachEquipment : CardEffectBase
 	public override string GetCardText(CardEffectState cardEffectState, RelicManager relicManager = null)
 	{
 		string text;
+		CardUpgradeData paramCardUpgradeData = cardEffectState.GetParamCardUpgradeData();
+		if (paramCardUpgradeData == null)
+		{
+			return string.Empty;
+		}
 		// The card text is the configured upgrade's own text, rendered against the parent card.
-		cardEffectState.GetParamCardUpgradeData().GetCardText(out text, cardEffectState.GetParentCardState(), null, null, true);
+		paramCardUpgradeData.GetCardText(out text, cardEffectState.GetParentCardState(), null, null, true);
 		return text;
 	}
 }
