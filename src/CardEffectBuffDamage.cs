@@ -35,11 +35,13 @@ public sealed class CardEffectBuffDamage : CardEffectBase
 	{
 		SaveManager saveManager = coreGameManagers.GetSaveManager();
 		// Kept in a field because GetActivatedDescription reads it to build the notification text.
-		this.buffAmount = cardEffectState.GetIntInRange();
+		int baseBuffAmount = cardEffectState.GetIntInRange();
+		this.buffAmount = baseBuffAmount;
 		foreach (CharacterState target in cardEffectParams.targets)
 		{
 			if (this.TestEffectOnTarget(cardEffectState, cardEffectParams, target, coreGameManagers))
 			{
+				this.buffAmount = baseBuffAmount;
 				if (cardEffectState.GetParentCardState() != null)
 				{
 					CardTraitState.ApplyingDamageParameters applyingDamageParameters = default(CardTraitState.ApplyingDamageParameters);
