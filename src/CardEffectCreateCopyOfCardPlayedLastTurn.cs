@@ -46,7 +46,7 @@ public sealed class CardEffectCreateCopyOfCardPlayedLastTurn : CardEffectBase
         }
         // Need to re-get the card played last turn, in case its changed
         var cardsPlayedLastTurn = cardManager.GetCardsPlayedLastTurn();
-        if (cardManager != null && cardFilter != null && relicManager != null)
+        if (cardManager != null && relicManager != null)
         {
             foreach (var cardState in cardsPlayedLastTurn)
             {
@@ -81,7 +81,7 @@ public sealed class CardEffectCreateCopyOfCardPlayedLastTurn : CardEffectBase
                 continue;
             }
             
-            if (cardFilter != null && CardFilterFunc(tempCard, cardFilter, relicManager))
+            if (CardFilterFunc(tempCard, cardFilter, relicManager))
             {
                 continue;
             }
