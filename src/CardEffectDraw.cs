@@ -2,7 +2,7 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// Draws a fixed number of cards, or with -1 draws up to the hand limit.
+/// Draws a fixed number of cards, or with -1 draws up to the starting hand size.
 /// </summary>
 [SearchWindowPath("Cards")]
 public sealed class CardEffectDraw : CardEffectBase
@@ -30,14 +30,15 @@ public sealed class CardEffectDraw : CardEffectBase
 	private bool CanDrawToMaxStartingHandCards(ICoreGameManagers coreGameManagers, DrawMode drawMode, out int numCardsToDraw)
 	{
 		CardManager cardManager = coreGameManagers.GetCardManager();
-		// One card is left out of the hand count. With a max hand of 10 and 4 cards in hand, 3
-		// count and 7 are drawn.
+		// One card is left out of the hand count. With a starting hand of 5 and 4 cards in hand, 3
+		// count and 2 are drawn.
 		int numCardsInHand      = cardManager.GetNumCardsInHand() - 1;
 		int maxHandSize         = cardManager.GetMaxHandSize();
 		int startingHandSize    = cardManager.GetStartingHandSize();
 
 		// A full hand gives 0 and never a negative count.
-		numCardsToDraw = Mathf.Max(maxHandSize - numCardsInHand, 0);
+		int targetHandSize      = drawMode == DrawMode.StartingHand ? startingHandSize : maxHandSize;
+		numCardsToDraw = Mathf.Max(targetHandSize - numCardsInHand, 0);
 		return numCardsToDraw > 0;
 	}
 
@@ -52,7 +53,7 @@ public sealed class CardEffectDraw : CardEffectBase
 		ICoreGameManagers          coreGameManagers
 	)
 	{
-		// Both modes are allowed only while the hand has room below its max size.
+		// Each mode is allowed only while the hand has room below its target size.
 		DrawMode drawMode = GetDrawMode(cardEffectState.GetIntInRange());
 		return CanDrawToMaxStartingHandCards(coreGameManagers, drawMode, out _);
 	}
