@@ -643,7 +643,10 @@ public sealed class CardManager : MonoBehaviour, ICharacterNotifications, IRoomS
 
             if (drawCard != null)
             {
-                this.DrawSpecificCard(drawCard, true, HandUI.DrawSource.Deck, playedCard, 1, cardCount);
+                if (!this.DrawSpecificCard(drawCard, true, HandUI.DrawSource.Deck, playedCard, 1, cardCount))
+                {
+                    break;
+                }
 
                 if (drawCard.IgnoreDrawCount())
                 {
