@@ -189,6 +189,7 @@ public sealed class CardState : ILocalizationEffectPower, IFromFileLoadable, ICa
         cardModifiers.SetupBoxedCardStates(saveManager);
         SetupTraits(setCardData, saveManager);
         SetupEffects(setCardData, saveManager);
+        SetupStartingUpgrades(setCardData);
         effectTriggers = setCardData.GetEffectTriggers();
         SetupTriggers(setCardData.GetCardTriggers(), triggers, saveManager);
         SetupTriggers(cardModifiers.GetMergeCardTriggers(saveManager), triggers, saveManager);
@@ -522,8 +523,8 @@ public sealed class CardState : ILocalizationEffectPower, IFromFileLoadable, ICa
             // need to build up this string every time in case anything in the language changes
             foreach (CardTraitState trait in currTraits)
             {
-                if (IsUpgradeTrait(trait.GetType(), cardModifiers) && !(trait.GetType() != typeof(CardTraitCorruptState))
-                    || IsUpgradeTrait(trait.GetType(), temporaryCardModifiers) && !(trait.GetType() != typeof(CardTraitCorruptState)))
+                if (IsUpgradeTrait(trait.GetType(), cardModifiers) && (trait.GetType() != typeof(CardTraitCorruptState))
+                    || IsUpgradeTrait(trait.GetType(), temporaryCardModifiers) && (trait.GetType() != typeof(CardTraitCorruptState)))
                 {
                     continue;
                 }
