@@ -685,8 +685,8 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
     /// <summary>
     /// Runs this unit's triggers of one type. If the trigger queue is already running and this call
     /// does not come from it, the request is queued and nothing fires now. That keeps triggers from
-    /// nesting inside the queue run. The queued request does not carry exclusiveTrigger, so only
-    /// the direct path can limit firing to a single trigger state.
+    /// nesting inside the queue run. The queued request carries exclusiveTrigger, so both paths
+    /// can limit firing to a single trigger state.
     /// </summary>
     public IEnumerator FireTriggers(CharacterTriggerData.Trigger trigger, CharacterState dyingCharacter = null, bool canAttackOrHeal = true, bool canFireTriggers = true, FireTriggersData fireTriggersData = null, int triggerCount = 1, bool fromRunningTriggerQueue = false, CharacterTriggerState exclusiveTrigger = null)
     {
@@ -696,7 +696,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
         // never sees the pre-trigger status effects twice.
         if (combatManager.IsRunningTriggerQueue && fromRunningTriggerQueue == false)
         {
-            combatManager.QueueTrigger(this, trigger, dyingCharacter, canAttackOrHeal, canFireTriggers, fireTriggersData, triggerCount);
+            combatManager.QueueTrigger(this, trigger, dyingCharacter, canAttackOrHeal, canFireTriggers, fireTriggersData, triggerCount, exclusiveTrigger);
             yield break;
         }
 
