@@ -168,9 +168,8 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
             if ( !isPyreHeart ) ShowNotification("StatusEffectImmuneState_Notification".Localize(), PopupNotificationUI.Source.General ,addStatusEffectParams.sourceRelicState);
             return;
         }
-        // Immunity is tested before the id is lowercased, while immunities are compared with exact
-        // string equality, so an id passed in a different case than it was registered with slips
-        // past the immunity list.
+        // Immunity is tested before the id is lowercased; immunities are compared ignoring case,
+        // so an id passed in a different case than it was registered with still matches.
         statusId = statusId.ToLowerInvariant();
 
         // Before the main-scene managers exist, stacks are added raw: no traits, duality, room or
@@ -509,7 +508,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 
         if(statusEffectImmunities != null) {
             for(int i = 0; i < statusEffectImmunities.Count; i++) {
-                if (statusEffectId.Equals(statusEffectImmunities[i])) {
+                if (statusEffectId.Equals(statusEffectImmunities[i], StringComparison.OrdinalIgnoreCase)) {
                     return true;
                 }
             }
