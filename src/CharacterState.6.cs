@@ -226,7 +226,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 				CharacterState harvestChar = linkedHarvest.GetCharacter(false);
 				if (harvestChar != null)
 				{
-					yield return this.combatManager.QueueAndRunTrigger(this, CharacterTriggerData.Trigger.OnAllyDeath, null, runTriggerQueue, true, null, 1, null);
+					yield return this.combatManager.QueueAndRunTrigger(harvestChar, CharacterTriggerData.Trigger.OnAllyDeath, null, runTriggerQueue, true, null, 1, null);
 				}
 			}
 		}
@@ -648,7 +648,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 			{
 				roomOwner.UpdateSpawnPointPositions(this.GetTeamType(), -1, false, true);
 			}
-			this.SetWorldPosition(worldMovementData, null, true);
+			this.SetWorldPosition(worldMovementData, endAction, true);
 			this.allGameManagers.GetAchievementManager().CharacterBumped(this);
 			return;
 		}

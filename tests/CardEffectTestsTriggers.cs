@@ -127,4 +127,16 @@ public class CardEffectTestsTriggers
 
 		Assert.Contains(battle.Cards.GetHand(), card => card.GetCardDataID() == "card-footman");
 	}
+
+	[Fact]
+	public void AUnitsAllyDeathTriggerFiresWhenAnAllyInItsRoomDies()
+	{
+		using BattleFixture battle = new BattleFixture();
+		battle.Monster();
+		CharacterState unit = UnitWithTrigger(battle, "OnAllyDeath", SelfArmor2);
+
+		Assert.True(battle.PlayEffect(Effect("CardEffectSacrifice", "FrontInRoom", "Monsters")));
+
+		Assert.Equal(2, unit.GetStatusEffectStacks("armor"));
+	}
 }
