@@ -423,7 +423,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 			stateCopy.moonPhaseMask = moonPhaseMask;
 
 			//clone our collection objects
-			statusEffectsDirtied = new List<string>(stateCopy.statusEffectsDirtied);
+			stateCopy.statusEffectsDirtied = new List<string>(statusEffectsDirtied);
 
 			stateCopy.deathWishSources = new HashSet<CharacterTriggerState>();
 			foreach (var source in deathWishSources)
