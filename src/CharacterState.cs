@@ -382,8 +382,8 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
                 yield break; // don't apply the same upgrade more than once
             }
         }
-        // The upgrade is recorded before the capacity check, so it stays in the applied list even
-        // when the room-full case returns Failed_RoomFull below.
+        // The upgrade is recorded before the capacity check, and taken back out of the applied
+        // list when the room-full case returns Failed_RoomFull below.
         PrimaryStateInformation.appliedCardUpgrades.Add(cardUpgradeState);
         
         // apply size first so a failure case for going over capacity can stop HP increases.
@@ -406,6 +406,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 
             if (!roomHasCapacity)
             {
+                PrimaryStateInformation.appliedCardUpgrades.Remove(cardUpgradeState);
                 onUpgradeFinished?.Invoke(UpgradeApplicationResult.Failed_RoomFull);
                 yield break;
             }
