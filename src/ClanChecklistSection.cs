@@ -98,7 +98,7 @@ public class ClanChecklistSection : MonoBehaviour, IDataView<ClassData, SaveMana
         // level changes can be marked on them.
         levelIndicatorLayout.gameObject.SetActive(value: false);
         unlockConditionsRoot.gameObject.SetActive(!flag);
-        secondChampionLockedImage.gameObject.SetActive(saveManager.IsChampionUnlockedWhenStartingRun(classData, 1, true));
+        secondChampionLockedImage.gameObject.SetActive(!saveManager.IsChampionUnlockedWhenStartingRun(classData, 1, true));
         if (flag)
         {
             SetUpClanLevel(saveManager, classData);

@@ -88,6 +88,7 @@ public class MenuScreensTests
 
 		ClassCardMasteryMeterUI[] meters = game.Session.OpenScreens().OfType<CompendiumScreen>().Single().GetComponentsInChildren<ClassCardMasteryMeterUI>();
 		Assert.Equal(new[] { "0/8", "0/4" }, meters.Select(meter => meter.GetComponentInChildren<TMP_Text>().text));
+		Assert.All(EngineRuntime.FindActive<ClanChecklistSection>(), row => Assert.True(row.transform.Cast<Transform>().Single(child => child.name == "secondChampionLockedImage").gameObject.activeSelf));
 	}
 
 	[Fact]
