@@ -596,6 +596,7 @@ public sealed partial class CombatManager : MonoBehaviour, IProvider, IClient, I
                 this.roomUI.SetSelectedRoom(pyreRoomIndex);
             }
 
+            this.isKillCamActivated = false;
             this.killCamFinishedSignal.Dispatch();
         }));
     }
@@ -868,10 +869,6 @@ public sealed partial class CombatManager : MonoBehaviour, IProvider, IClient, I
         // HaveCardsBeenDrawnForCurrentTurn is true (3 < 4). Once the loop moves to turn 4 it is
         // false again until that turn's draw.
         this.turnCardsNotYetDrawn = this.turnCounter + 1;
-        if (this.turnCounter <= 1)
-        {
-            yield return this.relicManager.ApplyPostOpeningDrawRelicEffects();
-        }
         this.DispatchCardDrawNextTurnSignal();
 
         BalanceData.AnimationTimingData animTiming = this.saveManager.GetBalanceData().GetAnimationTimingData();
