@@ -17,8 +17,7 @@ public class InkStateInspector : ILocalizationParameterContext
     private List<CardUpgradeMaskData> _filters;
     private List<SpellMergeRewardData> _spellMergeRewards;
     /// <summary>
-    /// Keys are matched against lowercased tags in ParseLocalizationParameter, so only keys set in
-    /// lowercase can be found there.
+    /// Keys are stored lowercased so they match the lowercased tags in ParseLocalizationParameter.
     /// </summary>
     private readonly Dictionary<string, string> _insertionText;
     private SaveManager _saveManager;
@@ -380,7 +379,7 @@ public class InkStateInspector : ILocalizationParameterContext
         var val = (string)args[1];
 
         // Values stay until overwritten; Reset does not clear them.
-        _insertionText[key] = val;
+        _insertionText[key.ToLowerInvariant()] = val;
 
         return string.Empty;
     }
