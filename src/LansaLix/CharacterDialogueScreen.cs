@@ -3,6 +3,7 @@ using Febucci.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using LansaLix.Audio;
 using LansaLix.Loading;
 using UnityEngine;
@@ -481,10 +482,14 @@ namespace LansaLix
                 if (skipManualCoroutines)
                 {
                     // A command that does not watch skipManualCoroutines, such as playfmv waiting
-                    // for its screen, would spin here without yielding a frame.
+                    // for its screen, keeps this loop running over later frames.
                     while (showPhraseCoroutine.IsRunning())
                     {
                         showPhraseCoroutine.Update();
+                        if (showPhraseCoroutine.IsRunning())
+                        {
+                            yield return null;
+                        }
                     }
                 }
 
@@ -928,15 +933,10 @@ namespace LansaLix
             var speed = ParseSpeed.Default;
 
             // Substring checks run in order and the first match wins, so "veryslow" and "slowest"
-            // both resolve to Slow and "veryfast" resolves to Fast; those later branches are only
-            // reached by strings that do not contain "slow" or "fast".
+            // are checked before "slow", and "veryfast" before "fast".
             if (parameter.Contains("instant"))
             {
                 speed = ParseSpeed.Instant;
-            }
-            else if (parameter.Contains("slow"))
-            {
-                speed = ParseSpeed.Slow;
             }
             else if (parameter.Contains("veryslow"))
             {
@@ -946,13 +946,17 @@ namespace LansaLix
             {
                 speed = ParseSpeed.Slowest;
             }
-            else if (parameter.Contains("fast"))
+            else if (parameter.Contains("slow"))
             {
-                speed = ParseSpeed.Fast;
+                speed = ParseSpeed.Slow;
             }
             else if (parameter.Contains("veryfast"))
             {
                 speed = ParseSpeed.VeryFast;
+            }
+            else if (parameter.Contains("fast"))
+            {
+                speed = ParseSpeed.Fast;
             }
 
             return speed;
@@ -1486,10 +1490,10 @@ namespace LansaLix
 
             if (parameters.Count >= 2)
             {
-                // The fade speed is read from the first parameter, the background id, even though
-                // a second parameter must exist. The value goes to SetBackground as the DOColor
-                // duration, so Fast gives a 2 s fade and VeryFast a 4 s fade.
-                var parseSpeed = GetParseSpeedFromParameter(parameters[0]);
+                // The fade speed is read from the second parameter. The value goes to
+                // SetBackground as the DOColor duration, so Fast gives a 2 s fade and VeryFast a
+                // 4 s fade.
+                var parseSpeed = GetParseSpeedFromParameter(parameters[1]);
                 if (parseSpeed != ParseSpeed.Instant)
                 {
                     // Instant and Slowest are the only cases that skip the fade in practice.
@@ -1511,9 +1515,9 @@ namespace LansaLix
 
             if (parameters.Count >= 2)
             {
-                // Convert.ToDecimal parses with the current culture, so "1.5" depends on the
-                // locale's decimal separator. Non-numeric text throws inside the coroutine.
-                xfadeTime = (float)Convert.ToDecimal(parameters[1]);
+                // Convert.ToDecimal parses with the invariant culture, so "1.5" does not depend on
+                // the locale's decimal separator. Non-numeric text throws inside the coroutine.
+                xfadeTime = (float)Convert.ToDecimal(parameters[1], CultureInfo.InvariantCulture);
             }
 
             allGameManagers.GetSoundManager().PlayMusic(musicName, xfadeTime);
@@ -1527,7 +1531,7 @@ namespace LansaLix
 
             if (parameters.Count >= 1)
             {
-                xfadeTime = (float)Convert.ToDecimal(parameters[0]);
+                xfadeTime = (float)Convert.ToDecimal(parameters[0], CultureInfo.InvariantCulture);
             }
 
             allGameManagers.GetSoundManager().StopMusic(xfadeTime);
