@@ -89,11 +89,12 @@ public sealed class MapNodeBucketState : IBucketState<MapNodeBucketData, MapNode
     }
 
     /// <summary>
-    /// mapNodeIds is not updated here or in Pop, so a later save still holds the IDs from Setup.
+    /// mapNodeIds is updated here and in Pop, so a later save holds only the remaining IDs.
     /// </summary>
     public void RemoveSpecificNode(MapNodeData node)
     {
-        mapNodes.Remove(node);
+        if (mapNodes.Remove(node))
+            mapNodeIds.Remove(node.GetID());
     }
 
     /// <summary>
@@ -106,6 +107,7 @@ public sealed class MapNodeBucketState : IBucketState<MapNodeBucketData, MapNode
         int itemIndex = RandomManager.Range(0, mapNodes.Count, RngId.Rewards);
         MapNodeData nodeToReturn = mapNodes[itemIndex];
         mapNodes.RemoveAt(itemIndex);
+        mapNodeIds.RemoveAt(itemIndex);
 
         return nodeToReturn;
     }
