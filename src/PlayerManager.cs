@@ -381,9 +381,8 @@ public sealed partial class PlayerManager : MonoBehaviour, IProvider, IClient
 
 	public void ResetMoonPhase()
 	{
-		// The coroutine is only created, not run, so nothing in SetMoonPhase executes, not even
-		// the phase assignment.
-		SetMoonPhase( MoonPhase.New, false );
+		// The coroutine is started here, so SetMoonPhase runs and the phase is assigned.
+		StartCoroutine( SetMoonPhase( MoonPhase.New, false ) );
 	}
 
 	public void ResetPreviewMoonPhase() {
