@@ -97,10 +97,10 @@ public sealed partial class RoomStateConduitModifier : RoomStateModifierBase, IR
                 int magicPowerFromTraits = cardState.GetMagicPowerAdditiveFromTraits(cardManager);
                 if (magicPowerFromTraits > 0)
                 {
-                    // Trait bonus goes in before the relic multiplier is applied again, e.g.
-                    // (4+1)*2 = 10.
-                    cardUpgradeState.SetAttackDamage((cardUpgradeState.GetAttackDamage() + magicPowerFromTraits) * relicMagicPowerMultiplier);
-                    cardUpgradeState.SetAdditionalHeal((cardUpgradeState.GetAdditionalHeal() + magicPowerFromTraits) * relicMagicPowerMultiplier);
+                    // Trait bonus is scaled by the relic multiplier and added to the stored value,
+                    // e.g. 4 + 1*2 = 6.
+                    cardUpgradeState.SetAttackDamage(cardUpgradeState.GetAttackDamage() + magicPowerFromTraits * relicMagicPowerMultiplier);
+                    cardUpgradeState.SetAdditionalHeal(cardUpgradeState.GetAdditionalHeal() + magicPowerFromTraits * relicMagicPowerMultiplier);
                 }
             }
 
