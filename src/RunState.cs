@@ -269,7 +269,7 @@ public sealed class RunState
                 if (container.DistanceInRange(ii))
                 {
                     MapNodeData popped = container.Bucket.Pop();
-                    if (popped.GetIsBannerNode())
+                    if (popped != null && popped.GetIsBannerNode())
                     {
                         if (hasAddedBannerNode)
                         {
@@ -277,7 +277,7 @@ public sealed class RunState
                             for (int ri = 0; ri < maxRetries; ++ri)
                             {
                                 popped = container.Bucket.Pop();
-                                if (!popped.GetIsBannerNode())
+                                if (popped == null || !popped.GetIsBannerNode())
                                 {
                                     break;
                                 }
