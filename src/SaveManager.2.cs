@@ -204,6 +204,7 @@ public sealed partial class SaveManager : MonoBehaviour, IProvider, IClient
                     }
                 }
 
+                newGrantedRewardDatas.Clear();
                 AddGrantableRewards(distance, branch, index, generateServices, fromReroll, merchant, newGrantedRewardDatas, merchantData, j, grantableRewardDatas, i);
             }
 
