@@ -298,7 +298,7 @@ public sealed partial class SaveManager : MonoBehaviour, IProvider, IClient
         StatusEffectData statusEffectData = allGameManagers.GetStatusEffectManager().GetStatusEffectDataById(statusEffectId);
         if (statusEffectData != null && statusEffectData.GetDisplayCategory() == StatusEffectData.DisplayCategory.Negative)
         {
-            IncrementTrackedValueForUnlocks(MetagameSaveData.TrackedValue.DebuffsApplied);
+            IncrementTrackedValueForUnlocks(MetagameSaveData.TrackedValue.DebuffsApplied, amount);
         }
     }
 
