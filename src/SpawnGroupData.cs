@@ -121,13 +121,13 @@ public sealed class SpawnGroupData
                 continue;
             }
             
-            bool suppressSpawn = characterDataContainer.SuppressSpawn;
+            bool suppressSpawn = !characterDataContainer.SuppressSpawn;
             foreach (var covenant in covenantStates)
             {
                 if (covenant.GetRelicDataID() == characterDataContainer.Covenant.GetID())
                 {
                     // only check for spawning if covenant is activated
-                    suppressSpawn = !characterDataContainer.SuppressSpawn;
+                    suppressSpawn = characterDataContainer.SuppressSpawn;
                     break;
                 }
             }
