@@ -48,6 +48,12 @@ public static class TitanAuthorization
 			Log.Debug(LogGroups.Network, $"FetchAuthorizationToken finished successfully");
 			cachedAuthorizationToken = token;
 
+			// The queue is taken and the flag reset before any callback runs, so a callback that
+			// fetches again starts a new request instead of joining this one.
+			var pendingRequests = queuedRequests;
+			queuedRequests = new();
+			isRequestInFlight = false;
+
 			// Callback exceptions are collected rather than thrown so that one failing caller
 			// cannot stop the others being answered or leave isRequestInFlight stuck at true.
 			using var _ = GenericPools.GetList(out List<Exception> exceptions);
@@ -62,7 +68,7 @@ public static class TitanAuthorization
 			{
 				exceptions.Add(exception);
 			}
-			foreach (var (onSuccess, _) in queuedRequests)
+			foreach (var (onSuccess, _) in pendingRequests)
 			{
 				try
 				{
@@ -74,11 +80,8 @@ public static class TitanAuthorization
 				}
 			}
 
-			// The queue is cleared and the flag reset only after every callback has run, so a
-			// callback that fetches again during this loop is added to the queue being cleared and
-			// gets no answer.
-			queuedRequests.Clear();
-			isRequestInFlight = false;
+			// Only the taken queue is cleared here; requests added by callbacks stay in the new one.
+			pendingRequests.Clear();
 
 			switch (exceptions.Count)
 			{
@@ -97,6 +100,10 @@ public static class TitanAuthorization
 			// handed out later.
 			Log.Debug(LogGroups.Network, $"FetchAuthorizationToken failed: {error}");
 
+			var pendingRequests = queuedRequests;
+			queuedRequests = new();
+			isRequestInFlight = false;
+
 			using var _ = GenericPools.GetList(out List<Exception> exceptions);
 
 			try
@@ -107,7 +114,7 @@ public static class TitanAuthorization
 			{
 				exceptions.Add(exception);
 			}
-			foreach (var (_, onFailure) in queuedRequests)
+			foreach (var (_, onFailure) in pendingRequests)
 			{
 				try
 				{
@@ -119,8 +126,7 @@ public static class TitanAuthorization
 				}
 			}
 
-			queuedRequests.Clear();
-			isRequestInFlight = false;
+			pendingRequests.Clear();
 
 			switch (exceptions.Count)
 			{
