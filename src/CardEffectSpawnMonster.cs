@@ -99,7 +99,7 @@ public sealed class CardEffectSpawnMonster : CardEffectBase, ICardEffectMonsterS
         if (cardEffectState.GetParentCardState() != null
             && cardEffectState.GetParentCardState().GetCardType() == CardType.Monster)
         {
-            // Slight delay for the first monster being more elegant. Modified later as per design request. AB#136405
+            // Slight delay for the first monster being more elegant.
             float spawnDelay = coreGameManagers.GetAllGameData().GetBalanceData().GetAnimationTimingData().cardSpawnAnimationDelay;
             yield return CoreUtil.WaitForSecondsOrBreak(spawnDelay, "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\Cards\\CardEffects\\CardEffectSpawnMonster.cs", 89);
         }
