@@ -144,7 +144,7 @@ public sealed partial class AllGameManagers : MonoBehaviour, global::IProvider, 
     /// returned reference.
     /// </summary>
     public ICoreGameManagers GetCoreManagers() {
-        Log.Assert(coreGameManagers.IsInitialized(), LogGroups.Engine, "[AllGameManagers] Call to GetCoreManagers() before initialization has completed. Is the Main.scene loaded?", LogOptions.None, "GetCoreManagers", "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\AllGameManagers.cs", 194);
+        Log.Assert(coreGameManagers.IsInitialized(), LogGroups.Engine, "[AllGameManagers] Call to GetCoreManagers() before initialization has completed. Is the Main.scene loaded?");
         return (ICoreGameManagers)coreGameManagers;
     }
 
@@ -154,7 +154,7 @@ public sealed partial class AllGameManagers : MonoBehaviour, global::IProvider, 
     /// arrive rather than keep it.
     /// </summary>
     public IGameRunManagers GetGameRunManagers() {
-        Log.Assert(coreGameManagers.IsGameRunManagersInitialized(), LogGroups.Engine, "[AllGameManagers] Call to GetGameRunManagers() before initialization has completed. Is the Main.scene loaded?", LogOptions.None, "GetGameRunManagers", "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\AllGameManagers.cs", 207);
+        Log.Assert(coreGameManagers.IsGameRunManagersInitialized(), LogGroups.Engine, "[AllGameManagers] Call to GetGameRunManagers() before initialization has completed. Is the Main.scene loaded?");
         return coreGameManagers;
     }
 
@@ -409,57 +409,57 @@ public sealed partial class AllGameManagers : MonoBehaviour, global::IProvider, 
         /// null.
         /// </summary>
         public SaveManager GetSaveManager() {
-            Log.Assert(saveManager != null, LogGroups.Engine, "[AllGameManagers] invalid saveManager param", LogOptions.None, "GetSaveManager", "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\AllGameManagers.cs", 435);
+            Log.Assert(saveManager != null, LogGroups.Engine, "[AllGameManagers] invalid saveManager param");
             return saveManager;
         }
 
         public RelicManager GetRelicManager() {
-            Log.Assert(relicManager != null, LogGroups.Engine, "[AllGameManagers] invalid relicManager param", LogOptions.None, "GetRelicManager", "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\AllGameManagers.cs", 440);
+            Log.Assert(relicManager != null, LogGroups.Engine, "[AllGameManagers] invalid relicManager param");
             return relicManager;
         }
 
         public PlayerManager GetPlayerManager() {
-            Log.Assert(playerManager != null, LogGroups.Engine, "[AllGameManagers] invalid playerManager param", LogOptions.None, "GetPlayerManager", "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\AllGameManagers.cs", 445);
+            Log.Assert(playerManager != null, LogGroups.Engine, "[AllGameManagers] invalid playerManager param");
             return playerManager;
         }
 
         public CardStatistics GetCardStatistics() {
-            Log.Assert(cardStatistics != null, LogGroups.Engine, "[AllGameManagers] invalid cardStatistics param", LogOptions.None, "GetCardStatistics", "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\AllGameManagers.cs", 450);
+            Log.Assert(cardStatistics != null, LogGroups.Engine, "[AllGameManagers] invalid cardStatistics param");
             return cardStatistics;
         }
 
         public StatusEffectManager GetStatusEffectManager() {
-            Log.Assert(statusEffectManager != null, LogGroups.Engine, "[AllGameManagers] invalid statusEffectManager param", LogOptions.None, "GetStatusEffectManager", "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\AllGameManagers.cs", 455);
+            Log.Assert(statusEffectManager != null, LogGroups.Engine, "[AllGameManagers] invalid statusEffectManager param");
             return statusEffectManager;
         }
 
         public CombatManager GetCombatManager() {
-            Log.Assert(combatManager != null, LogGroups.Engine, "[AllGameManagers] invalid combatManager param", LogOptions.None, "GetCombatManager", "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\AllGameManagers.cs", 460);
+            Log.Assert(combatManager != null, LogGroups.Engine, "[AllGameManagers] invalid combatManager param");
             return combatManager;
         }
 
         public HeroManager GetHeroManager() {
-            Log.Assert(heroManager != null, LogGroups.Engine, "[AllGameManagers] invalid heroManager param", LogOptions.None, "GetHeroManager", "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\AllGameManagers.cs", 465);
+            Log.Assert(heroManager != null, LogGroups.Engine, "[AllGameManagers] invalid heroManager param");
             return heroManager;
         }
 
         public MonsterManager GetMonsterManager() {
-            Log.Assert(monsterManager != null, LogGroups.Engine, "[AllGameManagers] invalid monsterManager param", LogOptions.None, "GetMonsterManager", "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\AllGameManagers.cs", 470);
+            Log.Assert(monsterManager != null, LogGroups.Engine, "[AllGameManagers] invalid monsterManager param");
             return monsterManager;
         }
 
         public RoomManager GetRoomManager() {
-            Log.Assert(roomManager != null, LogGroups.Engine, "[AllGameManagers] invalid roomManager param", LogOptions.None, "GetRoomManager", "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\AllGameManagers.cs", 475);
+            Log.Assert(roomManager != null, LogGroups.Engine, "[AllGameManagers] invalid roomManager param");
             return roomManager;
         }
 
         public CardManager GetCardManager() {
-            Log.Assert(cardManager != null, LogGroups.Engine, "[AllGameManagers] invalid cardManager param", LogOptions.None, "GetCardManager", "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\AllGameManagers.cs", 480);
+            Log.Assert(cardManager != null, LogGroups.Engine, "[AllGameManagers] invalid cardManager param");
             return cardManager;
         }
 
         public HandUI GetHandUI() {
-            Log.Assert(handUI != null, LogGroups.Engine, "[AllGameManagers] invalid handUI param", LogOptions.None, "GetHandUI", "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\AllGameManagers.cs", 485);
+            Log.Assert(handUI != null, LogGroups.Engine, "[AllGameManagers] invalid handUI param");
             return handUI;
         }
     }

@@ -110,7 +110,7 @@ public class AnalyticsManager : MonoBehaviour, global::IClient {
             // If getting the ticket fails, the token is still requested, just without a session
             // ticket, so authorization never stops at this step.
             _platformServices.GetAuthSessionTicket(encodedTicket => GetAuthorizationToken(encodedTicket), delegate(string result) {
-                Log.Error(LogGroups.Network, "Getting session auth ticket failed: " + result + "! Requesting auth token without session auth ticket.", LogOptions.None, "InitializeApiAuthorization", "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\AnalyticsManager.cs", 170);
+                Log.Error(LogGroups.Network, "Getting session auth ticket failed: " + result + "! Requesting auth token without session auth ticket.");
                 GetAuthorizationToken();
             });
         } else

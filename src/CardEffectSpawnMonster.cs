@@ -101,7 +101,7 @@ public sealed class CardEffectSpawnMonster : CardEffectBase, ICardEffectMonsterS
         {
             // Slight delay for the first monster being more elegant.
             float spawnDelay = coreGameManagers.GetAllGameData().GetBalanceData().GetAnimationTimingData().cardSpawnAnimationDelay;
-            yield return CoreUtil.WaitForSecondsOrBreak(spawnDelay, "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\Cards\\CardEffects\\CardEffectSpawnMonster.cs", 89);
+            yield return CoreUtil.WaitForSecondsOrBreak(spawnDelay);
         }
 
         int spawnIndex = 0;

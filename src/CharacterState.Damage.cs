@@ -637,7 +637,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 			yield return this.statusEffectManager.TriggerStatusEffectOnUnit(StatusEffectData.TriggerStage.OnPostCombatRegen, this, inputParams, outputParams, true);
 			if (outputParams.statusTriggered)
 			{
-				yield return CoreUtil.WaitForSecondsOrBreak(timingData.StatusEffectTriggered, "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\CharacterState.cs", 3423);
+				yield return CoreUtil.WaitForSecondsOrBreak(timingData.StatusEffectTriggered);
 			}
 		}
 		this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
@@ -647,7 +647,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 			yield return this.statusEffectManager.TriggerStatusEffectOnUnit(StatusEffectData.TriggerStage.OnPostCombatPoison, this, inputParams, outputParams, true);
 			if (outputParams.statusTriggered)
 			{
-				yield return CoreUtil.WaitForSecondsOrBreak(timingData.StatusEffectTriggered, "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\CharacterState.cs", 3436);
+				yield return CoreUtil.WaitForSecondsOrBreak(timingData.StatusEffectTriggered);
 			}
 		}
 		yield break;
@@ -664,7 +664,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 		yield return this.statusEffectManager.TriggerStatusEffectOnUnit(StatusEffectData.TriggerStage.OnAlmostPostRoomCombat, this, inputParams, outputParams, true);
 		if (outputParams.statusTriggered)
 		{
-			yield return CoreUtil.WaitForSecondsOrBreak(timingData.StatusEffectTriggered, "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\CharacterState.cs", 3450);
+			yield return CoreUtil.WaitForSecondsOrBreak(timingData.StatusEffectTriggered);
 		}
 		yield break;
 	}
@@ -680,7 +680,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 		yield return this.statusEffectManager.TriggerStatusEffectOnUnit(StatusEffectData.TriggerStage.OnPostRoomCombat, this, inputParams, outputParams, true);
 		if (outputParams.statusTriggered)
 		{
-			yield return CoreUtil.WaitForSecondsOrBreak(timingData.StatusEffectTriggered, "C:\\jenkins\\workspace\\LansaLix_titan_production\\TitanClient\\Assets\\Scripts\\CharacterState.cs", 3463);
+			yield return CoreUtil.WaitForSecondsOrBreak(timingData.StatusEffectTriggered);
 		}
 		yield break;
 	}
