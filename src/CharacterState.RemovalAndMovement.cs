@@ -35,7 +35,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 		yield return tfbInCurrentRoom.RemoveCharacterInner(death, vanishUnit, activeList, removeList, roomUI, isLastDeathInSet, ignoreTriggers, doNotFullyRemove, fireRemovedSignal);
 		// The current-room instance must already be in InRemoveList before the first-room instance
 		// is detached.
-		TaskUtils.Assert(tfbInCurrentRoom.destroyedState >= CharacterState.DestroyedState.InRemoveList, "tfbInCurrentRoom.IsDestroyed(CharacterState.DestroyedState.InRemoveList)", "TitanClient/Assets/Scripts/CharacterState.cs", 147);
+		TaskUtils.Assert(tfbInCurrentRoom.destroyedState >= CharacterState.DestroyedState.InRemoveList, "tfbInCurrentRoom.IsDestroyed(CharacterState.DestroyedState.InRemoveList)");
 		// The first-room instance holds the mesh (see GetCharacterStateThatHasMesh), so it is
 		// handled separately when the boss dies in a later room.
 		if (tfbInCurrentRoom != tfbInFirstRoom)
