@@ -80,9 +80,9 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 
 	private IEnumerator RemoveUnitAbilityInternal(bool permanent = false, bool updateCharacterUI = false)
 	{
-		this.RemoveStatusEffect("unit_ability", -1, true);
-		this.RemoveStatusEffect("unit_ability_available", -1, true);
-		this.RemoveStatusEffect("cooldown", -1, true);
+		this.RemoveStatusEffect("unit_ability", RemoveAllStatusEffectsFlag, true);
+		this.RemoveStatusEffect("unit_ability_available", RemoveAllStatusEffectsFlag, true);
+		this.RemoveStatusEffect("cooldown", RemoveAllStatusEffectsFlag, true);
 		foreach (CharacterTriggerData data in this.combatManager.GetUnitAbilityCommonData().GetCommonTriggers())
 		{
 			yield return this.RemoveTrigger(data, "");

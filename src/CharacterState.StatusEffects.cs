@@ -338,7 +338,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
         }
     }
 
-    public void RemoveStatusEffect(string statusId, int numStacks = -1, bool allowModification=true) {
+    public void RemoveStatusEffect(string statusId, int numStacks = RemoveAllStatusEffectsFlag, bool allowModification=true) {
         RemoveStatusEffect(statusId, numStacks, defaultRemoveStatusEffectParams, allowModification);
     }
 
@@ -352,7 +352,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
                 var entry = PrimaryStateInformation.statusEffects[statusId];
                 // Before managers are initialized, -1 means remove all stacks; relic and trait
                 // modifiers are not applied here.
-                if (numStacks != -1) entry.Count = PrimaryStateInformation.statusEffects[statusId].Count - numStacks;
+                if (numStacks != RemoveAllStatusEffectsFlag) entry.Count = PrimaryStateInformation.statusEffects[statusId].Count - numStacks;
                 else entry.Count = 0;
             }
             return;
@@ -362,7 +362,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
         relicManager.ApplyStatusEffectRemoved(this, statusId, ref numStacks, removeParams);
 
         // The -1 sentinel for remove-all is left untouched by traits so it keeps its meaning.
-        if(numStacks != -1 && allowModification && removeParams.sourceCardState != null) {
+        if(numStacks != RemoveAllStatusEffectsFlag && allowModification && removeParams.sourceCardState != null) {
             foreach (var trait in removeParams.sourceCardState.GetTraitStates()) {
                 numStacks += trait.OnStatusEffectRemoved(this, removeParams.sourceCardState, allGameManagers.GetCoreManagers(), statusId, numStacks);
             }
@@ -382,7 +382,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
         }
         else {
             oldCount = statusEffect.Count;
-            if (numStacks != -1) {
+            if (numStacks != RemoveAllStatusEffectsFlag) {
                 statusEffect.Count = PrimaryStateInformation.statusEffects[statusId].Count - (int)numStacks;
             }
             else {
@@ -493,7 +493,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 
         // Existing stacks are stripped before the immunity is recorded; the early return above
         // keeps a repeat call from removing stacks again.
-        RemoveStatusEffect(statusEffectId, -1);
+        RemoveStatusEffect(statusEffectId, RemoveAllStatusEffectsFlag);
 
         statusEffectImmunities.Add(statusEffectId);
     }
