@@ -1263,7 +1263,7 @@ public sealed class CardState : ILocalizationEffectPower, IFromFileLoadable, ICa
     public float GetHealth()
     {
         CharacterData characterData = GetSpawnCharacterData();
-        int health = (int)(characterData != null ? characterData.GetHealth() : 0);
+        int health = characterData != null ? characterData.GetHealth() : 0;
 
         // find the upgrade datas for all upgrades modifying character data - this is more expensive than what is below in GetDamageString() because
         // the upgrade datas are stored in the CardEffectStates here so we have to use another two methods to grab and parse them
@@ -1311,7 +1311,7 @@ public sealed class CardState : ILocalizationEffectPower, IFromFileLoadable, ICa
         }
 
         CharacterData characterData = GetSpawnCharacterData();
-        int size = (int)(characterData != null ? characterData.GetSize() : 0);
+        int size = characterData != null ? characterData.GetSize() : 0;
 
         int sizeReturn;
         if (ignoreTempUpgrade)

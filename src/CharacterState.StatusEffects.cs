@@ -383,7 +383,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
         else {
             oldCount = statusEffect.Count;
             if (numStacks != RemoveAllStatusEffectsFlag) {
-                statusEffect.Count = PrimaryStateInformation.statusEffects[statusId].Count - (int)numStacks;
+                statusEffect.Count = PrimaryStateInformation.statusEffects[statusId].Count - numStacks;
             }
             else {
                 statusEffect.Count = 0;

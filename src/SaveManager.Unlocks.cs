@@ -34,7 +34,7 @@ public sealed partial class SaveManager : MonoBehaviour, IProvider, IClient
         int handCrafted = GetTrackedValue(MetagameSaveData.TrackedValue.StartedRuns);
         // The started run count is compared to the balance value with <=, so the run equal to that
         // number still gets the handcrafted boss.
-        bool handCraftedEasy = handCrafted <= (int) GetBalanceData().NumRunsNonRandomBoss();
+        bool handCraftedEasy = handCrafted <= GetBalanceData().NumRunsNonRandomBoss();
         // Only class runs get the fixed boss order, and only during the tutorial or the early runs
         // counted above. Other run types always roll random bosses.
         bool handCraftedNextBossOrder = (GetRunType() == RunType.Class) && (IsFtueRun || handCraftedEasy);
