@@ -47,31 +47,31 @@ public sealed class CardEffectTransferAllStatusEffects : CardEffectAddStatusEffe
 			sourceRelicState = cardEffectParams.sourceRelic,
 			sourceCardState = cardEffectParams.playedCard
 		};
-		int num = 0;
-		foreach (CharacterState item in charsInTargetRoom)
+		int totalStacks = 0;
+		foreach (CharacterState character in charsInTargetRoom)
 		{
-			int statusEffectStacks = item.GetStatusEffectStacks(statusEffectStack.statusId);
-			num += statusEffectStacks;
+			int statusEffectStacks = character.GetStatusEffectStacks(statusEffectStack.statusId);
+			totalStacks += statusEffectStacks;
 			// All stacks are removed, including those on the targets, before any are handed back.
-			item.RemoveStatusEffect(statusEffectStack.statusId, statusEffectStacks, removeStatusEffectParams);
+			character.RemoveStatusEffect(statusEffectStack.statusId, statusEffectStacks, removeStatusEffectParams);
 		}
 		// Splits the stacks evenly and gives the remainder to target 0. For example, 7 stacks over
 		// 3 targets gives 2 each, and target 0 gets 3.
-		int num2 = Mathf.FloorToInt((float)num / (float)cardEffectParams.targets.Count);
-		int num3 = num % cardEffectParams.targets.Count;
+		int stacksPerTarget = Mathf.FloorToInt((float)totalStacks / (float)cardEffectParams.targets.Count);
+		int remainder = totalStacks % cardEffectParams.targets.Count;
 		// The targets count is known to be positive here, so the division and modulo cannot divide
 		// by zero.
-		for (int num4 = cardEffectParams.targets.Count - 1; num4 >= 0; num4--)
+		for (int targetIndex = cardEffectParams.targets.Count - 1; targetIndex >= 0; targetIndex--)
 		{
-			CharacterState characterState = cardEffectParams.targets[num4];
+			CharacterState target = cardEffectParams.targets[targetIndex];
 			CharacterState.AddStatusEffectParams addStatusEffectParams = new CharacterState.AddStatusEffectParams
 			{
 				sourceRelicState = cardEffectParams.sourceRelic,
 				sourceIsHero = (cardEffectState.GetSourceTeamType() == Team.Type.Heroes),
 				fromEffectType = typeof(CardEffectTransferAllStatusEffects)
 			};
-			int count = ((num4 == 0) ? (num2 + num3) : num2);
-			characterState.AddStatusEffect(statusEffectStack.statusId, count, addStatusEffectParams);
+			int count = ((targetIndex == 0) ? (stacksPerTarget + remainder) : stacksPerTarget);
+			target.AddStatusEffect(statusEffectStack.statusId, count, addStatusEffectParams);
 		}
 	}
 }
