@@ -94,17 +94,17 @@ public sealed class CardEffectTransferAllStatusEffectsFromUnit : CardEffectBase
 		}
 		// With no selfTarget the first target is the source; with neither, nothing can be
 		// transferred.
-		CharacterState characterState = cardEffectParams.selfTarget;
-		if (characterState == null)
+		CharacterState source = cardEffectParams.selfTarget;
+		if (source == null)
 		{
 			if (cardEffectParams.targets.Count == 0)
 			{
 				Log.Warning(LogGroups.Gameplay, "[CardEffectTransferAllStatusEffectsFromUnit] Cannot transfer status effects, no source unit was provided");
 				yield break;
 			}
-			characterState = cardEffectParams.targets[0];
+			source = cardEffectParams.targets[0];
 		}
-		RoomState room = characterState.GetCurrentRoom();
+		RoomState room = source.GetCurrentRoom();
 		if (room == null)
 		{
 			room = cardEffectParams.GetSelectedRoom(coreGameManagers.GetRoomManager());
@@ -116,7 +116,7 @@ public sealed class CardEffectTransferAllStatusEffectsFromUnit : CardEffectBase
 		using (GenericPools.GetList<(string, int)>(out var statusEffectsToTransfer))
 		{
 			AllowedStatusEffectType allowedTypes = (AllowedStatusEffectType)cardEffectState.GetAdditionalParamInt();
-			GatherStatusEffectsToTransfer(characterState, cardEffectState.GetSourceCardEffectData().GetParamStatusEffects(), allowedTypes, coreGameManagers, statusEffectsToTransfer);
+			GatherStatusEffectsToTransfer(source, cardEffectState.GetSourceCardEffectData().GetParamStatusEffects(), allowedTypes, coreGameManagers, statusEffectsToTransfer);
 			if (statusEffectsToTransfer.Count == 0)
 			{
 				yield break;
@@ -125,99 +125,99 @@ public sealed class CardEffectTransferAllStatusEffectsFromUnit : CardEffectBase
 			// This way a source that is also among the receivers keeps what it is given.
 			if (!skipRemove)
 			{
-				using (GenericPools.Get<CharacterState.RemoveStatusEffectParams>(out var getResult2))
+				using (GenericPools.Get<CharacterState.RemoveStatusEffectParams>(out var removeParams))
 				{
-					getResult2.ApplyEffectParams<CardEffectTransferAllStatusEffects>(cardEffectParams);
-					getResult2.showNotification = true;
-					foreach (var item2 in statusEffectsToTransfer)
+					removeParams.ApplyEffectParams<CardEffectTransferAllStatusEffects>(cardEffectParams);
+					removeParams.showNotification = true;
+					foreach (var statusEffect in statusEffectsToTransfer)
 					{
-						characterState.RemoveStatusEffect(item2.Item1, item2.Item2, getResult2);
+						source.RemoveStatusEffect(statusEffect.Item1, statusEffect.Item2, removeParams);
 					}
 				}
 			}
-			using (GenericPools.Get<CharacterState.AddStatusEffectParams>(out var getResult3))
+			using (GenericPools.Get<CharacterState.AddStatusEffectParams>(out var addParams))
 			{
-				getResult3.ApplyEffectParams<CardEffectTransferAllStatusEffects>(cardEffectState, cardEffectParams);
-				using (GenericPools.GetList<CharacterState>(out var result))
+				addParams.ApplyEffectParams<CardEffectTransferAllStatusEffects>(cardEffectState, cardEffectParams);
+				using (GenericPools.GetList<CharacterState>(out var receivers))
 				{
 					RngId rngId = RngId.Battle;
-					Team.Type teamType = characterState.GetTeamType();
+					Team.Type teamType = source.GetTeamType();
 					// An enum value outside the switch matches no case and transfers nothing,
 					// though the source has already lost its effects unless Skip Remove is set.
 					switch ((TransferTarget)cardEffectState.GetParamInt())
 					{
 						case TransferTarget.RandomSingleUnitOnOpposingTeam:
-							room.AddCharactersToList(result, Team.GetOppositeTeam(teamType));
-							if (result.Count > 0)
+							room.AddCharactersToList(receivers, Team.GetOppositeTeam(teamType));
+							if (receivers.Count > 0)
 							{
-								int index2 = RandomManager.Range(0, result.Count, rngId);
-								CharacterState characterState3 = result[index2];
-								foreach (var (statusEffectId2, stacks2) in statusEffectsToTransfer)
+								int randomIndex = RandomManager.Range(0, receivers.Count, rngId);
+								CharacterState receiver = receivers[randomIndex];
+								foreach (var (statusEffectId, stacks) in statusEffectsToTransfer)
 								{
-									TransferStatusEffect(characterState3, statusEffectId2, stacks2, getResult3, coreGameManagers, characterState);
+									TransferStatusEffect(receiver, statusEffectId, stacks, addParams, coreGameManagers, source);
 								}
 							}
 							break;
 						case TransferTarget.RandomSingleUnitOnHeroTeam:
-							room.AddCharactersToList(result, Team.Type.Heroes);
-							if (result.Count > 0)
+							room.AddCharactersToList(receivers, Team.Type.Heroes);
+							if (receivers.Count > 0)
 							{
-								int index3 = RandomManager.Range(0, result.Count, rngId);
-								CharacterState characterState4 = result[index3];
-								foreach (var (statusEffectId3, stacks3) in statusEffectsToTransfer)
+								int randomIndex = RandomManager.Range(0, receivers.Count, rngId);
+								CharacterState receiver = receivers[randomIndex];
+								foreach (var (statusEffectId, stacks) in statusEffectsToTransfer)
 								{
-									TransferStatusEffect(characterState4, statusEffectId3, stacks3, getResult3, coreGameManagers, characterState);
+									TransferStatusEffect(receiver, statusEffectId, stacks, addParams, coreGameManagers, source);
 								}
 							}
 							break;
 						case TransferTarget.RandomlyDistributedAcrossOpposingTeam:
-							room.AddCharactersToList(result, Team.GetOppositeTeam(teamType));
-							DistributeStatusEffectsRandomly(result, statusEffectsToTransfer, rngId, getResult3, coreGameManagers, characterState);
+							room.AddCharactersToList(receivers, Team.GetOppositeTeam(teamType));
+							DistributeStatusEffectsRandomly(receivers, statusEffectsToTransfer, rngId, addParams, coreGameManagers, source);
 							break;
 						case TransferTarget.FrontFriendlyUnit:
-							room.AddCharactersToList(result, teamType);
-							if (result.Count > 0)
+							room.AddCharactersToList(receivers, teamType);
+							if (receivers.Count > 0)
 							{
 								// Index 0 of the team list is the front unit. This can be the
 								// source itself, which then gets its own effects back.
-								CharacterState characterState2 = result[0];
+								CharacterState receiver = receivers[0];
 								foreach (var (statusEffectId, stacks) in statusEffectsToTransfer)
 								{
-									TransferStatusEffect(characterState2, statusEffectId, stacks, getResult3, coreGameManagers, characterState);
+									TransferStatusEffect(receiver, statusEffectId, stacks, addParams, coreGameManagers, source);
 								}
 							}
 							break;
 						case TransferTarget.CopyToEachUnitOnOpposingTeam:
-							room.AddCharactersToList(result, Team.GetOppositeTeam(teamType));
-							CopyStatusEffects(result, statusEffectsToTransfer, getResult3, coreGameManagers, characterState);
+							room.AddCharactersToList(receivers, Team.GetOppositeTeam(teamType));
+							CopyStatusEffects(receivers, statusEffectsToTransfer, addParams, coreGameManagers, source);
 							break;
 						case TransferTarget.CopyToEachUnitOnFriendlyTeam:
-							room.AddCharactersToList(result, teamType);
-							CopyStatusEffects(result, statusEffectsToTransfer, getResult3, coreGameManagers, characterState);
+							room.AddCharactersToList(receivers, teamType);
+							CopyStatusEffects(receivers, statusEffectsToTransfer, addParams, coreGameManagers, source);
 							break;
 						case TransferTarget.RandomlyDistributedAcrossFriendlyTeam:
-							room.AddCharactersToList(result, teamType);
-							DistributeStatusEffectsRandomly(result, statusEffectsToTransfer, rngId, getResult3, coreGameManagers, characterState);
+							room.AddCharactersToList(receivers, teamType);
+							DistributeStatusEffectsRandomly(receivers, statusEffectsToTransfer, rngId, addParams, coreGameManagers, source);
 							break;
 						case TransferTarget.RandomlyDistributedAcrossHeroTeam:
-							room.AddCharactersToList(result, Team.Type.Heroes);
-							DistributeStatusEffectsRandomly(result, statusEffectsToTransfer, rngId, getResult3, coreGameManagers, characterState);
+							room.AddCharactersToList(receivers, Team.Type.Heroes);
+							DistributeStatusEffectsRandomly(receivers, statusEffectsToTransfer, rngId, addParams, coreGameManagers, source);
 							break;
 						case TransferTarget.CopyToEachUnitOnHeroTeam:
-							room.AddCharactersToList(result, Team.Type.Heroes);
-							CopyStatusEffects(result, statusEffectsToTransfer, getResult3, coreGameManagers, characterState);
+							room.AddCharactersToList(receivers, Team.Type.Heroes);
+							CopyStatusEffects(receivers, statusEffectsToTransfer, addParams, coreGameManagers, source);
 							break;
 						case TransferTarget.EvenlyDistributedAcrossOpposingTeam:
-							room.AddCharactersToList(result, Team.GetOppositeTeam(teamType));
-							DistributeStatusEffectsEvenly(result, statusEffectsToTransfer, getResult3, coreGameManagers, characterState);
+							room.AddCharactersToList(receivers, Team.GetOppositeTeam(teamType));
+							DistributeStatusEffectsEvenly(receivers, statusEffectsToTransfer, addParams, coreGameManagers, source);
 							break;
 						case TransferTarget.EvenlyDistributedAcrossFriendlyTeam:
-							room.AddCharactersToList(result, teamType);
-							DistributeStatusEffectsEvenly(result, statusEffectsToTransfer, getResult3, coreGameManagers, characterState);
+							room.AddCharactersToList(receivers, teamType);
+							DistributeStatusEffectsEvenly(receivers, statusEffectsToTransfer, addParams, coreGameManagers, source);
 							break;
 						case TransferTarget.EvenlyDistributedAcrossHeroTeam:
-							room.AddCharactersToList(result, Team.Type.Heroes);
-							DistributeStatusEffectsEvenly(result, statusEffectsToTransfer, getResult3, coreGameManagers, characterState);
+							room.AddCharactersToList(receivers, Team.Type.Heroes);
+							DistributeStatusEffectsEvenly(receivers, statusEffectsToTransfer, addParams, coreGameManagers, source);
 							break;
 					}
 				}
@@ -231,25 +231,23 @@ public sealed class CardEffectTransferAllStatusEffectsFromUnit : CardEffectBase
 		// hidden check. Each entry records the source's current stacks, which can be zero.
 		if (stacks.Length != 0)
 		{
-			StatusEffectStackData[] array = stacks;
-			foreach (StatusEffectStackData statusEffectStackData in array)
+			foreach (StatusEffectStackData statusEffectStackData in stacks)
 			{
 				int statusEffectStacks = character.GetStatusEffectStacks(statusEffectStackData.statusId);
-				string item = statusEffectStackData.statusId;
-				results.Add((item, statusEffectStacks));
+				results.Add((statusEffectStackData.statusId, statusEffectStacks));
 			}
 			return;
 		}
-		using (GenericPools.GetList<CharacterState.StatusEffectStack>(out var result))
+		using (GenericPools.GetList<CharacterState.StatusEffectStack>(out var statusEffects))
 		{
-			character.GetStatusEffects(ref result, false);
-			foreach (CharacterState.StatusEffectStack item2 in result)
+			character.GetStatusEffects(ref statusEffects, false);
+			foreach (CharacterState.StatusEffectStack stack in statusEffects)
 			{
 				// "horde", effects with no data and hidden effects are never gathered. Only the
 				// Positive and Negative display categories are; every other category is skipped.
-				if (!(item2.State.GetStatusId() == "horde") && item2.State.GetSourceStatusEffectData() != null && !item2.State.GetSourceStatusEffectData().IsHidden())
+				if (!(stack.State.GetStatusId() == "horde") && stack.State.GetSourceStatusEffectData() != null && !stack.State.GetSourceStatusEffectData().IsHidden())
 				{
-					switch (item2.State.GetDisplayCategory())
+					switch (stack.State.GetDisplayCategory())
 					{
 						case StatusEffectData.DisplayCategory.Positive:
 							if (allowedTypes == AllowedStatusEffectType.DebuffsOnly)
@@ -266,9 +264,7 @@ public sealed class CardEffectTransferAllStatusEffectsFromUnit : CardEffectBase
 						default:
 							continue;
 					}
-					int count = item2.Count;
-					string item3 = item2.State.GetStatusId();
-					results.Add((item3, count));
+					results.Add((stack.State.GetStatusId(), stack.Count));
 				}
 			}
 		}
@@ -297,9 +293,9 @@ public sealed class CardEffectTransferAllStatusEffectsFromUnit : CardEffectBase
 		}
 		foreach (var (statusEffectId, stacks) in statusEffectsToDistribute)
 		{
-			for (int num = allTargets.Count - 1; num >= 0; num--)
+			for (int targetIndex = allTargets.Count - 1; targetIndex >= 0; targetIndex--)
 			{
-				CharacterState target = allTargets[num];
+				CharacterState target = allTargets[targetIndex];
 				TransferStatusEffect(target, statusEffectId, stacks, addParams, coreGameManagers, triggeringCharacter);
 			}
 		}
@@ -311,16 +307,16 @@ public sealed class CardEffectTransferAllStatusEffectsFromUnit : CardEffectBase
 		{
 			return;
 		}
-		foreach (var (statusEffectId, num2) in statusEffectsToDistribute)
+		foreach (var (statusEffectId, totalStacks) in statusEffectsToDistribute)
 		{
 			// Rounding up means the total handed out can exceed the source's stacks. For example,
 			// 5 stacks over 3 units gives each unit 2, which is 6 in all.
-			int stacks = Mathf.CeilToInt((float)num2 / (float)allTargets.Count);
+			int stacks = Mathf.CeilToInt((float)totalStacks / (float)allTargets.Count);
 			// Like the other spreads, this walks the list from the back, so index 0, the front
 			// unit, is served last.
-			for (int num = allTargets.Count - 1; num >= 0; num--)
+			for (int targetIndex = allTargets.Count - 1; targetIndex >= 0; targetIndex--)
 			{
-				CharacterState target = allTargets[num];
+				CharacterState target = allTargets[targetIndex];
 				TransferStatusEffect(target, statusEffectId, stacks, addParams, coreGameManagers, triggeringCharacter);
 			}
 		}
@@ -332,20 +328,20 @@ public sealed class CardEffectTransferAllStatusEffectsFromUnit : CardEffectBase
 		{
 			return;
 		}
-		foreach (var (statusEffectId, num2) in statusEffectsToDistribute)
+		foreach (var (statusEffectId, totalStacks) in statusEffectsToDistribute)
 		{
-			int num3 = num2;
-			for (int num = allTargets.Count - 1; num >= 0; num--)
+			int stacksLeft = totalStacks;
+			for (int targetIndex = allTargets.Count - 1; targetIndex >= 0; targetIndex--)
 			{
-				CharacterState target = allTargets[num];
+				CharacterState target = allTargets[targetIndex];
 				// Each unit takes a random share from 0 to the remainder, and the front unit takes
 				// whatever is left, so the total equals the original count. A share of 0 is still
 				// sent to TransferStatusEffect.
-				int val = ((num == 0) ? num3 : RandomManager.Range(0, num3 + 1, rngId));
-				TransferStatusEffect(target, statusEffectId, val, addParams, coreGameManagers, triggeringCharacter);
-				num3 -= val;
+				int share = ((targetIndex == 0) ? stacksLeft : RandomManager.Range(0, stacksLeft + 1, rngId));
+				TransferStatusEffect(target, statusEffectId, share, addParams, coreGameManagers, triggeringCharacter);
+				stacksLeft -= share;
 				// Stop once the stacks run out, so the units further forward get nothing.
-				if (num3 == 0)
+				if (stacksLeft == 0)
 				{
 					break;
 				}
