@@ -24,18 +24,18 @@ public sealed class CharacterTargetValidator : TargetValidator
       characters.Clear();
       combatManager.GetTargetCharacters(characters, activeCard, room, characterCastingAbility);
       // Iterates backwards so RemoveAt does not skip entries.
-      for (int num = characters.Count - 1; num >= 0; num--)
+      for (int index = characters.Count - 1; index >= 0; index--)
       {
-        if (characters[num].GetCurrentRoom() != room || characters[num].IsPyreHeart())
+        if (characters[index].GetCurrentRoom() != room || characters[index].IsPyreHeart())
         {
-          characters.RemoveAt(num);
+          characters.RemoveAt(index);
         }
       }
       foreach (CharacterState character in characters)
       {
-        TargetWrapper item = new TargetWrapper();
-        item.SetParamCharacterState(character);
-        targets.Add(item);
+        TargetWrapper target = new TargetWrapper();
+        target.SetParamCharacterState(character);
+        targets.Add(target);
       }
       // Sorted left to right by world x; GetKeyboardDefaultTargetIndex relies on non-hero units
       // preceding the heroes.
@@ -45,21 +45,21 @@ public sealed class CharacterTargetValidator : TargetValidator
 
   public override int GetKeyboardDefaultTargetIndex(List<TargetWrapper> targets)
   {
-    // num counts the leading non-hero targets, which also makes it the index of the first hero.
-    // For [M,M,H,H,H], num is 2.
-    int num = 0;
+    // firstHeroIndex counts the leading non-hero targets, which also makes it the index of the
+    // first hero. For [M,M,H,H,H], firstHeroIndex is 2.
+    int firstHeroIndex = 0;
     foreach (TargetWrapper target in targets)
     {
       if (target.GetParamCharacterState().GetTeamType() == Team.Type.Heroes)
       {
         break;
       }
-      num++;
+      firstHeroIndex++;
     }
-    bool flag = num > 0;
-    bool flag2 = num < targets.Count;
+    bool hasFriendlyTargets = firstHeroIndex > 0;
+    bool hasEnemyTargets = firstHeroIndex < targets.Count;
     // Both are false only for an empty list.
-    if (!flag && !flag2)
+    if (!hasFriendlyTargets && !hasEnemyTargets)
     {
       return -1;
     }
@@ -68,30 +68,30 @@ public sealed class CharacterTargetValidator : TargetValidator
     switch (activeCard.GetInitialKeyboardTarget())
     {
       case CardInitialKeyboardTarget.FrontEnemy:
-        if (flag2)
+        if (hasEnemyTargets)
         {
-          return num;
+          return firstHeroIndex;
         }
-        return num - 1;
+        return firstHeroIndex - 1;
       case CardInitialKeyboardTarget.BackFriendly:
-        if (flag)
+        if (hasFriendlyTargets)
         {
           return 0;
         }
-        return num;
+        return firstHeroIndex;
       case CardInitialKeyboardTarget.BackEnemy:
-        if (flag2)
+        if (hasEnemyTargets)
         {
           return targets.Count - 1;
         }
-        return num - 1;
+        return firstHeroIndex - 1;
       case CardInitialKeyboardTarget.FrontFriendly:
       default:
-        if (flag)
+        if (hasFriendlyTargets)
         {
-          return num - 1;
+          return firstHeroIndex - 1;
         }
-        return num;
+        return firstHeroIndex;
     }
   }
 
@@ -142,19 +142,19 @@ public sealed class CharacterTargetValidator : TargetValidator
       return false;
     }
     Team.Type targetedTeamType = activeCard.GetTargetedTeamType(Team.Type.None);
-    bool flag;
+    bool isTargetedTeamPoint;
     // targetedTeamType is a bitmask, so a card targeting both teams accepts either side's points.
-    flag = ((targetedTeamType & Team.Type.Heroes) != 0 && selectedRoom.IsHeroPoint(spawnPoint)) || ((targetedTeamType & Team.Type.Monsters) != 0 && selectedRoom.IsMonsterPoint(spawnPoint));
-    bool flag2 = IsSpawnerCard();
+    isTargetedTeamPoint = ((targetedTeamType & Team.Type.Heroes) != 0 && selectedRoom.IsHeroPoint(spawnPoint)) || ((targetedTeamType & Team.Type.Monsters) != 0 && selectedRoom.IsMonsterPoint(spawnPoint));
+    bool isSpawnerCard = IsSpawnerCard();
     characters.Clear();
     combatManager.GetTargetCharacters(characters, activeCard, selectedRoom, characterCastingAbility);
     CharacterState characterState = spawnPoint.GetCharacterState();
-    bool flag3 = characterState != null && characters.Contains(characterState) && !characterState.IsPyreHeart();
-    bool flag4 = IsValidTargetRoom(selectedRoom.GetRoomIndex());
-    // The validator still runs on an empty point and receives null, though flag3 already rejects
-    // that case.
-    bool result = characterValidator == null || characterValidator(characterState);
+    bool isTargetableCharacter = characterState != null && characters.Contains(characterState) && !characterState.IsPyreHeart();
+    bool isValidRoom = IsValidTargetRoom(selectedRoom.GetRoomIndex());
+    // The validator still runs on an empty point and receives null, though isTargetableCharacter
+    // already rejects that case.
+    bool validatorAccepts = characterValidator == null || characterValidator(characterState);
     // Spawner cards are never valid here.
-    return !flag2 && flag && flag3 && flag4 && result;
+    return !isSpawnerCard && isTargetedTeamPoint && isTargetableCharacter && isValidRoom && validatorAccepts;
   }
 }
