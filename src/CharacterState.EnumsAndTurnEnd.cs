@@ -111,17 +111,17 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
         {
           if (statusEffect.Value.State.GetRemoveStackAtEndOfTurn())
           {
-            bool flag = GetCurrentRoom() != null && roomManager.RoomIsInRelentlessPhase(GetCurrentRoom(), combatManager);
+            bool inRelentlessPhase = GetCurrentRoom() != null && roomManager.RoomIsInRelentlessPhase(GetCurrentRoom(), combatManager);
             RelicState state;
             // A relic can veto the removal. During the room's relentless phase, effects marked
             // PreventRemovalDuringRelentlessPhase also keep their stacks.
-            if (relicManager.GetShouldRemove(true, statusEffect.Value.State.GetStatusId(), this, out state) && (!flag || !statusEffect.Value.State.PreventRemovalDuringRelentlessPhase))
+            if (relicManager.GetShouldRemove(true, statusEffect.Value.State.GetStatusId(), this, out state) && (!inRelentlessPhase || !statusEffect.Value.State.PreventRemovalDuringRelentlessPhase))
             {
               // One stack plus any extra the effect asks for. For example, if it adds 2, then 3
               // stacks go.
-              int num3 = 1;
-              num3 += statusEffect.Value.State.GetAdditionalStacksToBeRemoved(statusEffect.Value.Count, num3);
-              dict.Add(statusEffect.Key, num3);
+              int stacksToRemove = 1;
+              stacksToRemove += statusEffect.Value.State.GetAdditionalStacksToBeRemoved(statusEffect.Value.Count, stacksToRemove);
+              dict.Add(statusEffect.Key, stacksToRemove);
             }
           }
           else if (statusEffect.Value.State.GetRemoveAtEndOfTurn())
@@ -133,18 +133,18 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
       }
       // The room is selected once, before the first removal that is not "cooldown", so a turn that
       // only clears cooldown never changes the selected room.
-      bool isFirstEmoji = false;
+      bool roomSelected = false;
       foreach (KeyValuePair<string, int> statusNameInstance in dict)
       {
-        if (!isFirstEmoji && statusNameInstance.Key != "cooldown")
+        if (!roomSelected && statusNameInstance.Key != "cooldown")
         {
-          isFirstEmoji = true;
+          roomSelected = true;
           RoomUI roomUI = roomManager.GetRoomUI();
           SpawnPoint spawnPoint = GetSpawnPoint();
           // A unit on a spawn point uses its owning room's index; otherwise it uses its current
           // room index.
-          int num4 = ((spawnPoint != null) ? spawnPoint.GetRoomOwner().GetRoomIndex() : GetCurrentRoomIndex());
-          yield return roomUI.SetSelectedRoom(num4, false);
+          int roomIndex = ((spawnPoint != null) ? spawnPoint.GetRoomOwner().GetRoomIndex() : GetCurrentRoomIndex());
+          yield return roomUI.SetSelectedRoom(roomIndex, false);
         }
         RemoveStatusEffect(statusNameInstance.Key, statusNameInstance.Value, true);
         // Expects the key to still be present after RemoveStatusEffect, since the indexer throws
@@ -171,26 +171,26 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
     PlayerManager playerManager = coreManagers.GetPlayerManager();
     // The masks are read before any change, so a trigger fires only on a transition: gained or
     // lost. A repeat call with no phase change queues nothing.
-    bool flag = GetMoonPhaseMask().HasFlag(PlayerManager.MoonPhase.Full);
-    bool flag2 = GetMoonPhaseMask().HasFlag(PlayerManager.MoonPhase.New);
+    bool wasMoonlit = GetMoonPhaseMask().HasFlag(PlayerManager.MoonPhase.Full);
+    bool wasMoonshaded = GetMoonPhaseMask().HasFlag(PlayerManager.MoonPhase.New);
     // Full and New are tracked independently; a unit can hold both, and each queues its own
     // trigger.
-    if (!flag && playerManager.CurrentMoonPhaseMatches(PlayerManager.MoonPhase.Full, PlayerManager.MoonPhaseModifierMode.Additive, GetCurrentRoomIndex(), coreManagers))
+    if (!wasMoonlit && playerManager.CurrentMoonPhaseMatches(PlayerManager.MoonPhase.Full, PlayerManager.MoonPhaseModifierMode.Additive, GetCurrentRoomIndex(), coreManagers))
     {
       PrimaryStateInformation.moonPhaseMask |= PlayerManager.MoonPhase.Full;
       combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnMoonLit, null);
     }
-    else if (flag && !playerManager.CurrentMoonPhaseMatches(PlayerManager.MoonPhase.Full, PlayerManager.MoonPhaseModifierMode.Additive, GetCurrentRoomIndex(), coreManagers))
+    else if (wasMoonlit && !playerManager.CurrentMoonPhaseMatches(PlayerManager.MoonPhase.Full, PlayerManager.MoonPhaseModifierMode.Additive, GetCurrentRoomIndex(), coreManagers))
     {
       PrimaryStateInformation.moonPhaseMask &= ~PlayerManager.MoonPhase.Full;
       combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnMoonlitLost, null);
     }
-    if (!flag2 && playerManager.CurrentMoonPhaseMatches(PlayerManager.MoonPhase.New, PlayerManager.MoonPhaseModifierMode.Additive, GetCurrentRoomIndex(), coreManagers))
+    if (!wasMoonshaded && playerManager.CurrentMoonPhaseMatches(PlayerManager.MoonPhase.New, PlayerManager.MoonPhaseModifierMode.Additive, GetCurrentRoomIndex(), coreManagers))
     {
       PrimaryStateInformation.moonPhaseMask |= PlayerManager.MoonPhase.New;
       combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnMoonShade, null);
     }
-    else if (flag2 && !playerManager.CurrentMoonPhaseMatches(PlayerManager.MoonPhase.New, PlayerManager.MoonPhaseModifierMode.Additive, GetCurrentRoomIndex(), coreManagers))
+    else if (wasMoonshaded && !playerManager.CurrentMoonPhaseMatches(PlayerManager.MoonPhase.New, PlayerManager.MoonPhaseModifierMode.Additive, GetCurrentRoomIndex(), coreManagers))
     {
       PrimaryStateInformation.moonPhaseMask &= ~PlayerManager.MoonPhase.New;
       combatManager.QueueTrigger(this, CharacterTriggerData.Trigger.OnMoonshadeLost, null);
@@ -199,11 +199,11 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
     if (GetSpawnerCard() != null)
     {
       IEnumerable<CardTraitState> traitStates = GetSpawnerCard().GetTraitStates();
-      foreach (CardTraitState current in traitStates)
+      foreach (CardTraitState traitState in traitStates)
       {
-        if (current is IMoonPhaseCardTrait)
+        if (traitState is IMoonPhaseCardTrait)
         {
-          yield return current.OnTraitUpdatedForPlayerResource(GetSpawnerCard(), this, coreManagers);
+          yield return traitState.OnTraitUpdatedForPlayerResource(GetSpawnerCard(), this, coreManagers);
         }
       }
     }
