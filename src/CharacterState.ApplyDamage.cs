@@ -221,7 +221,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
             }), LogOptions.None);
             this.AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
 
-            int num = this.PrimaryStateInformation.Hp - damageToApply;
+            int newHp = this.PrimaryStateInformation.Hp - damageToApply;
             
             int pyreHeartResurrectionAmount = 0;
             float pyreHeartResurrectionPercent;
@@ -229,7 +229,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
             // the relic manager grants a resurrection. The hit is then treated as fully blocked,
             // so HP stays where it was for the rest of this method. The resurrection HP is written
             // only at the very end.
-            if (IsPyreHeart() && num <= 0 && relicManager.TryApplyPyreHeartResurrection(out pyreHeartResurrectionPercent))
+            if (IsPyreHeart() && newHp <= 0 && relicManager.TryApplyPyreHeartResurrection(out pyreHeartResurrectionPercent))
             {
                 // The percent is a fraction of max HP, rounded up. For example, max HP 40 at 0.25
                 // gives 10, and max HP 33 at 0.25 gives 8.25, which rounds up to 9.
@@ -237,7 +237,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 
                 damageToApply = 0;
                 damageBlocked = GetHP();
-                num = GetHP();
+                newHp = GetHP();
             }
             
             if (damageParams.attacker)
@@ -249,16 +249,16 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
             }
 
             // Overkill only drops below damageToApply when HP would go negative. For example, HP 3
-            // with 8 to apply gives num -5, so overkill is 3. It equals the damage that actually
+            // with 8 to apply gives newHp -5, so overkill is 3. It equals the damage that actually
             // came off HP.
             int overkill;
-            if (num >= 0) 
+            if (newHp >= 0) 
                 overkill = damageToApply;
             else 
-                overkill = damageToApply + num;
+                overkill = damageToApply + newHp;
             
             //Do the actual damage...
-            this.UpdateHp(Math.Max(0, num));
+            this.UpdateHp(Math.Max(0, newHp));
 
             //Notify systems that care that this unit was damaged...
             Signal<int, CharacterState.ApplyDamageParams> signal = this.combatManager.characterDamageSignal;
@@ -408,18 +408,18 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
             this.GetStatusEffects(ref statusEffectStacks, false);
             int fireCount = 1;
             CharacterTriggerData.Trigger trigger = (this.GetTeamType() == Team.Type.Heroes) ? CharacterTriggerData.Trigger.OnAnyHeroUnitDeathOnFloor : CharacterTriggerData.Trigger.OnAnyMonsterUnitDeathOnFloor;
-            foreach (CharacterState.StatusEffectStack current in statusEffectStacks)
+            foreach (CharacterState.StatusEffectStack stack in statusEffectStacks)
             {
-                fireCount += current.State.GetAdditionalTriggerFireCountPerStack(this, trigger, current.Count);
+                fireCount += stack.State.GetAdditionalTriggerFireCountPerStack(this, trigger, stack.Count);
             }
             yield return this.combatManager.ApplyCharacterEffectsForRoom(trigger, roomIndex, runTriggerQueue, fireCount);
 
             // The count is recalculated because stacks may give different extra fires for the
             // generic trigger.
             fireCount = 1;
-            foreach (CharacterState.StatusEffectStack current in statusEffectStacks)
+            foreach (CharacterState.StatusEffectStack stack in statusEffectStacks)
             {
-                fireCount += current.State.GetAdditionalTriggerFireCountPerStack(this, CharacterTriggerData.Trigger.OnAnyUnitDeathOnFloor, current.Count);
+                fireCount += stack.State.GetAdditionalTriggerFireCountPerStack(this, CharacterTriggerData.Trigger.OnAnyUnitDeathOnFloor, stack.Count);
             }
             yield return this.combatManager.ApplyCharacterEffectsForRoom(CharacterTriggerData.Trigger.OnAnyUnitDeathOnFloor, roomIndex, runTriggerQueue, fireCount);
         }
