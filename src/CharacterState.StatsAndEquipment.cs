@@ -421,7 +421,7 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
     private int GetRoomStateModifiedDamage(bool countStatusEffects = true)
     {
         AssertNotDestroyed(CharacterState.DestroyedState.InRemoveList);
-        int num = 0;
+        int damage = 0;
         if (this.PrimaryStateInformation.spawnPoint != null)
         {
             RoomState roomOwner = this.PrimaryStateInformation.spawnPoint.GetRoomOwner();
@@ -431,17 +431,17 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
             {
                 if (this.HasStatusEffect("buff"))
                 {
-                    num += roomOwner.GetRoomStateModifiedBuff(this);
+                    damage += roomOwner.GetRoomStateModifiedBuff(this);
                 }
                 if (this.HasStatusEffect("valor"))
                 {
-                    num += roomOwner.GetRoomStateModifiedValorBonusPerStack(this);
+                    damage += roomOwner.GetRoomStateModifiedValorBonusPerStack(this);
                 }
             }
 
-            num += roomOwner.GetRoomStateModifiedDamage(this, Damage.Type.Default, true, this.allGameManagers.GetCoreManagers());
+            damage += roomOwner.GetRoomStateModifiedDamage(this, Damage.Type.Default, true, this.allGameManagers.GetCoreManagers());
         }
-        return num;
+        return damage;
     }
 
     public int GetAttackDamage()
@@ -456,13 +456,13 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 
         // The unclamped base is used so a negative base can cancel room or relic bonuses before
         // the single final clamp; base -3 with +5 from the room gives 2, not 5.
-        int num = GetUnmodifiedAttackDamage(false) + this.GetRoomStateModifiedDamage();
+        int attackDamage = GetUnmodifiedAttackDamage(false) + this.GetRoomStateModifiedDamage();
         if (relicManager != null) // null during preview
         {
-            num += relicManager.GetAdditionalAttackFromRelics(this);
+            attackDamage += relicManager.GetAdditionalAttackFromRelics(this);
         }
 
-        return Mathf.Max(0, num);
+        return Mathf.Max(0, attackDamage);
     }
 
     public int GetAttackDamageAddedFromUpgrades()
@@ -748,9 +748,9 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
                 GetUpgradeStateFromTemporaryModifiers(equipmentCard).SetAdditionalHP(value);
             }
 
-            foreach (int value2 in temporaryCardStateModifiers.GetStatModifiers(StatType.Attack))
+            foreach (int attack in temporaryCardStateModifiers.GetStatModifiers(StatType.Attack))
             {
-                GetUpgradeStateFromTemporaryModifiers(equipmentCard).SetAttackDamage(value2);
+                GetUpgradeStateFromTemporaryModifiers(equipmentCard).SetAttackDamage(attack);
             }
         }
 
@@ -984,9 +984,9 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
 
         CardUpgradeState upgradeState = new CardUpgradeState();
 
-        foreach (int num in temporaryCardStateModifiers.GetAdditionalHP())
+        foreach (int additionalHp in temporaryCardStateModifiers.GetAdditionalHP())
         {
-            upgradeState.SetAdditionalHP(num);
+            upgradeState.SetAdditionalHP(additionalHp);
         }
 
         foreach (int attack in temporaryCardStateModifiers.GetAdditionalDamage())
