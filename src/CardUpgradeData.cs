@@ -302,16 +302,16 @@ public sealed class CardUpgradeData : GameData, IUnlockableData, IHasRarity, ILo
 		{
 			// When generated text is shown, a trigger with no translated description still counts
 			// as written text, so the next entry gets a line break before it.
-			bool flag = LocalizationUtil.ShouldShowGeneratedText();
+			bool showGeneratedText = LocalizationUtil.ShouldShowGeneratedText();
 			// Tracks whether anything has been written yet, so a newline is only inserted between
 			// entries and never before the first trigger.
-			bool flag2 = false;
+			bool hasWrittenEntry = false;
 			foreach (StatusEffectStackData statusEffectUpgrade in statusEffectUpgrades)
 			{
 				CardTextHelper.SetUnupgradedStatusEffectText(cardState, content, statusEffectUpgrade, out var statusApplied, dualityAlreadyApplied);
 				if (statusApplied)
 				{
-					flag2 = true;
+					hasWrittenEntry = true;
 				}
 			}
 			foreach (CharacterTriggerData triggerUpgrade in triggerUpgrades)
@@ -319,10 +319,10 @@ public sealed class CardUpgradeData : GameData, IUnlockableData, IHasRarity, ILo
 				// Special ability triggers are left out of this text.
 				if (!CharacterTriggerData.IsSpecialAbilityTrigger(triggerUpgrade.GetTrigger()))
 				{
-					bool flag3 = triggerUpgrade.GetDescriptionKey().HasTranslation();
-					if (flag3 || flag)
+					bool hasDescription = triggerUpgrade.GetDescriptionKey().HasTranslation();
+					if (hasDescription || showGeneratedText)
 					{
-						if (flag2)
+						if (hasWrittenEntry)
 						{
 							content.Append(Environment.NewLine);
 						}
@@ -330,12 +330,12 @@ public sealed class CardUpgradeData : GameData, IUnlockableData, IHasRarity, ILo
 						// Only the keyword-plus-description pair is appended, and only when a
 						// translation exists; otherwise nothing is written but the separator state
 						// still advances.
-						if (flag3)
+						if (hasDescription)
 						{
-							string arg = triggerUpgrade.GetDescriptionKey().Localize(new CardEffectLocalizationContext(triggerUpgrade, null, cardState));
-							content.AppendFormat("TextFormat_Colon".Localize(), keywordText, arg);
+							string description = triggerUpgrade.GetDescriptionKey().Localize(new CardEffectLocalizationContext(triggerUpgrade, null, cardState));
+							content.AppendFormat("TextFormat_Colon".Localize(), keywordText, description);
 						}
-						flag2 = true;
+						hasWrittenEntry = true;
 					}
 				}
 			}
@@ -346,22 +346,22 @@ public sealed class CardUpgradeData : GameData, IUnlockableData, IHasRarity, ILo
 				content.Append(Environment.NewLine);
 				content.Append(GenerateUnitAbilityCardText(unitAbilityUpgrade));
 			}
-			for (int num = 0; num < roomModifierUpgrades.Count; num++)
+			for (int index = 0; index < roomModifierUpgrades.Count; index++)
 			{
 				// Room modifiers flagged to use their title show the localized class name; others
 				// show their description only if it is translated, otherwise nothing but the
 				// separator.
-				if (roomModifierUpgrades[num].GetUseTitleForCardDescription())
+				if (roomModifierUpgrades[index].GetUseTitleForCardDescription())
 				{
-					content.Append(roomModifierUpgrades[num].GetRoomStateModifierClassName().Localize());
+					content.Append(roomModifierUpgrades[index].GetRoomStateModifierClassName().Localize());
 				}
-				else if (roomModifierUpgrades[num].GetDescriptionKey().HasTranslation())
+				else if (roomModifierUpgrades[index].GetDescriptionKey().HasTranslation())
 				{
-					content.Append(roomModifierUpgrades[num].GetDescriptionKey().Localize());
+					content.Append(roomModifierUpgrades[index].GetDescriptionKey().Localize());
 				}
 				// The comma is appended even when the current modifier produced no text, so
 				// skipped entries can leave stray separators.
-				if (num < roomModifierUpgrades.Count - 1)
+				if (index < roomModifierUpgrades.Count - 1)
 				{
 					content.Append(", ");
 				}
@@ -377,9 +377,9 @@ public sealed class CardUpgradeData : GameData, IUnlockableData, IHasRarity, ILo
 	public static string GenerateUnitAbilityCardText(CardData unitAbility)
 	{
 		string replacementTranslation = LocalizationManager.GetReplacementTranslation("ability");
-		string text = unitAbility.GetNameKey().Localize();
-		string text2 = string.Format("TextFormat_Colon".Localize(), replacementTranslation, text);
-		return string.Format("TextFormat_Period".Localize(), text2);
+		string abilityName = unitAbility.GetNameKey().Localize();
+		string abilityText = string.Format("TextFormat_Colon".Localize(), replacementTranslation, abilityName);
+		return string.Format("TextFormat_Period".Localize(), abilityText);
 	}
 
 	/// <summary>
@@ -549,7 +549,7 @@ public sealed class CardUpgradeData : GameData, IUnlockableData, IHasRarity, ILo
 	public static string GetCardTextReplacementValueForCardUpgrade(CardUpgradeData cardData, RelicManager relicManager, SaveManager saveManager, CharacterState characterContext, TranslationToken token, CardState cardState, bool suppressHighlight = false)
 	{
 		string text = CardTextReplacements.GetCardTextReplacementStringValue(cardData, relicManager, token, out var modified);
-		bool flag = false;
+		bool isNegative = false;
 		if (text.IsNullOrEmpty())
 		{
 			int? cardTextReplacementIntegerValue = CardTextReplacements.GetCardTextReplacementIntegerValue(cardData, relicManager, saveManager, characterContext, token, cardState, out modified);
@@ -560,7 +560,7 @@ public sealed class CardUpgradeData : GameData, IUnlockableData, IHasRarity, ILo
 			text = cardTextReplacementIntegerValue.Value.ToString();
 			// Negative numbers are wrapped in nobr so the minus sign stays on the same line as the
 			// digits.
-			flag = cardTextReplacementIntegerValue.Value < 0;
+			isNegative = cardTextReplacementIntegerValue.Value < 0;
 		}
 		// A value modified from its base is wrapped in the modified-power format and the
 		// tempUpgradeHighlight tag unless suppressHighlight is set.
@@ -576,8 +576,8 @@ public sealed class CardUpgradeData : GameData, IUnlockableData, IHasRarity, ILo
 				text = string.Format("<{0}>{1}</{0}>", "tempUpgradeHighlight", text);
 			}
 		}
-		string text2 = ((flag || modified) ? "<nobr>" : string.Empty);
-		string text3 = ((flag || modified) ? "</nobr>" : string.Empty);
-		return text2 + text + text3;
+		string nobrOpen = ((isNegative || modified) ? "<nobr>" : string.Empty);
+		string nobrClose = ((isNegative || modified) ? "</nobr>" : string.Empty);
+		return nobrOpen + text + nobrClose;
 	}
 }
