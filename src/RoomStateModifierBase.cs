@@ -223,9 +223,9 @@ public abstract class RoomStateModifierBase : IRoomStateModifier, ILocalizationP
 		int value = textReplacementIntegerValue.Value;
 		// Negative values are wrapped in nobr so the minus sign stays with its digits. Example: -3
 		// becomes "<nobr>-3</nobr>", while 3 stays "3".
-		string text = ((value < 0) ? "<nobr>" : string.Empty);
-		string text2 = ((value < 0) ? "</nobr>" : string.Empty);
-		return $"{text}{value}{text2}";
+		string nobrOpen = ((value < 0) ? "<nobr>" : string.Empty);
+		string nobrClose = ((value < 0) ? "</nobr>" : string.Empty);
+		return $"{nobrOpen}{value}{nobrClose}";
 	}
 
 	public static int? GetTextReplacementIntegerValue(ILocalizationParamInt roomModifier, TranslationToken token)
@@ -236,13 +236,13 @@ public abstract class RoomStateModifierBase : IRoomStateModifier, ILocalizationP
 		{
 			return null;
 		}
-		int num = roomModifier.GetParamInt();
+		int paramInt = roomModifier.GetParamInt();
 		// Example: paramInt -5 shows as 5 for ParamIntAbs and -5 for ParamInt.
 		if (((TranslationTokenRoomModifier)token).paramType == TranslationTokenRoomModifier.ParamType.ParamIntAbs)
 		{
-			num = Math.Abs(num);
+			paramInt = Math.Abs(paramInt);
 		}
-		return num;
+		return paramInt;
 	}
 
 	public virtual bool GetShowTooltip()
