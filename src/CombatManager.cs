@@ -3939,10 +3939,10 @@ public sealed partial class CombatManager : MonoBehaviour, IProvider, IClient, I
         // stable order.
         for (int i = 0; i < (this.heroManager.GetNumCharacters() + this.monsterManager.GetNumCharacters()); ++i)
         {
-            ICharacterManager c_charMan = i >= this.heroManager.GetNumCharacters() ? monsterManager : heroManager;
-            int c = i < this.heroManager.GetNumCharacters() ? i : i - this.heroManager.GetNumCharacters();
-            var character = GameObjectUtil.OrNull(c_charMan.GetCharacter(c));
-            var teamType = c_charMan.GetTeamType();
+            ICharacterManager characterManager = i >= this.heroManager.GetNumCharacters() ? monsterManager : heroManager;
+            int characterIndex = i < this.heroManager.GetNumCharacters() ? i : i - this.heroManager.GetNumCharacters();
+            var character = GameObjectUtil.OrNull(characterManager.GetCharacter(characterIndex));
+            var teamType = characterManager.GetTeamType();
 
             if (i > 0) sb.Append(", ");
             sb.Append("{");
