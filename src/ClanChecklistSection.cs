@@ -85,7 +85,7 @@ public class ClanChecklistSection : MonoBehaviour, IDataView<ClassData, SaveMana
         this.classData = classData;
         // Locked clans show the unlock-condition meter instead of the level row, and
         // SetUpClanLevel is skipped, leaving level fields from any earlier Set.
-        bool flag = saveManager.IsClassUnlockedInMetagame(classData, checkForMasterUpgrade: false);
+        bool isUnlocked = saveManager.IsClassUnlockedInMetagame(classData, checkForMasterUpgrade: false);
         for (int i = 0; i < championPortraits.Count; i++)
         {
             championPortraits[i].Set(saveManager.IsChampionUnlockedWhenStartingRun(classData, i, true), classData.GetChampionIcon(i), classData.GetChampionLockedIcon(i));
@@ -93,13 +93,13 @@ public class ClanChecklistSection : MonoBehaviour, IDataView<ClassData, SaveMana
         clanIcon.sprite = classData.GetIconLarge();
         clanRibbon.color = classData.GetUIColorDark();
         TextMeshProHelper.SetLocKey(clanNameLabel, classData.GetTitleKey());
-        levelIndicator.gameObject.SetActive(flag);
+        levelIndicator.gameObject.SetActive(isUnlocked);
         // The per-level pip row stays hidden here; its views are still built in SetUpClanLevel so
         // level changes can be marked on them.
         levelIndicatorLayout.gameObject.SetActive(value: false);
-        unlockConditionsRoot.gameObject.SetActive(!flag);
+        unlockConditionsRoot.gameObject.SetActive(!isUnlocked);
         secondChampionLockedImage.gameObject.SetActive(!saveManager.IsChampionUnlockedWhenStartingRun(classData, 1, true));
-        if (flag)
+        if (isUnlocked)
         {
             SetUpClanLevel(saveManager, classData);
         }
@@ -128,10 +128,10 @@ public class ClanChecklistSection : MonoBehaviour, IDataView<ClassData, SaveMana
     private void SetUpClanLevel(SaveManager saveManager, ClassData classData)
     {
         BalanceData balanceData = saveManager.GetBalanceData();
-        string iD = classData.GetID();
+        string classId = classData.GetID();
         maxLevel = balanceData.GetMaximumClassLevel();
-        currentLevel = saveManager.GetClassLevelInMetagame(iD);
-        List<float> list = new List<float>();
+        currentLevel = saveManager.GetClassLevelInMetagame(classId);
+        List<float> fillAmounts = new List<float>();
         // One fill value per level: levels at or below the current one are full, the current level
         // shows partial XP when a next level exists, and later ones are empty. With current level
         // 2, 50 of 200 XP and max 4, this gives 1, 1, 0.25, 0.
@@ -139,20 +139,20 @@ public class ClanChecklistSection : MonoBehaviour, IDataView<ClassData, SaveMana
         {
             if (i == currentLevel && balanceData.HasNextClassLevel(currentLevel))
             {
-                int classXP = saveManager.GetClassXP(iD);
+                int classXP = saveManager.GetClassXP(classId);
                 int xPRequiredForNextClassLevel = balanceData.GetXPRequiredForNextClassLevel(currentLevel);
                 // Float division keeps the fraction; a zero XP requirement would give infinity or
                 // NaN.
-                float item = (float)classXP / (float)xPRequiredForNextClassLevel;
-                list.Add(item);
+                float fill = (float)classXP / (float)xPRequiredForNextClassLevel;
+                fillAmounts.Add(fill);
             }
             else
             {
-                list.Add((i <= currentLevel) ? 1 : 0);
+                fillAmounts.Add((i <= currentLevel) ? 1 : 0);
             }
         }
-        levelIndicator.SetLevel(saveManager.GetClassLevelInMetagame(iD));
-        levelIndicators = GameObjectUtil.PopulateViewList<float, LevelIndicator>(levelIndicatorLayout, list, isStatic: true);
+        levelIndicator.SetLevel(saveManager.GetClassLevelInMetagame(classId));
+        levelIndicators = GameObjectUtil.PopulateViewList<float, LevelIndicator>(levelIndicatorLayout, fillAmounts, isStatic: true);
     }
 
     private void SetUpSubclanVictories(SaveManager saveManager, ClassData mainClassData)
@@ -165,17 +165,17 @@ public class ClanChecklistSection : MonoBehaviour, IDataView<ClassData, SaveMana
             ResetParentOfCrewVictoryItems();
         }
         string mainClassId = mainClassData.GetID();
-        List<SubclanVictoryItem.Data> list = new List<SubclanVictoryItem.Data>();
+        List<SubclanVictoryItem.Data> victoryData = new List<SubclanVictoryItem.Data>();
         foreach (ClassData classData in saveManager.GetBalanceData().GetClassDatas())
         {
             // Skips the main clan itself, DLC clans unless DLC content is included, and crew clans
             // until the Crew feature is unlocked.
             if (classData.GetID() != mainClassId && (includeDlcContent || classData.GetRequiredDlc() == DLC.None) && !(!metagameSave.IsFeatureUnlocked(MetagameSaveData.UnlockedFeature.Crew) && classData.IsCrew()))
             {
-                list.Add(new SubclanVictoryItem.Data(mainClassData, classData, metagameSave));
+                victoryData.Add(new SubclanVictoryItem.Data(mainClassData, classData, metagameSave));
             }
         }
-        victoryItems = GameObjectUtil.PopulateViewList<SubclanVictoryItem.Data, SubclanVictoryItem>(subclanVictoryLayout, list, isStatic: true);
+        victoryItems = GameObjectUtil.PopulateViewList<SubclanVictoryItem.Data, SubclanVictoryItem>(subclanVictoryLayout, victoryData, isStatic: true);
     }
 
     private void RefreshClassMastery()
@@ -315,7 +315,7 @@ public class ClanChecklistSection : MonoBehaviour, IDataView<ClassData, SaveMana
         }
         if (!levelIndicatorsToChange.IsNullOrEmpty())
         {
-            foreach (LevelIndicator item in levelIndicatorsToChange)
+            foreach (LevelIndicator queuedPip in levelIndicatorsToChange)
             {
                 // currentLevel is advanced per queued pip, ending at the new level when every pip
                 // from old to new exists.
