@@ -168,9 +168,9 @@ public sealed class CompendiumSectionChecklist : CompendiumSection
 				pooled.Add(bestWinStreakForLevel);
 			}
 			// Streaks show only once the player has any ascension level above zero.
-			bool flag = metagameSave.GetMaxAscensionLevel() > 0;
-			winStreakSection.SetActive(flag);
-			if (flag)
+			bool hasAscension = metagameSave.GetMaxAscensionLevel() > 0;
+			winStreakSection.SetActive(hasAscension);
+			if (hasAscension)
 			{
 				winstreakUIs = GameObjectUtil.PopulateViewList<WinStreak, ChecklistWinStreakUI>(winStreakLayout, pooled, isStatic: true);
 			}
@@ -181,10 +181,10 @@ public sealed class CompendiumSectionChecklist : CompendiumSection
 	{
 		if (!(metagameSave == null))
 		{
-			bool flag = metagameSave.GetMaxEndlessBattlesWonOverall() > 0;
+			bool hasEndlessRecord = metagameSave.GetMaxEndlessBattlesWonOverall() > 0;
 			int maxEndlessBattlesWonOverall = metagameSave.GetMaxEndlessBattlesWonOverall();
-			endlessRecordSection.SetActive(flag);
-			if (flag)
+			endlessRecordSection.SetActive(hasEndlessRecord);
+			if (hasEndlessRecord)
 			{
 				endlessUI.Set(maxEndlessBattlesWonOverall);
 			}
