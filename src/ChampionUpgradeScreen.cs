@@ -209,8 +209,8 @@ public sealed class ChampionUpgradeScreen : UIScreen, IProvider
 			// after one pick. With it, one use is spent and the options are rerolled. The relic
 			// branch also relies on relicEffect being non-null.
 			IRelicEffect relicEffect = relicManager.GetRelicEffect<RelicEffectExtraChampionUpgrades>();
-			bool flag = relicEffect != null;
-			rewardState.RemainingUses = (flag ? (rewardState.RemainingUses - 1) : 0);
+			bool hasExtraUpgradesRelic = relicEffect != null;
+			rewardState.RemainingUses = (hasExtraUpgradesRelic ? (rewardState.RemainingUses - 1) : 0);
 			rewardState.ClaimReward();
 			if (rewardState.RemainingUses <= 0)
 			{
@@ -329,12 +329,12 @@ public sealed class ChampionUpgradeScreen : UIScreen, IProvider
 		}
 		optionsLayoutGroup.EnableLayoutGroup();
 		upgradeChoiceItems = GameObjectUtil.PopulateViewList<UpgradeData, UpgradeCardChoiceItem>(optionsLayoutGroup, possibleUpgrades);
-		bool flag = possibleUpgrades.Count > 0;
-		if (!flag)
+		bool hasUpgrades = possibleUpgrades.Count > 0;
+		if (!hasUpgrades)
 		{
 			Log.Warning(LogGroups.Gameplay, "Could not display ChampionUpgradeScreen! No upgrades displayed for card upgrade tree " + upgradeTree.name + ".");
 		}
-		optionsLayoutGroup.gameObject.SetActive(flag);
+		optionsLayoutGroup.gameObject.SetActive(hasUpgrades);
 		// Destroys the previously spawned champion so repeated initialization does not stack
 		// models.
 		if ((bool)champion)
@@ -349,7 +349,7 @@ public sealed class ChampionUpgradeScreen : UIScreen, IProvider
 		catch
 		{
 		}
-		return flag;
+		return hasUpgrades;
 	}
 
 	public override void SetScreenActive(bool active)
@@ -511,10 +511,10 @@ public sealed class ChampionUpgradeScreen : UIScreen, IProvider
 	{
 		// The index in possibleUpgrades must match the index in upgradeChoiceItems;
 		// TryGetDraftChoiceUI relies on that order.
-		int num = possibleUpgrades.IndexOf(upgradeData);
-		Log.Assert(num >= 0);
+		int choiceIndex = possibleUpgrades.IndexOf(upgradeData);
+		Log.Assert(choiceIndex >= 0);
 		string cardUpgradeDataId = upgradeData.upgradeState.GetCardUpgradeDataId();
-		allGameManagers.GetReplayManager().RecordEntry(new ReplayEntryChampionUpgradeChoice(num, cardUpgradeDataId));
+		allGameManagers.GetReplayManager().RecordEntry(new ReplayEntryChampionUpgradeChoice(choiceIndex, cardUpgradeDataId));
 	}
 
 	/// <summary>
@@ -529,8 +529,8 @@ public sealed class ChampionUpgradeScreen : UIScreen, IProvider
 			return false;
 		}
 		draftChoiceUI = upgradeChoiceItems[choiceIndex];
-		byte num = ReplayManager.HashString(draftChoiceUI.upgradeData.upgradeState.GetCardUpgradeDataId());
-		if (upgradeDataIdHash != num)
+		byte choiceIdHash = ReplayManager.HashString(draftChoiceUI.upgradeData.upgradeState.GetCardUpgradeDataId());
+		if (upgradeDataIdHash != choiceIdHash)
 		{
 			draftChoiceUI = null;
 			return false;
