@@ -81,12 +81,12 @@ public sealed class RoomStateMagicalPowerModifier : RoomStateModifierBase, IRoom
 		/// </summary>
 		public void ClearTrackingAndResetAllMagicPower()
 		{
-			foreach (KeyValuePair<CardState, CardUpgradeState> item in _modifiedCardMagicPower)
+			foreach (KeyValuePair<CardState, CardUpgradeState> entry in _modifiedCardMagicPower)
 			{
-				CardState key = item.Key;
-				key.GetTemporaryCardStateModifiers().RemoveUpgrade(item.Value);
-				key.UpdateDamageText();
-				key.UpdateCardBodyText();
+				CardState cardState = entry.Key;
+				cardState.GetTemporaryCardStateModifiers().RemoveUpgrade(entry.Value);
+				cardState.UpdateDamageText();
+				cardState.UpdateCardBodyText();
 			}
 			_modifiedCardMagicPower.Clear();
 		}
@@ -140,14 +140,14 @@ public sealed class RoomStateMagicalPowerModifier : RoomStateModifierBase, IRoom
 
 	public void SpawnPointChanged(CharacterState characterState, SpawnPoint prevPoint, SpawnPoint newPoint, ICoreGameManagers coreGameManagers)
 	{
-		bool flag = prevPoint != null && (GameObjectUtil.OrNull(prevPoint.GetRoomOwner())?.GetSelected() ?? false);
+		bool wasInSelectedRoom = prevPoint != null && (GameObjectUtil.OrNull(prevPoint.GetRoomOwner())?.GetSelected() ?? false);
 		// Moving into a selected room adds the bonus. Leaving a selected room, or dying, strips
 		// it. Moves between unselected rooms change nothing.
 		if (newPoint != null && (GameObjectUtil.OrNull(newPoint.GetRoomOwner())?.GetSelected() ?? false))
 		{
 			AddMagicPowerModifierToCardsInHand(coreGameManagers.GetCardManager(), coreGameManagers.GetRelicManager());
 		}
-		else if (flag || characterState?.IsDead == true)
+		else if (wasInSelectedRoom || characterState?.IsDead == true)
 		{
 			_cardsWeHaveModified.ClearTrackingAndResetAllMagicPower();
 		}
@@ -177,14 +177,14 @@ public sealed class RoomStateMagicalPowerModifier : RoomStateModifierBase, IRoom
 		{
 			return;
 		}
-		foreach (CardState item in cardManager.GetHand())
+		foreach (CardState cardState in cardManager.GetHand())
 		{
 			// Skipping tracked cards keeps reselection from stacking, and only newly touched cards
 			// are refreshed.
-			if (!_cardsWeHaveModified.HaveWeAddedMagicPowerToThisCardAlready(item))
+			if (!_cardsWeHaveModified.HaveWeAddedMagicPowerToThisCardAlready(cardState))
 			{
-				ApplyMagicPower(item, cardManager, relicManager);
-				cardManager.RefreshCardInHand(item);
+				ApplyMagicPower(cardState, cardManager, relicManager);
+				cardManager.RefreshCardInHand(cardState);
 			}
 		}
 	}
@@ -213,15 +213,15 @@ public sealed class RoomStateMagicalPowerModifier : RoomStateModifierBase, IRoom
 		{
 			return 0;
 		}
-		int num = paramCardUpgradeData.GetBonusDamage();
+		int damage = paramCardUpgradeData.GetBonusDamage();
 		List<CardTraitData> traitDataUpgrades = paramCardUpgradeData.GetTraitDataUpgrades();
 		for (int i = 0; i < traitDataUpgrades.Count; i++)
 		{
 			CardTraitState cardTraitState = (CardTraitState)Activator.CreateInstance(TypeNameCache.GetType(traitDataUpgrades[i].GetTraitStateName()));
 			cardTraitState.Setup(traitDataUpgrades[i], CardState.None);
-			num += cardTraitState.GetMagicPowerAdditive(coreGameManagers.GetCardManager());
+			damage += cardTraitState.GetMagicPowerAdditive(coreGameManagers.GetCardManager());
 		}
-		return num;
+		return damage;
 	}
 
 	/// <summary>
