@@ -27,14 +27,14 @@ public static class CardUpgradeHelper
 		}
 		upgradeCopy = new CardUpgradeState();
 		upgradeCopy.Setup(upgradeData, isAdventureStart: false, isFromHiddenTrigger);
-		bool flag = true;
+		bool allTraitsAllow = true;
 		// Every trait is asked in turn, but once one refuses, the rest are skipped by
 		// short-circuiting and are not notified.
 		foreach (CardTraitState cardTraitState in cardToUpgrade.GetTraitStates())
 		{
-			flag = flag && cardTraitState.OnCardBeingUpgraded(cardToUpgrade, null, upgradeCopy, coreGameManagers);
+			allTraitsAllow = allTraitsAllow && cardTraitState.OnCardBeingUpgraded(cardToUpgrade, null, upgradeCopy, coreGameManagers);
 		}
-		if (flag)
+		if (allTraitsAllow)
 		{
 			RoomManager roomManager = coreGameManagers.GetRoomManager();
 			CardManager cardManager = coreGameManagers.GetCardManager();
