@@ -232,10 +232,7 @@ public sealed class CardUpgradeData : GameData, IUnlockableData, IHasRarity, ILo
 
 	public bool HasUnitStatUpgrade()
 	{
-		// A damage bonus equal to the heal bonus is not counted as a unit stat change; for example
-		// bonusDamage 3 with bonusHeal 3 and no HP or size bonus returns false, while bonusDamage
-		// 3 with bonusHeal 0 returns true.
-		if ((bonusDamage != 0 && bonusDamage != bonusHeal) || bonusHP != 0 || bonusSize != 0)
+		if (bonusDamage != 0 || bonusHP != 0 || bonusSize != 0)
 		{
 			return true;
 		}
