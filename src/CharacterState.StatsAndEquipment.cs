@@ -769,8 +769,6 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
         });
         // The card is linked back to this unit only after it is in the equipment list.
         equipmentCard.SetEquippedCharacter(this);
-        // cleanup
-        previousStatusEffects.Clear();
 
         // Only show VFX if equipment not already applied
         if (!previousStatusEffects.Contains("unit_grafted_equipment"))
@@ -778,6 +776,8 @@ public sealed partial class CharacterState : MonoBehaviour, IHasWeakRef<Characte
             RunOnUnitInitUpgrades(equipmentCard);
             charUI.ShowEquipment(this, equipmentCard);
         }
+        // cleanup
+        previousStatusEffects.Clear();
 
         combatManager.characterAbilityChangedSignal?.Dispatch(this);
         yield break;
