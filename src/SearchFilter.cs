@@ -6,15 +6,11 @@ public sealed class SearchFilter : Filter
 
     public override bool AppliesToUndiscoveredCards => false;
 
-    /// <summary>
-    /// Returns false for an empty search, unlike FilterCharacterData, which returns true in that
-    /// case.
-    /// </summary>
     public override bool FilterCardState(CardState card, SaveManager saveManager)
     {
         // Ignore filter if empty
         if (string.IsNullOrWhiteSpace(SearchString))
-            return false;
+            return true;
 
         // Escaping makes the input match as literal text, so characters such as '.' or '(' are not
         // read as regex syntax.
