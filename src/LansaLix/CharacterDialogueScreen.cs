@@ -1490,16 +1490,15 @@ namespace LansaLix
 
             if (parameters.Count >= 2)
             {
-                // The fade speed is read from the second parameter. The value goes to
-                // SetBackground as the DOColor duration, so Fast gives a 2 s fade and VeryFast a
-                // 4 s fade.
+                // The fade speed is read from the second parameter. SetBackground takes the DOColor
+                // duration, so the 1 s fade is divided by the speed: Fast gives 0.5 s and VeryFast
+                // 0.25 s.
                 var parseSpeed = GetParseSpeedFromParameter(parameters[1]);
                 if (parseSpeed != ParseSpeed.Instant)
                 {
-                    // Instant and Slowest are the only cases that skip the fade in practice.
-                    // Instant leaves fadeSpeed at 0, and 0.00001 is above zero but makes a tween
-                    // too short to see.
-                    fadeSpeed = GetMultiplierFromParseSpeed(parseSpeed);
+                    // Instant leaves fadeSpeed at 0, which skips the fade. Slowest, as in the fade
+                    // and move loops, holds the fade for as long as the dialogue lasts.
+                    fadeSpeed = 1f / GetMultiplierFromParseSpeed(parseSpeed);
                 }
             }
 
